@@ -1,0 +1,30 @@
+using Xamarin.Forms;
+using Lib = GalroVex.Core;
+using GalroVex.ViewModels;
+using Autofac;
+using GalroVex.Interface.Services;
+using GalroVex.Database.Models;
+using GalroVex.Cloud;
+using GalroVex.Interface.Models;
+
+
+namespace GalroVex
+{
+    /// <summary>
+    /// The CaptureIt page.
+    /// </summary>
+	public partial class CaptureItPage : ContentPage
+	{
+        #region Constructors
+
+		/// <summary>
+		/// InitializeComponent must run first so the Image named in the XAML exists.
+		/// </summary>
+		public CaptureItPage ()
+		{
+            this.InitializeComponent ();
+		}
+
+        #endregion
+	}
+}

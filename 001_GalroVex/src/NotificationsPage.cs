@@ -1,0 +1,27 @@
+using GalroVex.Core;
+using GalroVex.ViewModels;
+using GalroVex.Cloud;
+using Xamarin.Forms;
+using Autofac;
+using GalroVex.Interface.Services;
+using GalroVex.Database.Models;
+using GalroVex.Interface.Repositories;
+using GalroVex.Interface.Models;
+using GalroVex.Cloud.Services;
+
+namespace GalroVex
+{
+    public partial class NotificationsPage : ContentPage
+    {
+        #region Constructors
+
+        /// <summary>
+        /// The page has no content of its own; InitializeComponent only applies the empty XAML.
+        /// </summary>
+        public NotificationsPage()
+        {
+            InitializeComponent();
+        }
+        #endregion
+    }
+}

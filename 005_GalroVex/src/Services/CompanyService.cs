@@ -1,0 +1,35 @@
+using GalroVex.Database;
+using GalroVex.Services.Interfaces;
+using GalroVex.Models.Old;
+using System;
+using System.Linq;
+using System.Threading.Tasks;
+using System.Linq.Expressions;
+using GalroVex.Core;
+
+namespace GalroVex.Services
+{
+    public class CompanyService : ICompanyService, IService
+    {
+        public CompanyService() { }
+
+        public async Task<Company> GetCurrentCompanyAsync()
+        {
+            // Returns null when no company matches the current setting, and the next line then
+            // throws.
+            var company = await DatabaseConnection.Instance.Table<Company>().Where(c => c.Id == Settings.CurrentCompany).FirstOrDefaultAsync();
+            // Loads only services flagged OriginalService for this company.
+            company.CompanyServices = await DatabaseConnection.Instance.Table<Models.Old.CompanyService>().Where(c => c.CompanyId == company.Id && c.OriginalService).ToListAsync();
+
+            return company;
+        }
+
+        public async Task<UserPermission> GetUserPermissionsAsync()
+        {
+            // Takes the first permission row for the current company without filtering by user, so
+            // it can return null.
+            UserPermission userPermission = await DatabaseConnection.Instance.Table<UserPermission>().Where(c => c.CompanyId == Settings.CurrentCompany)?.FirstOrDefaultAsync();
+            return userPermission;
+        }
+    }
+}

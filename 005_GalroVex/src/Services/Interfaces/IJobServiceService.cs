@@ -1,0 +1,17 @@
+using System.Threading.Tasks;
+
+using GalroVex.Models.Old;
+
+namespace GalroVex.Services.Interfaces
+{
+    /// <summary>
+    /// Defines the obscure functionality of the Job Service Service!
+    /// </summary>
+    public interface IJobServiceService
+    {
+        /// <summary>
+        /// Loads the data for the given job service into the instance passed in.
+        /// </summary>
+        Task LoadService(JobService jobService);
+    }
+}
