@@ -25,7 +25,7 @@ namespace GalroVex.Cloud {
             // Builds every request function once, up front, so each call is only a dictionary
             // lookup; ToDictionary would throw here if the interface had two methods with the same
             // name.
-            methodImpls = requestBuilder.InterfaceHttpMethods.ToDictionary(k => k, v => requestBuilder.BuildRestResultFuncForMethod(v));
+            methodImpls = typeof(IGalroVexCloud).GetMethods().Select(m => m.Name).ToDictionary(k => k, v => requestBuilder.BuildRestResultFuncForMethod(v));
             // All calls go through this client, so its base address and any headers it carries
             // apply to every request.
             Client = client;
