@@ -7,7 +7,6 @@ using GalroVex.Cloud;
 using GalroVex.Cloud.DTO;
 using GalroVex.Cloud.Response;
 using GalroVex.Database;
-using GalroVex.Database.Services;
 using GalroVex.Models.Old;
 
 namespace GalroVex.CloudDbMap
@@ -49,6 +48,7 @@ namespace GalroVex.CloudDbMap
                     // refreshed from the cloud.
                     if (userPermission == null) userPermission = new UserPermission()
                     {
+                        Id = GUID.UserPermission(userID),
                         UserId = userID,
                         CompanyId = employer.Company.ID
                     };
@@ -62,10 +62,12 @@ namespace GalroVex.CloudDbMap
                     userPermission.IsLocationManager = employer.IsLocationManager;
                     userPermission.IsJobCreator = employer.IsJobCreator;
                     userPermission.PayrollSystem = employer.PayrollSystem;
+                    Mapper.Map(employer.Permissions, userPermission);
                     await connection.UpdateOrInsertByIDAsync(userPermission); // Async
                     // Records that the user belongs to this company, keyed by the user and company
                     // pair.
                     await connection.UpdateOrInsertByIDAsync(new EmploymentDetails() {
+                        Id = GUID.EmploymentDetails(userID),
                         UserId = userID,
                         CompanyId = employer.Company.ID
                     }); // Async
@@ -79,11 +81,11 @@ namespace GalroVex.CloudDbMap
         /// to double for the local column.
         /// </summary>
         public static async Task CompanyServices(CompanyServicesResponse response, int companyID) {
-            await DatabaseConnection.Instance.RunInTransactionAsync(connection =>
+            await DatabaseConnection.Instance.RunInTransactionAsync(async connection =>
             {
                 foreach (var item in response.Services)
                 {
-                    connection.UpdateOrInsertByGUIDAsync(new CompanyService()
+                    await connection.UpdateOrInsertByGUIDAsync(new CompanyService()
                     {
                         Id = item.ID,
                         CompanyId = companyID,
@@ -128,14 +130,14 @@ namespace GalroVex.CloudDbMap
                         // Merge Contacts
                         var dbContact = new Contact()
                         {
-                            ID = contact.ID,
-                            Firstname = contact.Firstname,
-                            Lastname = contact.Lastname,
-                            PhoneNumber = contact.PhoneNumber,
+                            Id = contact.ID,
+                            FirstName = contact.FirstName,
+                            LastName = contact.LastName,
+                            Phone = contact.Phone,
                             Email = contact.Email,
                             ClientId = dbClient.ID,
                             // Temp for each loop
-                            LocationId = dbLocation.ID,
+                            LocationId = dbLocation.Id,
                         };
                         await connection.UpdateOrInsertByIDAsync(dbContact);
                     }
@@ -145,10 +147,10 @@ namespace GalroVex.CloudDbMap
                 {
                     var dbContact = new Contact()
                     {
-                        ID = dtoContact.ID,
-                        Firstname = dtoContact.Firstname,
-                        Lastname = dtoContact.Lastname,
-                        PhoneNumber = dtoContact.PhoneNumber,
+                        Id = dtoContact.ID,
+                        FirstName = dtoContact.FirstName,
+                        LastName = dtoContact.LastName,
+                        Phone = dtoContact.Phone,
                         Email = dtoContact.Email,
                         ClientId = dbClient.ID,
                     };
@@ -184,6 +186,8 @@ namespace GalroVex.CloudDbMap
                         dbJob = new Job()
                         {
                             Id = jobDTO.ID,
+                            Name = jobDTO.Name,
+                            Appointment = jobDTO.Appointment,
                             IsActive = jobDTO.IsActive,
                             JobTrackingNumber = jobDTO.JobTrackingNumber,
                             Description = jobDTO.Description,
@@ -203,13 +207,13 @@ namespace GalroVex.CloudDbMap
                         dbJob.CompanyName = dbCompany.Name;
                         // Client
                         var dbClient = (await connection.UpdateOrInsertByIDAsync(jobDTO.Client)).Data;
-                        dbJob.ClientId = dbClient.ID;
+                        dbJob.ClientId = dbClient.Id;
                         // Contact
                         var dbContact = (await connection.UpdateOrInsertByIDAsync(jobDTO.Contact)).Data;
-                        dbJob.ContactId = dbContact.ID;
+                        dbJob.ContactId = dbContact.Id;
                         // Location
                         var dbLocation = (await connection.UpdateOrInsertByIDAsync(jobDTO.Location)).Data;
-                        dbJob.LocationId = dbLocation.ID;
+                        dbJob.LocationId = dbLocation.Id;
                         // Dates
                         dbJob.Completed = jobDTO.Completed;
                         dbJob.Due = jobDTO.Due;
@@ -219,8 +223,8 @@ namespace GalroVex.CloudDbMap
                         // User
                         dbJob.CreatedByUserId = jobDTO.CreatedBy;
                         // Save Dashboard vars
-                        dbJob.DashboardFirstname = jobDTO.Client.Contacts[0].Firstname;
-                        dbJob.DashboardLastname = jobDTO.Client.Contacts[0].Lastname;
+                        dbJob.DashboardFirstname = jobDTO.Client.Contacts[0].FirstName;
+                        dbJob.DashboardLastname = jobDTO.Client.Contacts[0].LastName;
                         dbJob.DashboardClientName = jobDTO.Client.CompanyClient.Name;
                         dbJob.DashboardAddress = Cloud.Request.Body.Job.CollateAddress(jobDTO.Location);
 
@@ -228,7 +232,7 @@ namespace GalroVex.CloudDbMap
                         // The saved job's Id is used below to link services, tasks and notes.
                         dbJob = (await connection.UpdateOrInsertByIDAsync(dbJob)).Data;
                         // Services
-                        foreach (var serviceDTO in jobDTO.JobServices)
+                        foreach (var serviceDTO in jobDTO.Services)
                         {
                             // Save OLD Company Service
                             if (serviceDTO.CompanyService != null)
@@ -249,8 +253,8 @@ namespace GalroVex.CloudDbMap
                             { 
                                 AssignedUserId = serviceDTO.AssignedUserID,
                                 JobId = dbJob.Id,
-                                ID = serviceDTO.ID,
-                                OriginalCompanyServiceId = (serviceDTO.CompanyService != null) ? serviceDTO.CompanyService.ID : null 
+                                Id = serviceDTO.ID,
+                                ServiceId = (serviceDTO.CompanyService != null) ? serviceDTO.CompanyService.ID : null 
                             };
                             var dbJobService = (await connection.UpdateOrInsertByIDAsync(dbService)).Data;
                             // Save DTO objects to local Job Tasks
@@ -260,21 +264,21 @@ namespace GalroVex.CloudDbMap
                             {
                                 // Open and completed tasks are both stored through SaveJobTask,
                                 // linked to the same job and job service.
-                                await SaveJobTask(jobTaskDTO, connection, dbJob.Id, dbService.ID);
+                                await SaveJobTask(jobTaskDTO, connection, dbJob.Id, dbService.Id);
                             }
                             // Save complete tasks
-                            if (jobDTO.JobServices != null)
+                            if (jobDTO.Services != null)
                             {
                                 foreach (JobTaskDTO jobTaskDTO in serviceDTO.CompletedTasks)
                                 {
-                                    await SaveJobTask(jobTaskDTO, connection, dbJob.Id, dbService.ID);
+                                    await SaveJobTask(jobTaskDTO, connection, dbJob.Id, dbService.Id);
                                 }
                             }
                         }
                         // Save notes
                         foreach (NoteDTO noteDTO in jobDTO.Notes)
                         {
-                            SaveNote(noteDTO, connection, dbJob.Id);
+                            await SaveNote(noteDTO, connection, dbJob.Id);
                         }
                     }
                 }
@@ -302,14 +306,14 @@ namespace GalroVex.CloudDbMap
                 dbJobTask.CompletedBy = oldJobTask.CompletedBy;
                 dbJobTask.CompletedOn = oldJobTask.CompletedOn;
             }
-            connection.UpdateOrInsertByGUIDAsync(dbJobTask);
+            await connection.UpdateOrInsertByGUIDAsync(dbJobTask);
             foreach (NoteDTO noteDTO in jobTaskDTO.Notes)
             {
-                SaveNote(noteDTO, connection, jobID, jobTaskDTO.ID);
+                await SaveNote(noteDTO, connection, jobID, jobTaskDTO.ID);
             }
         }
 
-        private static void SaveNote(NoteDTO noteDTO, SQLiteAsyncConnection connection, string jobID, string taskID = null)
+        private static async Task SaveNote(NoteDTO noteDTO, SQLiteAsyncConnection connection, string jobID, string taskID = null)
         {
             var dbNote = new Note()
             {
@@ -322,7 +326,7 @@ namespace GalroVex.CloudDbMap
                 Longitude = noteDTO.Longitude,
                 TimeStamp = noteDTO.TimeStamp
             };
-            connection.UpdateOrInsertByGUIDAsync(dbNote);
+            await connection.UpdateOrInsertByGUIDAsync(dbNote);
             // An Attachment row exists only for notes that have one, keyed by the DTO attachment
             // ID and tied to the job.
             if (noteDTO.Attachment != null)
@@ -335,7 +339,7 @@ namespace GalroVex.CloudDbMap
                     JobID = jobID,
                     Id = noteDTO.Attachment.ID
                 };
-                connection.UpdateOrInsertByGUIDAsync(attachment);
+                await connection.UpdateOrInsertByGUIDAsync(attachment);
             }
         }
         /// <summary>
@@ -370,11 +374,11 @@ namespace GalroVex.CloudDbMap
             {
                 foreach (TimeClockUserDTO user in response.TimeClockUsers)
                 {
-                    var u = await connection.FindWithPredicateAsync<TimeClockUser>(q => q.ID == user.ID);
+                    var u = await connection.FindWithPredicateAsync<TimeClockUser>(q => q.Id == user.ID);
                     if (u == null)
                     {
                         u = new TimeClockUser();
-                        u.ID = user.ID;
+                        u.Id = user.ID;
                         u.FirstName = user.FirstName;
                         u.LastName = user.LastName;
                         u.Pin = user.Pin;

@@ -13,6 +13,7 @@ namespace GalroVex.Services
     public class AddSignatureResponseService :IGalroVexCloudResponse
     {
         private static AddSignatureResponseService _instance;
+        [JsonConstructor]
         private AddSignatureResponseService()
         {
             

@@ -266,27 +266,31 @@ namespace GalroVex.Services
                 bool success;
                 // SUM over no rows is NULL, and that reads as 0 here. A user who has rows that add
                 // up to zero minutes therefore gets another TimeClockUser inserted. The filter is
-                // on TimeClockId, while the insert below sets JobID.
+                // on TimeClockId, which the insert below sets.
                 int totalMinutesWorked = await DatabaseConnection.Instance.ExecuteScalarAsync<int>("SELECT SUM(MinutesWorked) FROM TimeClockUser WHERE TimeClockId = ? AND UserId = ?", job.Id, Settings.UserID);
                 if (totalMinutesWorked == 0)
                 {
                     var user = new TimeClockUser();
                     user.MinutesWorked = 0;
-                    user.JobID = job.Id;
-                    user.UserID = Settings.UserID;
+                    user.TimeClockId = job.Id;
+                    user.UserId = Settings.UserID;
                     await DatabaseConnection.Instance.InsertAsync(user);
                     // On this first-punch path the Punch result is not checked, so a failed
                     // punch-in does not stop the job from starting.
-                    await TimePunchService.Punch(company.Id, user, true);
+                    await TimePunchService.BeginWorkOn(user.UserId.Value, user.TimeClockId);
                 }
                 else
                 {
-                    success = await TimePunchService.Punch(company.Id, new TimeClockUser() { JobID = job.Id, UserID = Settings.UserID }, true);
+                    success = await TimePunchService.BeginWorkOn(Settings.UserID, job.Id);
                     if (!success)
                     {
                         throw new Exception("Unable to punch user in");
                     }
                 }
+
+                // Started, the job is the current one.
+                job.IsActive = true;
+                await DatabaseConnection.Instance.UpdateAsync(job);
 
                 // The time entry is restarted on every call, including when the job was already
                 // running.
@@ -301,7 +305,7 @@ namespace GalroVex.Services
                     //call cloud
                     var jobToStartDto = Mapper.Map<JobDTO>(job);
 
-                    await IoC.Resolve<IGalroVexCloud>().StartJob(job.Id, jobToStartDto);
+                    await IoC.Resolve<IGalroVexCloud>().UpdateJobAsync(job.Id, jobToStartDto);
                 }
             }
 
@@ -313,18 +317,18 @@ namespace GalroVex.Services
 
             var company = await GetCompany();
             //Punch out on the user time clock for this job if they have it
-            var timeClockUsers = await DatabaseConnection.Instance.Table<TimeClockUser>().Where(x => x.JobID == job.Id).ToListAsync();
+            var timeClockUsers = await DatabaseConnection.Instance.Table<TimeClockUser>().Where(x => x.TimeClockId == job.Id).ToListAsync();
             if (timeClockUsers != null && timeClockUsers.Count > 0)
             {
                 foreach (var user in timeClockUsers)
                 {
                     // Only the current user's punches are closed. Other staff on the same job stay
                     // punched in.
-                    if (user.UserID == Settings.UserID)
+                    if (user.UserId == Settings.UserID)
                     {
                         // If one punch fails, the exception stops the loop, and StopJobTime is
                         // never reached.
-                        bool success = await TimePunchService.Punch(company.Id, user, false);
+                        bool success = await TimePunchService.EndWorkOn(user.UserId.Value);
                         if (!success)
                         {
                             throw new Exception("Unable to punch user out");
@@ -341,14 +345,14 @@ namespace GalroVex.Services
         {
             var company = await GetCompany();
             //Punch back in on the user time clock for this job if they have it
-            var timeClockUsers = await DatabaseConnection.Instance.Table<TimeClockUser>().Where(x => x.JobID == job.Id).ToListAsync();
+            var timeClockUsers = await DatabaseConnection.Instance.Table<TimeClockUser>().Where(x => x.TimeClockId == job.Id).ToListAsync();
             if (timeClockUsers != null && timeClockUsers.Count > 0)
             {
                 foreach (var user in timeClockUsers)
                 {
-                    if (user.UserID == Settings.UserID)
+                    if (user.UserId == Settings.UserID)
                     {
-                        bool success = await TimePunchService.Punch(company.Id, user, true);
+                        bool success = await TimePunchService.BeginWorkOn(user.UserId.Value, user.TimeClockId);
                         if (!success)
                         {
                             throw new Exception("Unable to punch user in");
@@ -386,7 +390,7 @@ namespace GalroVex.Services
             var queue = IoC.Resolve<Queue>();
             // Completion reaches the cloud only through the queue. The local row is already saved
             // as completed before the call is sent.
-            queue.Enqueue(new QueueItem() { CloudCall = CloudCallEnum.COMPLETE_JOB_CALL, CloudParameters = new List<Object>() { job.Id, jobToCompleteDto } });
+            queue.Enqueue(new QueueItem() { CloudCall = CloudCallEnum.UpdateJobAsync, CloudParameters = new List<Object>() { job.Id, jobToCompleteDto } });
         }
 
         public async Task StartJobTime(string jobId)
@@ -443,7 +447,7 @@ namespace GalroVex.Services
             // runs delete-then-add in that order.
             if(jobToUpdate.Signature != null)
             {
-                queue.Enqueue(new QueueItem(){ CloudCall = CloudCallEnum.DELETE_SIGNATURE, CloudParameters = new List<Object>() { jobId } });
+                queue.Enqueue(new QueueItem(){ CloudCall = CloudCallEnum.DeleteSignatureAsync, CloudParameters = new List<Object>() { jobId } });
             }
 
             var attachment = new Attachment();
@@ -474,7 +478,7 @@ namespace GalroVex.Services
 
             // The signature bytes are sent as a queued call, after the local attachment and the
             // job link have already been saved.
-            queue.Enqueue(new QueueItem(){ CloudCall = CloudCallEnum.ADD_SIGNATURE_CALL, response = AddSignatureResponseService.Instance, CloudParameters = new List<Object>() { attachment.JobID, buffer } });
+            queue.Enqueue(new QueueItem(){ CloudCall = CloudCallEnum.AddSignatureAsync, response = AddSignatureResponseService.Instance, CloudParameters = new List<Object>() { attachment.JobID, buffer } });
 
             return jobToUpdate;
         }
@@ -483,6 +487,8 @@ namespace GalroVex.Services
         #region Bid Job
         public async Task SubmitBid(JobBid jobBid)
         {
+            var queue = IoC.Resolve<Queue>();
+            queue.Enqueue(new QueueItem() { CloudCall = CloudCallEnum.AddJobBidAsync, CloudParameters = new List<Object>() { Mapper.Map<JobBidDTO>(jobBid) } });
         }
         #endregion
 
@@ -491,7 +497,7 @@ namespace GalroVex.Services
         {
             //need to create this mapping
             Mapper.CreateMap<Client, ClientDTO>()
-                .ForMember(x => x.Location, opt => opt.Ignore())
+                .ForMember(x => x.Locations, opt => opt.Ignore())
                 .ForMember(x => x.Contacts, opt => opt.Ignore())
                 ;
 
@@ -499,20 +505,20 @@ namespace GalroVex.Services
             ClientDTO clientDto = Mapper.Map<ClientDTO>(client);
 
             //Location starts as list
-            clientDto.Location = new List<LocationDTO>();
+            clientDto.Locations = new List<LocationDTO>();
             LocationDTO location = new LocationDTO()
             {
                 City = client.Location.City,
                 ID = client.Location.Id,
-                PostalCode = client.Location.Zip,
-                Providence = client.Location.State,
+                Zip = client.Location.Zip,
+                State = client.Location.State,
                 Street1 = client.Location.Street1,
                 Street2 = client.Location.Street2,
                 Latitude = (float?)client.Location.Latitude,
                 Longitude = (float?)client.Location.Longitude
             };
 
-            clientDto.Location.Add(location);
+            clientDto.Locations.Add(location);
 
             clientDto.Contacts = new List<ContactDTO>();
             // Only the first contact is sent to the cloud.
@@ -533,7 +539,7 @@ namespace GalroVex.Services
             var queue = IoC.Resolve<Queue>();
             // The cloud create is queued before the local save, and the local save uses the DTO,
             // so the stored client reflects the mapped values.
-            queue.Enqueue(new QueueItem() { CloudCall = CloudCallEnum.CREATE_CLIENT_CALL, CloudParameters = new List<Object>() { client.CompanyId, clientDto } });
+            queue.Enqueue(new QueueItem() { CloudCall = CloudCallEnum.AddClientAsync, CloudParameters = new List<Object>() { client.CompanyId, clientDto } });
 
             //save it to db
             CloudDbMap.SaveFromCloud.CompanyClient(clientDto, (int)client.CompanyId);

@@ -2,7 +2,6 @@ using System.Threading.Tasks;
 using GalroVex.Database;
 using GalroVex.Models.Old;
 using GalroVex.Services.Interfaces;
-using GalroVex.Tools;
 using SQLiteNetExtensions.Extensions;
 
 namespace GalroVex.Services
@@ -15,7 +14,7 @@ namespace GalroVex.Services
         /// Fills jobService.Service in place from the local store; callers read the loaded record
         /// from the same jobService object.
         /// </summary>
-        public async Task LoadService(JobService jobService)
+        public async Task LoadService(Models.Old.JobService jobService)
         {
             await DatabaseConnection.Instance.GetChildAsync(jobService, js => js.Service);
         }

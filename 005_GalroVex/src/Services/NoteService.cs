@@ -13,9 +13,8 @@ using AutoMapper;
 using GalroVex.Services.Interfaces;
 using XLabs.Platform.Services.Geolocation;
 using PCLStorage;
-using XLabs.Ioc;
-using GalroVex.Cloud.Interfaces;
 using GalroVex.Database;
+using GalroVex.Core;
 
 namespace GalroVex.Services
 {
@@ -51,7 +50,7 @@ namespace GalroVex.Services
 				var _queue = GalroVex.Core.IoC.Resolve<Queue>();
 				_queue.Enqueue(new QueueItem()
 				{
-					CloudCall = CloudCallEnum.AddNote,
+					CloudCall = CloudCallEnum.AddJobNoteAsync,
 					CloudParameters = new List<object>() { note.JobId, Mapper.Map<NoteDTO>(note) }
 				});
 			});
@@ -81,7 +80,7 @@ namespace GalroVex.Services
 			await stream.ReadAsync(buffer, 0, (int)note.Image.Size);
 
 			var _queue = GalroVex.Core.IoC.Resolve<Queue>();
-			_queue.Enqueue(new QueueItem { CloudCall = CloudCallEnum.AddPhoto, response = new AddPhotoResponseService(), CloudParameters = new List<object>() { note.Image.JobID, note.Id, buffer } });
+			_queue.Enqueue(new QueueItem { CloudCall = CloudCallEnum.AddPhotoAsync, response = new AddPhotoResponseService(), CloudParameters = new List<object>() { note.Image.JobID, note.Id, buffer } });
 		}
 		public async Task UpdateNote(Note note)
 		{
@@ -93,7 +92,7 @@ namespace GalroVex.Services
 				var _queue = GalroVex.Core.IoC.Resolve<Queue>();
 				_queue.Enqueue(new QueueItem
 				{
-					CloudCall = CloudCallEnum.UpdateNote,
+					CloudCall = CloudCallEnum.UpdateJobNoteAsync,
 					CloudParameters = new List<object>() { note.JobId, note.Id, Mapper.Map<NoteDTO>(note) }
 				});
 			});
@@ -106,7 +105,7 @@ namespace GalroVex.Services
 			var _queue = GalroVex.Core.IoC.Resolve<Queue>();
 			_queue.Enqueue(new QueueItem
 			{
-				CloudCall = CloudCallEnum.DeleteNote,
+				CloudCall = CloudCallEnum.DeleteJobNoteAsync,
 				CloudParameters = new List<object>() { note.JobId, note.Id },
 			});
 		}

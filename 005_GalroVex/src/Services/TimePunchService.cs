@@ -45,7 +45,7 @@ namespace GalroVex.Services
 		{
 			var queue = IoC.Resolve<Queue>();
 			foreach(var timeEntry in _holdingPond){
-				queue.Enqueue(new QueueItem{CloudCall = CloudCallEnum.TimeEntryAdd, CloudParameters = new List<object>{timeEntry}});
+				queue.Enqueue(new QueueItem{CloudCall = CloudCallEnum.AddTimeEntry, CloudParameters = new List<object>{timeEntry}});
 			}
 			_holdingPond.Clear();
 			PersistHoldingPond();
@@ -265,7 +265,7 @@ namespace GalroVex.Services
 			PopEntryForGPS(timeEntry);
 
 			var queue = IoC.Resolve<Queue>();
-			var queueItem = new QueueItem { CloudCall = CloudCallEnum.TimeEntryAdd, CloudParameters = new List<object> { timeEntry } };
+			var queueItem = new QueueItem { CloudCall = CloudCallEnum.AddTimeEntry, CloudParameters = new List<object> { timeEntry } };
 			queue.Enqueue(queueItem);
 		}
 

@@ -8,7 +8,6 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Xamarin.Forms;
-using XLabs.Ioc;
 using XLabs.Platform.Services.Geolocation;
 
 namespace GalroVex.Core.Services
@@ -52,7 +51,7 @@ namespace GalroVex.Core.Services
             var queue = IoC.Resolve<Queue>();
             queue.Enqueue(new QueueItem()
             {
-                CloudCall = CloudCallEnum.AddJobTask,
+                CloudCall = CloudCallEnum.AddJobTaskAsync,
                 CloudParameters = new List<object> { job.Id, JsonConvert.SerializeObject(task) }
 
             });
@@ -102,7 +101,7 @@ namespace GalroVex.Core.Services
             var queue = IoC.Resolve<Queue>();
             queue.Enqueue(new QueueItem()
             {
-                CloudCall = CloudCallEnum.UpdateJobTask,
+                CloudCall = CloudCallEnum.UpdateJobTaskAsync,
                 CloudParameters = new List<object> {task.JobId, task.Id, JsonConvert.SerializeObject(task)}
                
             });
@@ -149,7 +148,7 @@ namespace GalroVex.Core.Services
             var queue = IoC.Resolve<Queue>();
             queue.Enqueue(new QueueItem()
             {
-                CloudCall = CloudCallEnum.DeleteJobTask,
+                CloudCall = CloudCallEnum.DeleteJobTaskAsync,
                 CloudParameters = new List<object> { task.JobId, task.Id }
 
             });

@@ -52,6 +52,12 @@ namespace GalroVex.Models.Server
             await DatabaseConnection.Instance.InsertOrReplaceAsync(a);
         }
 
+        public async Task<AttachmentDto> SaveLocallyAsync()
+        {
+            await SaveLocallyAsync(Core.Settings.CurrentCompany);
+            return this;
+        }
+
         /// <summary>
         /// Requires an existing local row with this ID; only Url, MimeType and Size are refreshed,
         /// other local fields are kept.

@@ -10,11 +10,9 @@ using Newtonsoft.Json;
 using GalroVex.Database;
 using GalroVex.Models.Old;
 using SQLite.Net.Async;
-using GalroVex.Models.Requests;
 using SQLiteNetExtensions.Extensions;
 using GalroVex.Cloud;
 using PCLStorage;
-using GalroVex.Core.Helpers;
 
 namespace GalroVex.Models.Server
 {

@@ -3,13 +3,11 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using GalroVex.Core;
-using GalroVex.Data;
 using GalroVex.Database;
 using GalroVex.Models.Old;
 using GalroVex.Cloud;
 using PCLStorage;
 using System.Net.Http;
-using GalroVex.Common;
 using SQLiteNetExtensions.Extensions;
 
 namespace GalroVex.Models.Server

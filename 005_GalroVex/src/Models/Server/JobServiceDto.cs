@@ -37,6 +37,16 @@ namespace GalroVex.Models.Server
             }
         }
 
+        public Task SaveLocallyAsync()
+        {
+            return SaveLocallyAsync(Core.Settings.CurrentCompany, null);
+        }
+
+        public Task SaveLocallyAsync(string jobId, int companyId, int? userId)
+        {
+            return SaveLocallyAsync(companyId, jobId);
+        }
+
         public async Task UpdateLocallyAsync()
         {
             //Get the job service object that represents this one

@@ -4,7 +4,6 @@ using System.Diagnostics;
 using System.Linq;
 using System.Threading.Tasks;
 using GalroVex.Core;
-using GalroVex.Data;
 using GalroVex.Database;
 using GalroVex.Models.Old;
 
@@ -21,6 +20,7 @@ namespace GalroVex.Models.Server
 
         public List<NoteDto> Notes { get; set; }
         public JobServiceDto JobService { get; set; }
+        public string JobServiceId { get; set; }
 
         public DateTime? CompletedOn { get; set; }
         public int? CompletedBy { get; set; }
@@ -29,6 +29,7 @@ namespace GalroVex.Models.Server
         {
             Debug.WriteLine("SAVING TASK " + this.Id);
             JobTask jt = await this.ToTask(jobId);
+            jt.JobServiceId = JobServiceId ?? jt.JobServiceId;
             // InsertOrReplace is used because ToTask hands back the stored row when the Id is
             // already present.
             await DatabaseConnection.Instance.InsertOrReplaceAsync(jt);
@@ -40,6 +41,16 @@ namespace GalroVex.Models.Server
                     await note.SaveLocallyAsync();
                 }
             }
+        }
+
+        public Task SaveLocallyAsync()
+        {
+            return SaveLocallyAsync(Core.Settings.CurrentCompany, null);
+        }
+
+        public Task SaveLocallyAsync(string jobId, int companyId, int? userId)
+        {
+            return SaveLocallyAsync(companyId, jobId);
         }
 
         /// <summary>

@@ -37,6 +37,15 @@ namespace GalroVex.Models.Server
         }
 
         /// <summary>
+        /// Saves the location of a job and answers it.
+        /// </summary>
+        public async Task<LocationDto> SaveJobLocationAsync(string jobId)
+        {
+            await SaveLocallyAsync();
+            return this;
+        }
+
+        /// <summary>
         /// A null location gives a null DTO instead of throwing.
         /// </summary>
         public static LocationDto FromLocation(Location l)

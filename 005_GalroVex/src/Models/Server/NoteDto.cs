@@ -36,6 +36,16 @@ namespace GalroVex.Models.Server
             }
         }
 
+        public Task SaveLocallyAsync()
+        {
+            return SaveLocallyAsync(Settings.CurrentCompany, null, Type.None);
+        }
+
+        public Task SaveLocallyAsync(string jobId, int companyId, int? userId)
+        {
+            return SaveLocallyAsync(companyId, jobId, Type.Job);
+        }
+
         public async Task UpdateLocallyAsync()
         {
             // GetAsync expects the note to already exist locally; use SaveLocallyAsync for new
@@ -131,7 +141,7 @@ namespace GalroVex.Models.Server
 
         public enum Type
         {
-            Job, Task
+            Job, Task, None
         }
     }
 }

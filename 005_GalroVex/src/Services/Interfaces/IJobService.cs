@@ -107,7 +107,7 @@ namespace GalroVex.Services.Interfaces
         /// </summary>
         /// <returns>The service provider.</returns>
         /// <param name="id">The provider's id.</param>
-        Task<JobService> LoadJobService(string id);
+        Task<Models.Old.JobService> LoadJobService(string id);
 
         /// <summary>
         /// Loads the job tasks.

@@ -12,6 +12,6 @@ namespace GalroVex.Services.Interfaces
         /// <summary>
         /// Loads the data for the given job service into the instance passed in.
         /// </summary>
-        Task LoadService(JobService jobService);
+        Task LoadService(Models.Old.JobService jobService);
     }
 }

@@ -27,6 +27,26 @@ namespace GalroVex.Models.Old
         }
         public bool IsActive { get; set;}
         public DateTime? Completed { get; set; }
+        public DateTime? StartedAt { get; set; }
+        public DateTime? Due { get; set; }
+        /// <summary>
+        /// When the cloud last changed the job; a sync replaces the job only for a later one.
+        /// </summary>
+        public DateTime? Updated { get; set; }
+        public String JobTrackingNumber { get; set; }
+        public String Instructions { get; set; }
+        public bool Paid { get; set; }
+        public bool SentInvoice { get; set; }
+        public bool ClientApproved { get; set; }
+        public int? AssignedUserId { get; set; }
+        public int? CreatedByUserId { get; set; }
+        public String CompanyName { get; set; }
+
+        // Dashboard
+        public String DashboardFirstname { get; set; }
+        public String DashboardLastname { get; set; }
+        public String DashboardClientName { get; set; }
+        public String DashboardAddress { get; set; }
 
 
         [ForeignKey(typeof(Company))]

@@ -3,12 +3,14 @@ using SQLiteNetExtensions.Attributes;
 namespace GalroVex.Models.Old
 {
 	/// <summary>
-	/// Has exactly the fields of Job and adds nothing of its own.
+	/// Has the fields of Job and the user who wrote the bid.
 	/// </summary>
 	public class JobBid: Job
 	{
         public JobBid()
         {
         }
+
+        public int? UserId { get; set; }
 	}
 }

@@ -56,5 +56,7 @@ namespace GalroVex.Models.Old
 		public CompanyService Service { get; set; }
 
         public string CompanyServiceId { get; set; }
+
+        public int? AssignedUserId { get; set; }
 	}
 }

@@ -51,6 +51,9 @@ namespace GalroVex.Models.Old
         [OneToOne]
         public JobService JobService { get; set; }
 
+        [OneToOne]
+        public TimeClockUser Assignee { get; set; }
+
         // Task Completion Info
         public DateTime? CompletedOn { get; set; }
         /// <summary>

@@ -47,6 +47,11 @@ namespace GalroVex.Models.Old
 
         public Double? Longitude { get; set; }
 
+        public DateTime? TimeStamp { get; set; }
+
+        [ForeignKey(typeof(Client))]
+        public String ClientId { get; set; }
+
 
 	}
 }

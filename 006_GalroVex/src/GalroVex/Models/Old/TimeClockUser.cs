@@ -27,5 +27,16 @@ namespace GalroVex.Models.Old
 		public string ClockedJob { get; set; }
 
 		public DateTime? JobTimeIn { get; set; }
+
+		public string Pin { get; set; }
+
+		/// <summary>
+		/// On a row that records work on a job: the job, the user and the minutes worked.
+		/// </summary>
+		public string TimeClockId { get; set; }
+
+		public int? UserId { get; set; }
+
+		public int MinutesWorked { get; set; }
 	}
 }

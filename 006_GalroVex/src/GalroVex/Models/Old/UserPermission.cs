@@ -92,5 +92,14 @@ namespace GalroVex.Models.Old
 
         public string AccessBackend { get; set; }
 
+        // The company and the user's roles there
+        public string CompanyName { get; set; }
+        public string CompanyImageUrl { get; set; }
+        public bool IsAdmin { get; set; }
+        public bool IsTeamManager { get; set; }
+        public bool IsLocationManager { get; set; }
+        public bool IsJobCreator { get; set; }
+        public string PayrollSystem { get; set; }
+
     }
 }

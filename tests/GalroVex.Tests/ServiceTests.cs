@@ -1,0 +1,156 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using GalroVex.Cloud;
+using GalroVex.Cloud.DTO;
+using GalroVex.CloudServices;
+using GalroVex.Core;
+using GalroVex.Database;
+using GalroVex.Models.Old;
+using GalroVex.Services.Interfaces;
+using Newtonsoft.Json;
+using Xunit;
+
+namespace GalroVex.Tests
+{
+    public class ServiceTests
+    {
+        /// <summary>
+        /// The calls waiting in the app's upload queue (not started in these tests).
+        /// </summary>
+        static List<QueueItem> Queued()
+        {
+            return JsonConvert.DeserializeObject<List<QueueItem>>(Settings.Queue, new JsonSerializerSettings { TypeNameHandling = TypeNameHandling.Auto });
+        }
+
+        static bool IsQueued(CloudCallEnum call, string id)
+        {
+            return Queued().Any(q => q.CloudCall == call && JsonConvert.SerializeObject(q.CloudParameters).Contains(id));
+        }
+
+        static async Task<TimeClockUser> UserAsync(int id)
+        {
+            return await DatabaseConnection.Instance.FindWithPredicateAsync<TimeClockUser>(u => u.Id == id);
+        }
+
+        [Fact]
+        public async Task TheTimeClockClocksInWorksOnAJobAndClocksOut()
+        {
+            await TestApp.InitAsync();
+            var db = DatabaseConnection.Instance;
+            var clock = IoC.Resolve<ITimePunchService>();
+            await db.UpdateOrInsertByIdAsync(new TimeClockUser { Id = 40, FirstName = "Pat", ClockStatus = "COUT" });
+            await db.UpdateOrInsertByGUIDAsync(new TimeEntry { Id = "TP-JOB", FirstStart = DateTime.UtcNow });
+
+            Assert.True(await clock.ClockInUser(40));
+            Assert.False(await clock.ClockInUser(40));
+            Assert.Contains(await clock.GetClockedInUsers(), u => u.Id == 40);
+
+            Assert.True(await clock.BeginWorkOn(40, "TP-JOB"));
+            Assert.Equal(1, await clock.NumberWorkersOnJob("TP-JOB"));
+            var user = await UserAsync(40);
+            user.JobTimeIn = DateTime.UtcNow.AddMinutes(-90);
+            await db.UpdateAsync(user);
+            Assert.True(await clock.EndWorkOn(40));
+            Assert.InRange((await db.GetAsync<TimeEntry>("TP-JOB")).ManHours, 1.49, 1.52);
+
+            await clock.BeginWorkOn(40, "TP-JOB");
+            Assert.True(await clock.ClockOutUser(40));
+            user = await UserAsync(40);
+            Assert.Equal("COUT", user.ClockStatus);
+            Assert.Null(user.ClockedJob);
+            Assert.Equal(0, await clock.NumberWorkersOnJob("TP-JOB"));
+            Assert.False(await clock.BeginWorkOn(40, "TP-JOB"));
+            Assert.True(await TestApp.EventuallyAsync(() => Queued().SelectMany(q => q.CloudParameters).OfType<TimeEntryDTO>().Count(t => t.UserId == 40) == 6));
+        }
+
+        [Fact]
+        public async Task AJobStartsPausesResumesAndCompletes()
+        {
+            await TestApp.InitAsync();
+            await SyncService.SyncIncompleteJobs(Settings.CurrentCompany, Settings.UserID);
+            await SyncService.SyncTimeClockUsers(Settings.UserID);
+            var jobs = IoC.Resolve<IJobService>();
+            var clock = IoC.Resolve<ITimePunchService>();
+            await clock.ClockInUser(Settings.UserID);
+
+            var job = await jobs.StartJob("J-107");
+
+            Assert.True(job.IsActive);
+            Assert.Equal("J-107", (await jobs.GetCurrentJob()).Id);
+            Assert.Equal("J-107", (await UserAsync(Settings.UserID)).ClockedJob);
+            Assert.NotNull((await DatabaseConnection.Instance.GetAsync<TimeEntry>("J-107")).Start);
+
+            await jobs.PauseJob(job);
+            Assert.Null((await UserAsync(Settings.UserID)).ClockedJob);
+            await jobs.ResumeJob(job);
+            Assert.Equal("J-107", (await UserAsync(Settings.UserID)).ClockedJob);
+
+            await jobs.CompleteJob(job);
+            Assert.NotNull((await DatabaseConnection.Instance.GetAsync<Job>("J-107")).Completed);
+            Assert.True(IsQueued(CloudCallEnum.UpdateJobAsync, "J-107"));
+            Assert.Null((await UserAsync(Settings.UserID)).ClockedJob);
+
+            var stored = await DatabaseConnection.Instance.GetAsync<Job>("J-107");
+            stored.IsActive = false;
+            await DatabaseConnection.Instance.UpdateAsync(stored);
+            await clock.ClockOutUser(Settings.UserID);
+        }
+
+        [Fact]
+        public async Task NotesAndTasksAreSavedAndQueuedButBidOnesStayLocal()
+        {
+            await TestApp.InitAsync();
+            var db = DatabaseConnection.Instance;
+            var notes = IoC.Resolve<INoteService>();
+            var tasks = IoC.Resolve<ITaskService>();
+
+            var note = new Note { Id = TestDatabase.NewId(), JobId = "J-108", Text = "Check the gate", TimeStamp = DateTime.Now };
+            await notes.AddNote(note);
+            var bidNote = new Note { Id = TestDatabase.NewId(), JobId = "B-1", Text = "Bid note", TimeStamp = DateTime.Now };
+            await notes.AddBidNote(bidNote);
+
+            Assert.Equal("Check the gate", (await db.GetAsync<Note>(note.Id)).Text);
+            Assert.True(await TestApp.EventuallyAsync(() => IsQueued(CloudCallEnum.AddJobNoteAsync, note.Id)));
+            note.Text = "Gate is locked";
+            await notes.UpdateNote(note);
+            Assert.True(await TestApp.EventuallyAsync(() => IsQueued(CloudCallEnum.UpdateJobNoteAsync, note.Id)));
+            await notes.DeleteNote(note);
+            Assert.True(IsQueued(CloudCallEnum.DeleteJobNoteAsync, note.Id));
+            Assert.NotNull(await db.FindWithPredicateAsync<Note>(n => n.Id == bidNote.Id));
+
+            var job = new Job { Id = "J-LOCAL-" + TestDatabase.NewId(), CompanyId = TestCloud.CompanyId };
+            await db.InsertAsync(job);
+            var bid = new JobBid { Id = TestDatabase.NewId(), CompanyId = TestCloud.CompanyId };
+            await db.InsertAsync(bid);
+            var task = NewTask(job.Id);
+            var bidTask = NewTask(bid.Id);
+
+            await tasks.CreateTask(job, task);
+            await tasks.CreateBidTask(bid, bidTask);
+
+            Assert.Single((await tasks.GetTasks(await IoC.Resolve<IJobService>().GetById(job.Id))), t => t.Id == task.Id);
+            Assert.True(IsQueued(CloudCallEnum.AddJobTaskAsync, task.Id));
+            await tasks.UpdateTask(task);
+            Assert.True(IsQueued(CloudCallEnum.UpdateJobTaskAsync, task.Id));
+            await tasks.DeleteTask(task);
+            Assert.True(IsQueued(CloudCallEnum.DeleteJobTaskAsync, task.Id));
+            Assert.Null(await db.FindWithPredicateAsync<JobTask>(t => t.Id == task.Id));
+            Assert.NotNull(await db.FindWithPredicateAsync<JobTask>(t => t.Id == bidTask.Id));
+            Assert.DoesNotContain(Queued(), q => JsonConvert.SerializeObject(q.CloudParameters).Contains(bidTask.Id) || JsonConvert.SerializeObject(q.CloudParameters).Contains(bidNote.Id));
+        }
+
+        static JobTask NewTask(string jobId)
+        {
+            var serviceId = TestDatabase.NewId();
+            return new JobTask
+            {
+                Id = TestDatabase.NewId(),
+                JobId = jobId,
+                Description = "Mow the back lawn",
+                JobService = new JobService { Id = TestDatabase.NewId(), JobId = jobId, Quantity = 2, ActualPrice = 50, ServiceId = serviceId, Service = new CompanyService { Id = serviceId, Name = "Mowing", BasePrice = 25 } }
+            };
+        }
+    }
+}

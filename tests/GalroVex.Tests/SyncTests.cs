@@ -1,0 +1,73 @@
+using System.Linq;
+using System.Threading.Tasks;
+using GalroVex.CloudServices;
+using GalroVex.Cloud;
+using GalroVex.Cloud.DTO;
+using GalroVex.Core;
+using GalroVex.Database;
+using GalroVex.Models.Old;
+using SQLiteNetExtensions.Extensions;
+using Xunit;
+
+namespace GalroVex.Tests
+{
+    public class SyncTests
+    {
+        static async Task SyncAllAsync()
+        {
+            await SyncService.SyncCompanyServices(Settings.CurrentCompany);
+            await SyncService.SyncIncompleteJobs(Settings.CurrentCompany, Settings.UserID);
+            await SyncService.SyncUserPermissions(Settings.UserID);
+            await SyncService.SyncTimeClockUsers(Settings.UserID);
+        }
+
+        [Fact]
+        public async Task SyncFillsTheDatabaseFromTheCloud()
+        {
+            await TestApp.InitAsync();
+            Settings.SuccessfulSync = null;
+
+            await SyncAllAsync();
+
+            var db = DatabaseConnection.Instance;
+            var job = await db.GetWithChildrenAsync<Job>("J-105");
+            Assert.False(string.IsNullOrEmpty(job.Name));
+            Assert.NotNull(job.Appointment);
+            Assert.False(string.IsNullOrEmpty(job.Client.Name));
+            Assert.False(string.IsNullOrEmpty(job.Contact.Phone));
+            Assert.False(string.IsNullOrEmpty(job.Location.Street1));
+            Assert.NotEmpty(job.Services);
+            Assert.Equal(2, job.Tasks.Count);
+            Assert.NotEmpty(job.Notes);
+            Assert.NotNull(await db.FindWithPredicateAsync<Job>(j => j.Id == "J-113"));
+            Assert.NotNull(Settings.SuccessfulSync);
+
+            Assert.Equal(4, await db.Table<CompanyService>().Where(s => s.CompanyId == TestCloud.CompanyId && s.OriginalService).CountAsync());
+            var permissions = await db.FindWithPredicateAsync<UserPermission>(p => p.UserId == TestCloud.WorkerId && p.CompanyId == TestCloud.CompanyId);
+            Assert.Equal("edit", permissions.ServiceQuantity);
+            var users = await db.Table<TimeClockUser>().ToListAsync();
+            Assert.Subset(users.Select(u => u.Id.Value).ToHashSet(), new[] { 1, 2, 4, 5 }.ToHashSet());
+        }
+
+        [Fact]
+        public async Task ALaterCloudChangeReplacesALocalJobButNotAnActiveOne()
+        {
+            await TestApp.InitAsync();
+            await SyncAllAsync();
+            var db = DatabaseConnection.Instance;
+            var active = await db.GetAsync<Job>("J-111");
+            active.IsActive = true;
+            await db.UpdateAsync(active);
+
+            var cloud = IoC.Resolve<IGalroVexCloud>();
+            await cloud.UpdateJobAsync("J-110", new JobDTO { ID = "J-110", Name = "Renamed in the cloud" });
+            await cloud.UpdateJobAsync("J-111", new JobDTO { ID = "J-111", Name = "Also renamed" });
+            await SyncAllAsync();
+
+            Assert.Equal("Renamed in the cloud", (await db.GetAsync<Job>("J-110")).Name);
+            Assert.NotEqual("Also renamed", (await db.GetAsync<Job>("J-111")).Name);
+            active.IsActive = false;
+            await db.UpdateAsync(active);
+        }
+    }
+}

@@ -1,0 +1,81 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Threading.Tasks;
+using Autofac;
+using GalroVex.Cloud;
+using GalroVex.Cloud.Request;
+using GalroVex.CloudDbMap;
+using GalroVex.Core;
+using Newtonsoft.Json;
+using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
+using XLabs.Platform.Services.Geolocation;
+
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
+namespace GalroVex.Tests
+{
+    /// <summary>
+    /// The app's core as the phone starts it: an empty home folder, the Forms platform, the
+    /// container with the platform's upload queue, the database, settings on the stand-in cloud,
+    /// and the worker signed in.
+    /// </summary>
+    public static class TestApp
+    {
+        static Task _init;
+        static readonly object Gate = new object();
+
+        public static readonly string Home = Path.Combine(Path.GetTempPath(), "galrovex-home-" + Guid.NewGuid().ToString("N"));
+
+        public static Task InitAsync()
+        {
+            lock (Gate)
+                return _init ?? (_init = Init());
+        }
+
+        static async Task Init()
+        {
+            Directory.CreateDirectory(Path.Combine(Home, "Documents"));
+            Environment.SetEnvironmentVariable("HOME", Home);
+            Forms.Init();
+            Settings.BaseURL = await TestCloud.StartAsync();
+            DependencyService.Register<Geolocator>();
+            IoC.Start(null, builder => builder.Register(c => new SharedConcurrentQueue<QueueItem>(
+                    JsonConvert.DeserializeObject<List<QueueItem>>(Settings.Queue, new JsonSerializerSettings { TypeNameHandling = TypeNameHandling.Auto })))
+                .As<IConcurrentQueue<QueueItem>>().SingleInstance());
+            Queue.Persist = x => Settings.Queue = x;
+            await TestDatabase.InitAsync();
+
+            var login = await IoC.Resolve<IGalroVexCloud>().Login(new LoginRequest { Email = TestCloud.WorkerEmail, Password = TestCloud.WorkerPassword });
+            Settings.SessionID = AuthorizationHttpClientHandler.SessionToken = login.SessionID;
+            Settings.Authorization = AuthorizationHttpClientHandler.Authorization = login.Authorization;
+            Settings.UserID = login.ID;
+            Settings.CurrentCompany = AuthorizationHttpClientHandler.CompanyID = login.EmployerDetails[0].Company.ID;
+            await SaveFromCloud.Login(login);
+        }
+
+        public static Queue Queue
+        {
+            get { return IoC.Resolve<Queue>(); }
+        }
+
+        /// <summary>
+        /// Waits for a condition that background work makes true.
+        /// </summary>
+        public static async Task<bool> EventuallyAsync(Func<Task<bool>> condition, int seconds = 10)
+        {
+            for (var end = DateTime.UtcNow.AddSeconds(seconds); DateTime.UtcNow < end; await Task.Delay(50))
+            {
+                if (await condition())
+                    return true;
+            }
+            return await condition();
+        }
+
+        public static Task<bool> EventuallyAsync(Func<bool> condition, int seconds = 10)
+        {
+            return EventuallyAsync(() => Task.FromResult(condition()), seconds);
+        }
+    }
+}
