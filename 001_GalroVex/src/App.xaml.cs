@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using System.Linq.Expressions;
 using System.Threading.Tasks;
 using Autofac;
 using Newtonsoft.Json;
@@ -77,6 +79,18 @@ namespace GalroVex
 						});
 				}
 			}
+		}
+
+		/// <summary>
+		/// Builds a page from the container around the view model given, whether the page takes
+		/// the view model itself or a factory of it.
+		/// </summary>
+		public static T BuildPage<T>(object viewModel) where T : Page
+		{
+			return IoC.Container.Resolve<T>(new Autofac.Core.ResolvedParameter(
+				(p, c) => p.ParameterType.IsInstanceOfType(viewModel) || p.ParameterType.GetMethod("Invoke")?.ReturnType == viewModel.GetType(),
+				(p, c) => p.ParameterType.IsInstanceOfType(viewModel) ? viewModel : Expression.Lambda(p.ParameterType, Expression.Constant(viewModel),
+					p.ParameterType.GetMethod("Invoke").GetParameters().Select(x => Expression.Parameter(x.ParameterType))).Compile()));
 		}
 
 		static void BuildUIResources(ContainerBuilder builder)

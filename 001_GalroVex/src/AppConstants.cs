@@ -16,6 +16,8 @@ namespace GalroVex
         public static readonly Color SecondaryAccentColor = Color.FromHex("#E1E1E1");
         public static readonly Color BorderColor = Color.FromHex("#2F2E39");
         public static readonly Color SecondaryBorderColor = Color.FromHex("#4C4C4C");
+        public static readonly Color TextWhiteColor = Color.FromHex("#FFFFFF");
+        public static readonly Color LineColor = Color.FromHex("#93C83D");
         /// <summary>
         /// These two hex strings have no leading '#'; Color.FromHex accepts either form.
         /// </summary>

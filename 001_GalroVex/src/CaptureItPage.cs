@@ -2,10 +2,7 @@ using Xamarin.Forms;
 using Lib = GalroVex.Core;
 using GalroVex.ViewModels;
 using Autofac;
-using GalroVex.Interface.Services;
-using GalroVex.Database.Models;
 using GalroVex.Cloud;
-using GalroVex.Interface.Models;
 
 
 namespace GalroVex

@@ -5,7 +5,6 @@ using Xamarin.Forms.Xaml;
 
 using GalroVex.Core;
 using GalroVex.Database;
-using GalroVex.Interface;
 
 using GalroVex.Cloud;
 using GalroVex.Controls;

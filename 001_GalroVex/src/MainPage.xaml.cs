@@ -30,7 +30,18 @@ namespace GalroVex
             // Both the menu and the organizations screen can end a session; either one rebuilds
             // the shell and leads back to login.
             MessagingCenter.Subscribe<ViewModels.MenuViewModel>(this, "LogoutSucceeded", async (vm) => await Navigate());
-            MessagingCenter.Subscribe<ViewModels.OrganizationsViewModel>(this, "LogoutSucceeded", async (vm) => await Navigate());
+            MessagingCenter.Subscribe<ViewModels.OrganizationsViewModel>(this, "LogoutSucceeded", async (vm) =>
+                {
+                    Core.Settings.SessionID = string.Empty;
+                    await Navigation.PopModalAsync();
+                    await Navigate();
+                });
+            // A user who works for no company is shown the organizations screen once signed in.
+            MessagingCenter.Subscribe<ViewModels.LoginViewModel>(this, "LoginComplete", async (vm) =>
+                {
+                    if (Core.Settings.CurrentCompany == 0)
+                        await Navigation.PushModalAsync(OrganizationsPageFactory());
+                });
             MessagingCenter.Subscribe<ViewModels.MenuViewModel, Models.Old.Company>(this, "CompanyChanged", (vm, company) =>
                 {
                     this.IsPresented = false;

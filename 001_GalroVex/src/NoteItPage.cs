@@ -5,10 +5,7 @@ using Lib = GalroVex.Core;
 using GalroVex.Controls;
 using Xamarin.Forms;
 using Autofac;
-using GalroVex.Interface.Services;
-using GalroVex.Database.Models;
 using GalroVex.Cloud;
-using GalroVex.Interface.Models;
 
 namespace GalroVex
 {

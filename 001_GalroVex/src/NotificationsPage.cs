@@ -3,11 +3,6 @@ using GalroVex.ViewModels;
 using GalroVex.Cloud;
 using Xamarin.Forms;
 using Autofac;
-using GalroVex.Interface.Services;
-using GalroVex.Database.Models;
-using GalroVex.Interface.Repositories;
-using GalroVex.Interface.Models;
-using GalroVex.Cloud.Services;
 
 namespace GalroVex
 {

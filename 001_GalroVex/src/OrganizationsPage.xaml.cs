@@ -19,6 +19,7 @@ namespace GalroVex
 			// Created after InitializeComponent so Navigation belongs to this page;
 			// DrawNoOrganizations needs ViewModel set before it runs.
 			ViewModel = new OrganizationsViewModel(this.Navigation); 
+			DrawNoOrganizations();
         }
 
         private OrganizationsViewModel ViewModel { get; set; }

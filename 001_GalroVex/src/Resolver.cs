@@ -1,3 +1,4 @@
+using Autofac;
 using GalroVex.Core;
 
 namespace GalroVex

@@ -1,7 +1,6 @@
 using System.Diagnostics.CodeAnalysis;
 using GalroVex.ViewModels;
 using Xamarin.Forms;
-using GalroVex.Extensions;
 
 namespace GalroVex
 {

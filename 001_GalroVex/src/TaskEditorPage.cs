@@ -2,7 +2,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 using GalroVex.ViewModels;
-using GalroVex.Cells;
 using GalroVex.Controls;
 using GalroVex.Models.Old;
 

@@ -17,6 +17,15 @@ namespace GalroVex.Tests
     public class ServiceTests
     {
         /// <summary>
+        /// The app's upload queue stays stopped here, so what the services queue can be read.
+        /// </summary>
+        public ServiceTests()
+        {
+            TestApp.InitAsync().GetAwaiter().GetResult();
+            TestApp.Queue.Stop();
+        }
+
+        /// <summary>
         /// The calls waiting in the app's upload queue (not started in these tests).
         /// </summary>
         static List<QueueItem> Queued()

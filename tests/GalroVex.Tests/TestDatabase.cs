@@ -15,6 +15,11 @@ namespace GalroVex.Tests
         static Task _init;
         static readonly object Gate = new object();
 
+        /// <summary>
+        /// The one connection, as MainActivity's factory hands it out.
+        /// </summary>
+        public static SQLiteConnectionWithLock Connection { get; private set; }
+
         public static Task InitAsync()
         {
             lock (Gate)
@@ -22,8 +27,8 @@ namespace GalroVex.Tests
                 if (_init == null)
                 {
                     var path = Path.Combine(Path.GetTempPath(), "galrovex-tests-" + Guid.NewGuid().ToString("N") + ".db");
-                    var conn = new SQLiteConnectionWithLock(new SQLitePlatformAndroid(), new SQLiteConnectionString(path, storeDateTimeAsTicks: false));
-                    _init = DatabaseConnection.Init(() => conn);
+                    Connection = new SQLiteConnectionWithLock(new SQLitePlatformAndroid(), new SQLiteConnectionString(path, storeDateTimeAsTicks: false));
+                    _init = DatabaseConnection.Init(() => Connection);
                 }
                 return _init;
             }

@@ -1,10 +1,8 @@
 using Xamarin.Forms;
 using System.Windows.Input;
 using GalroVex.Controls;
-using GalroVex.Common.UI;
 using System.IO;
 using Xamarin;
-using GalroVex.Mvvm;
 using GalroVex.Services;
 
 namespace GalroVex.Controls

@@ -19,9 +19,9 @@ namespace GalroVex.Controls
 		public static readonly BindableProperty NotesProperty = BindableProperty.Create<NotesView, ObservableCollection<NoteViewModel>>(view => view.Notes, null, BindingMode.OneWay);
 		public static readonly BindableProperty LongTapCommandProperty = BindableProperty.Create<NotesView, ICommand>(view => view.LongTapCommand,  default(ICommand), BindingMode.OneWay);
 
-		public NotesView(bool canAdd)
+		public NotesView(bool edit)
 		{
-			this.canAdd = canAdd;
+			this.canAdd = edit;
 		}
 
 		public WorkItViewModel ViewModel { get; set; }

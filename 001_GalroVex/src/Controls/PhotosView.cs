@@ -60,9 +60,9 @@ namespace GalroVex.Controls
 		/// <summary>
 		/// canAdd is fixed here and decides whether UpdatePhotos appends the add button.
 		/// </summary>
-		public PhotosView(bool canAdd)
+		public PhotosView(bool edit)
 		{
-			this.canAdd = canAdd;
+			this.canAdd = edit;
 		}
 
 		// Try to reduce the number of times the photos need to be repainted

@@ -8,7 +8,6 @@ namespace GalroVex.Controls
     using GalroVex.Services;
     using GalroVex.ViewModels;
     using GalroVex.Models.Old;
-    using GalroVex.Models.Helpers;
     using System.Dynamic;
     using Splat;
 
@@ -29,9 +28,9 @@ namespace GalroVex.Controls
         /// </summary>
         private double oldWidth = -1;
 
-        public SignatureView(bool canSign)
+        public SignatureView(bool edit)
         {
-            this.canSign = canSign;
+            this.canSign = edit;
 
             this.VerticalOptions = LayoutOptions.FillAndExpand;
             // With signing, the image takes the remaining height above a 50-high button row.

@@ -11,7 +11,6 @@ namespace GalroVex.Controls
     using GalroVex.ViewModels;
     using GalroVex.Models.Old;
     using System.Collections.ObjectModel;
-    using GalroVex.Models.Helpers;
     using Splat;
 
     /// <summary>
@@ -28,9 +27,9 @@ namespace GalroVex.Controls
 
         bool isUpdating;
 
-        public TasksView(bool canAdd)
+        public TasksView(bool edit)
         {
-            this.canAdd = canAdd;
+            this.canAdd = edit;
             // ViewModel is not set yet, so this call builds nothing.
             this.UpdateTasks();
         }
@@ -165,19 +164,19 @@ namespace GalroVex.Controls
                         //If task is completed, add or update service on task
                         if (taskViewModel.Task.IsComplete)
                         {
-                            JobService service = null;
+                            Models.Old.JobService service = null;
                             // Completed tasks are linked to services only when the job's service
                             // list exists.
                             if (ViewModel.Job.Services != null)
                             {
-                                service = ViewModel.Job.Services.FirstOrDefault(s => s.TaskId == taskViewModel.Task.Id);
+                                service = ViewModel.Job.Services.FirstOrDefault(s => s.Id == taskViewModel.Task.JobServiceId);
                                 // An existing service already tied to this task is reused. A new
                                 // one is added only when the task's service type is required.
                                 // Later rebuilds then find that one, so each task gets at most one
                                 // service from this loop.
                                 if (service == null && ViewModel.Job.RequiredServiceIds != null && ViewModel.Job.RequiredServiceIds.Contains(taskViewModel.Task.ServiceTypeId))
                                 {
-                                    service = new JobService { TypeId = taskViewModel.Task.ServiceTypeId, TaskId = taskViewModel.Task.Id };
+                                    service = new Models.Old.JobService { ServiceId = taskViewModel.Task.ServiceTypeId, Id = taskViewModel.Task.JobServiceId };
                                     ViewModel.Job.Services.Add(service);
                                 }
 
@@ -185,11 +184,11 @@ namespace GalroVex.Controls
                                 {
                                     // Start and stop are both set to the completion time, so the
                                     // logged service has zero duration.
-                                    service.StartDateTime = taskViewModel.Task.DateCompleted;
-                                    service.StopDateTime = taskViewModel.Task.DateCompleted;
+                                    service.StartDateTime = taskViewModel.Task.CompletedOn;
+                                    service.StopDateTime = taskViewModel.Task.CompletedOn;
                                     // The service type is fetched again for every completed task
                                     // that has a service, on every rebuild.
-                                    service.Type = await ViewModel.JobTasksService.GetServiceType(service.TypeId);
+                                    service.Service = await ViewModel.TaskService.GetServiceType(service.ServiceId);
 
 
                                 }
@@ -211,7 +210,7 @@ namespace GalroVex.Controls
                         WidthRequest = 44, ImageHeightRequest = 44, ImageWidthRequest = 44,
                         HorizontalOptions = LayoutOptions.EndAndExpand, VerticalOptions = LayoutOptions.Center,
                         Source = ImageSource.FromFile("icon_add"),
-                        Command = ViewModel.AddTaskCommand
+                        Command = ViewModel.NewTaskCommand
                     };
                     // Header columns are 8 (stripe), star (title), 30 (add button) and 8. Row 0 is
                     // fixed at 44 and row 1 sizes to the task list.
@@ -284,6 +283,38 @@ namespace GalroVex.Controls
                     System.Diagnostics.Debug.WriteLine(e.Message);
                 }
             }
+        }
+        /// <summary>
+        /// One row of the list: the task's description, when it was completed and, where tasks
+        /// can be changed, the button that completes or resets it. A long tap asks to edit or
+        /// delete the task.
+        /// </summary>
+        EnhancedGrid GetViewModelGrid(TaskViewModel taskViewModel)
+        {
+            var task = taskViewModel.Task;
+            var grid = new EnhancedGrid
+            {
+                Padding = new Thickness(8, 4),
+                BackgroundColor = AppConstants.SecondaryAccentColor,
+                LongTapCommand = LongTapCommand,
+                LongTapCommandParameter = task,
+                ColumnDefinitions = {
+                    new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) },
+                    new ColumnDefinition { Width = GridLength.Auto }
+                }
+            };
+            var text = new StackLayout { Spacing = 0, VerticalOptions = LayoutOptions.Center };
+            text.Children.Add(new Label { Text = task.Description, TextColor = AppConstants.MainColor });
+            if (task.IsComplete)
+                text.Children.Add(new Label { Text = String.Format("Completed {0:g}", task.CompletedOn), FontSize = 10, TextColor = AppConstants.SecondaryBorderColor });
+            grid.Children.Add(text, 0, 0);
+            if (canAdd)
+            {
+                grid.Children.Add(task.IsComplete
+                    ? new Button { Text = "Reset", Command = taskViewModel.ResetCompleteTaskCommand }
+                    : new Button { Text = "Complete", Command = taskViewModel.CompleteTaskCommand }, 1, 0);
+            }
+            return grid;
         }
         #endregion Update UI
     }

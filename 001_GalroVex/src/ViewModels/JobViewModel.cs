@@ -123,8 +123,14 @@ namespace GalroVex.ViewModels
 		    }
 		}
 
+        /// <summary>
+        /// Opens the job's map.
+        /// </summary>
         async void MapIt()
         {
+			var page = MapItPageFactory(MapItViewModelFactory(Navigation, await JobService.GetById(Job.Id)));
+			await Navigation.PushAsync(page);
+			await page.InitAsync();
 		}
 			
 		/// <summary>

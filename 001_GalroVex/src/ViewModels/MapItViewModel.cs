@@ -6,7 +6,6 @@ using GalroVex.Models.Old;
 using GalroVex.Mvvm;
 using GalroVex.Services.Interfaces;
 using Xamarin.Forms;
-using GalroVex.Core.Models;
 
 namespace GalroVex.ViewModels
 {

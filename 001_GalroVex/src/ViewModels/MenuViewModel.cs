@@ -1,5 +1,4 @@
 using System;
-using Acr.XamForms.UserDialogs;
 using Xamarin.Forms;
 using GalroVex.Models.Old;
 using GalroVex.Services.Interfaces;

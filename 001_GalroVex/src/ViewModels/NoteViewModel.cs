@@ -4,7 +4,6 @@ using GalroVex.Mvvm;
 using GalroVex.Services.Interfaces;
 using Xamarin.Forms;
 using GalroVex.Models.Old;
-using GalroVex.Common;
 
 namespace GalroVex.ViewModels
 {

@@ -2,7 +2,6 @@ using System;
 using PCLStorage;
 using GalroVex.Mvvm;
 using GalroVex.Models.Old;
-using PropertyChanged;
 using Xamarin.Forms;
 
 namespace GalroVex.ViewModels

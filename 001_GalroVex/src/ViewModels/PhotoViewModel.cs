@@ -6,7 +6,6 @@ using GalroVex.Services.Interfaces;
 using Xamarin;
 using System.Threading.Tasks;
 using GalroVex.Models.Old;
-using GalroVex.Common;
 
 namespace GalroVex.ViewModels
 {	

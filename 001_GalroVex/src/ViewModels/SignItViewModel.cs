@@ -3,7 +3,6 @@ using System.Diagnostics.CodeAnalysis;
 using PCLStorage;
 using Splat;
 using GalroVex.Core;
-using GalroVex.Helpers;
 using GalroVex.Models.Old;
 using GalroVex.Models.Server;
 using GalroVex.Mvvm;

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using GalroVex.Mvvm;
 using System.Threading.Tasks;
-using GalroVex.Common;
 using Autofac;
 using GalroVex.Models.Old;
 using GalroVex.Services.Interfaces;

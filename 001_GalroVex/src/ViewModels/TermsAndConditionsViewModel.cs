@@ -1,4 +1,3 @@
-using PropertyChanged;
 using System;
 using System.Windows.Input;
 using GalroVex.Mvvm;

@@ -134,6 +134,19 @@ namespace GalroVex.ViewModels
 		}
 		#endregion
 
+		#region Messages
+		// The messages this view model sends its pages, named as the pages subscribe to them.
+		public const string NoCameraAvailable = "NoCameraAvailable";
+		public const string UpdatePhotos = "UpdatePhotos";
+		public const string UpdateTasks = "UpdateTasks";
+		public const string UpdateNotes = "UpdateNotes";
+		public const string UpdateInfo = "UpdateInfo";
+		public const string MissingTasks = "MissingTasks";
+		public const string MissingJobName = "MissingJobName";
+		public const string MissingClient = "MissingClient";
+		public const string BidSaved = "BidSaved";
+		#endregion
+
 		#region Properties
 		/// <summary>
 		/// Autofac delegate factory: callers supply the navigation and the job, and the container
@@ -801,7 +814,8 @@ namespace GalroVex.ViewModels
 
 						if (!isAdded)
 						{
-							note.Image = await note.Image?.ToLocal();
+							await NoteService.LoadImage(note);
+							note.Image = note.Image == null ? null : await note.Image.ToLocal();
 							NoteViewModel noteVm = NoteViewModelFactory(Navigation, note);
 
 							// Image notes go to the top, but only when their image has a remote
@@ -1100,8 +1114,9 @@ namespace GalroVex.ViewModels
 		/// </summary>
 		public async Task RemoveJobBid()
 		{
-			foreach (JobService js in Job.JobServices)
+			foreach (JobService js in Job.Services)
 			{
+				await JobServiceService.LoadService(js);
 				JobServiceService.RemoveService(js.Service, (JobBid)job);
 			}
 
@@ -1272,6 +1287,7 @@ namespace GalroVex.ViewModels
 
 		public async void NewTask()
 		{
+			CreateTask();
 		}
 
 		Command startOrPauseItCommand;
@@ -1524,7 +1540,7 @@ namespace GalroVex.ViewModels
 		/// <summary>
 		/// Deletion is only requested here. The page confirms and then calls DeletePhoto.
 		/// </summary>
-		void RequestDeletePhoto(ImageSource source)
+		public void RequestDeletePhoto(ImageSource source)
 		{
 			MessagingCenter.Send(this, "RequestDeletePhoto", source);
 		}
@@ -1572,7 +1588,7 @@ namespace GalroVex.ViewModels
 				OnPropertyChanged("RequestEditDeleteNoteCommand");
 			}
 		}
-		void RequestEditDeleteNote(Note note)
+		public void RequestEditDeleteNote(Note note)
 		{
 			MessagingCenter.Send(this, "RequestEditDeleteNote", note);
 		}
@@ -1594,7 +1610,7 @@ namespace GalroVex.ViewModels
 				OnPropertyChanged("RequestDeleteNoteCommand");
 			}
 		}
-		void RequestDeleteNote(Note note)
+		public void RequestDeleteNote(Note note)
 		{
 			MessagingCenter.Send(this, "RequestDeleteNote", note);
 		}
@@ -1670,7 +1686,7 @@ namespace GalroVex.ViewModels
 				OnPropertyChanged("EditDeleteTaskCommand");
 			}
 		}
-		void RequestEditDeleteTask(JobTask task)
+		public void RequestEditDeleteTask(JobTask task)
 		{
 			MessagingCenter.Send(this, "RequestEditDeleteTask", task);
 		}
@@ -1776,6 +1792,8 @@ namespace GalroVex.ViewModels
 		{
 			try
 			{
+				await JobService.CompleteJob(Job);
+
 				// The sync is started without being awaited, so navigation returns to the root
 				// while it runs.
 				Task.Run(delegate
@@ -1983,7 +2001,7 @@ namespace GalroVex.ViewModels
 			}
 		}
 
-		async void CancelBid()
+		public async void CancelBid()
 		{
 			try
 			{

@@ -2,6 +2,8 @@ namespace GalroVex.Core
 {
     using System;
     using System.Net.Http;
+    using Acr.XamForms.Mobile.Media;
+    using Acr.XamForms.Mobile.Net;
     using Autofac;
     using GalroVex.Cloud;
     using GalroVex.Core.Services;
@@ -10,6 +12,7 @@ namespace GalroVex.Core
     using Newtonsoft.Json;
     using PCLStorage;
     using Refit;
+    using Splat;
     using Xamarin.Forms;
     using XLabs.Platform.Services.Geolocation;
 
@@ -48,6 +51,10 @@ namespace GalroVex.Core
             builder.RegisterType<Queue>().AsSelf().SingleInstance();
             builder.RegisterInstance(FileSystem.Current).As<IFileSystem>();
             builder.Register(c => DependencyService.Get<IGeolocator>()).As<IGeolocator>();
+            builder.RegisterType<MapsService>().As<IMapsService>();
+            builder.RegisterType<NetworkService>().As<INetworkService>();
+            builder.RegisterType<MediaPicker>().As<IMediaPicker>();
+            builder.RegisterType<BitmapLoader>().As<IBitmapLoader>();
 
             ui?.Invoke(builder);
             platform?.Invoke(builder);

@@ -382,6 +382,7 @@ namespace GalroVex.Services
             await this.PauseJob(job);
 
             job.Completed = DateTime.UtcNow;
+            job.IsActive = false;
             await DatabaseConnection.Instance.UpdateAsync(job);
 
             var jobToCompleteDto = Mapper.Map<JobDTO>(job);

@@ -18,5 +18,16 @@ namespace GalroVex.Services
         {
             await DatabaseConnection.Instance.GetChildAsync(jobService, js => js.Service);
         }
+
+        public async Task RemoveService(Models.Old.CompanyService service, JobBid jobBid)
+        {
+            if (service == null)
+                return;
+            var jobServices = await DatabaseConnection.Instance.Table<Models.Old.JobService>().Where(js => js.JobId == jobBid.Id && js.ServiceId == service.Id).ToListAsync();
+            foreach (var jobService in jobServices)
+                await DatabaseConnection.Instance.DeleteAsync(jobService);
+            if (!service.OriginalService)
+                await DatabaseConnection.Instance.DeleteAsync(service);
+        }
     }
 }

@@ -30,7 +30,7 @@ namespace GalroVex.Core.Services
         /// <summary>
         /// Saves a new task
         /// </summary>
-        public async Task<JobTask> CreateTask(Job job, JobTask task)
+        public async Task<JobTask> CreateTask(Models.Old.Job job, JobTask task)
         {
             task.IsDirty = true;
             task.IsNew = false;
@@ -62,7 +62,7 @@ namespace GalroVex.Core.Services
         /// <summary>
         /// Same as CreateTask but keeps IsNew set and never queues a cloud call.
         /// </summary>
-        public async Task<JobTask> CreateBidTask(Job job, JobTask task)
+        public async Task<JobTask> CreateBidTask(Models.Old.Job job, JobTask task)
         {
             task.IsDirty = true;
             task.IsNew = true;
@@ -171,7 +171,7 @@ namespace GalroVex.Core.Services
         /// A non-null list is returned as cached, even when empty. The database is read only when
         /// Tasks is null.
         /// </summary>
-        public async Task<List<JobTask>> GetTasks(Job job)
+        public async Task<List<JobTask>> GetTasks(Models.Old.Job job)
         {
             if (job.Tasks != null)
             {
@@ -181,6 +181,11 @@ namespace GalroVex.Core.Services
             await DatabaseConnection.Instance.GetChildrenAsync(job);
 
             return job.Tasks;
+        }
+
+        public Task<CompanyService> GetServiceType(string serviceId)
+        {
+            return DatabaseConnection.Instance.FindWithPredicateAsync<CompanyService>(s => s.Id == serviceId);
         }
 
         public async Task LoadNotes(JobTask task)

@@ -13,5 +13,10 @@ namespace GalroVex.Services.Interfaces
         /// Loads the data for the given job service into the instance passed in.
         /// </summary>
         Task LoadService(Models.Old.JobService jobService);
+
+        /// <summary>
+        /// Removes the service from the bid, with the bid's own copy of the service.
+        /// </summary>
+        Task RemoveService(Models.Old.CompanyService service, JobBid jobBid);
     }
 }

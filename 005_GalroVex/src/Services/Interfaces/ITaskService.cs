@@ -82,5 +82,11 @@ namespace GalroVex.Services.Interfaces
         /// <returns>The bid task.</returns>
         /// <param name="task">The task to delete.</param>
         Task DeleteBidTask(JobTask task);
+
+        /// <summary>
+        /// Gets the company service with the specified id.
+        /// </summary>
+        /// <param name="serviceId">The company service's id.</param>
+        Task<Models.Old.CompanyService> GetServiceType(string serviceId);
     }
 }

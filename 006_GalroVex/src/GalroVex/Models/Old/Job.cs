@@ -1,4 +1,5 @@
 using SQLiteNetExtensions.Attributes;
+using SQLite.Net.Attributes;
 using System.Collections.Generic;
 using System;
 
@@ -72,6 +73,13 @@ namespace GalroVex.Models.Old
 
         [OneToMany]
         public List<JobService> Services { get; set; }
+
+        /// <summary>
+        /// The company services the job must have; a completed task of one of them gets its job
+        /// service.
+        /// </summary>
+        [Ignore]
+        public List<string> RequiredServiceIds { get; set; }
 
         [OneToMany]
         public List<JobTask> Tasks { get; set; }

@@ -58,5 +58,11 @@ namespace GalroVex.Models.Old
         public string CompanyServiceId { get; set; }
 
         public int? AssignedUserId { get; set; }
+
+        /// <summary>
+        /// When the service was done, as the completion of its task.
+        /// </summary>
+        public System.DateTime? StartDateTime { get; set; }
+        public System.DateTime? StopDateTime { get; set; }
 	}
 }

@@ -1,5 +1,6 @@
 using System;
 using SQLiteNetExtensions.Attributes;
+using SQLite.Net.Attributes;
 using System.Collections.Generic;
 
 
@@ -61,6 +62,15 @@ namespace GalroVex.Models.Old
         /// </summary>
         public int? CompletedBy { get; set; }
         public bool IsNew { get; set; }
+
+        [Ignore]
+        public bool IsComplete { get { return CompletedOn.HasValue; } }
+
+        /// <summary>
+        /// The company service that the task's job service provides.
+        /// </summary>
+        [Ignore]
+        public string ServiceTypeId { get { return JobService?.ServiceId; } }
 
         public double? Latitude { get; set; }
         public double? Longitude { get; set; }
