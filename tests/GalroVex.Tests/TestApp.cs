@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Threading.Tasks;
 using Autofac;
+using GalroVex.Database;
 using GalroVex.Cloud;
 using GalroVex.Cloud.Request;
 using GalroVex.CloudDbMap;
@@ -28,30 +29,58 @@ namespace GalroVex.Tests
 
         public static readonly string Home = Path.Combine(Path.GetTempPath(), "galrovex-home-" + Guid.NewGuid().ToString("N"));
 
-        public static Task InitAsync()
+        static IContainer container;
+
+        /// <summary>
+        /// Starts the core once, then puts it back as it was where a test (such as one on the
+        /// phone) changed it.
+        /// </summary>
+        public static async Task InitAsync()
         {
+            Task init;
             lock (Gate)
-                return _init ?? (_init = Init());
+                init = _init ?? (_init = Init());
+            await init;
+            Environment.SetEnvironmentVariable("HOME", Home);
+            Settings.Reload();
+            AuthorizationHttpClientHandler.SessionToken = Settings.SessionID;
+            AuthorizationHttpClientHandler.Authorization = Settings.Authorization;
+            AuthorizationHttpClientHandler.CompanyID = Settings.CurrentCompany;
+            if (IoC.Container != container)
+            {
+                StartContainer();
+                await DatabaseConnection.Init(() => TestDatabase.Connection);
+            }
+        }
+
+        static void StartContainer()
+        {
+            IoC.Start(null, builder => builder.Register(c => new SharedConcurrentQueue<QueueItem>(
+                    JsonConvert.DeserializeObject<List<QueueItem>>(Settings.Queue, new JsonSerializerSettings { TypeNameHandling = TypeNameHandling.Auto })))
+                .As<IConcurrentQueue<QueueItem>>().SingleInstance());
+            container = IoC.Container;
+            Queue.Persist = x => Settings.Queue = x;
         }
 
         static async Task Init()
         {
             Directory.CreateDirectory(Path.Combine(Home, "Documents"));
             Environment.SetEnvironmentVariable("HOME", Home);
+            Settings.Reload();
             Forms.Init();
             Settings.BaseURL = await TestCloud.StartAsync();
             DependencyService.Register<Geolocator>();
-            IoC.Start(null, builder => builder.Register(c => new SharedConcurrentQueue<QueueItem>(
-                    JsonConvert.DeserializeObject<List<QueueItem>>(Settings.Queue, new JsonSerializerSettings { TypeNameHandling = TypeNameHandling.Auto })))
-                .As<IConcurrentQueue<QueueItem>>().SingleInstance());
-            Queue.Persist = x => Settings.Queue = x;
+            StartContainer();
             await TestDatabase.InitAsync();
 
             var login = await IoC.Resolve<IGalroVexCloud>().Login(new LoginRequest { Email = TestCloud.WorkerEmail, Password = TestCloud.WorkerPassword });
-            Settings.SessionID = AuthorizationHttpClientHandler.SessionToken = login.SessionID;
-            Settings.Authorization = AuthorizationHttpClientHandler.Authorization = login.Authorization;
+            Settings.SessionID = login.SessionID;
+            Settings.Authorization = login.Authorization;
             Settings.UserID = login.ID;
-            Settings.CurrentCompany = AuthorizationHttpClientHandler.CompanyID = login.EmployerDetails[0].Company.ID;
+            Settings.CurrentCompany = login.EmployerDetails[0].Company.ID;
+            AuthorizationHttpClientHandler.SessionToken = Settings.SessionID;
+            AuthorizationHttpClientHandler.Authorization = Settings.Authorization;
+            AuthorizationHttpClientHandler.CompanyID = Settings.CurrentCompany;
             await SaveFromCloud.Login(login);
         }
 

@@ -1,4 +1,6 @@
 using System;
+using System.Net.Http;
+using Newtonsoft.Json.Linq;
 using System.Threading.Tasks;
 using GalroVex.Cloud;
 using GalroVex.Cloud.Request;
@@ -50,6 +52,20 @@ namespace GalroVex.Tests
             AuthorizationHttpClientHandler.Authorization = login.Authorization;
             AuthorizationHttpClientHandler.CompanyID = CompanyId;
             return client;
+        }
+    
+        /// <summary>
+        /// The time entries the stand-in has received (a route of the stand-in, for inspection).
+        /// </summary>
+        public static async Task<JArray> TimeEntriesAsync()
+        {
+            var baseUrl = await StartAsync();
+            using (var http = new HttpClient { BaseAddress = new Uri(baseUrl) })
+            {
+                var login = JObject.Parse(await (await http.PostAsync("/auth/login", new StringContent("{\"email\":\"" + WorkerEmail + "\",\"password\":\"" + WorkerPassword + "\"}"))).Content.ReadAsStringAsync());
+                http.DefaultRequestHeaders.Add(AuthorizationHttpClientHandler.SessionHeader, (string)login["sessionID"]);
+                return JArray.Parse(await http.GetStringAsync("/api/timeEntries"));
+            }
         }
     }
 }

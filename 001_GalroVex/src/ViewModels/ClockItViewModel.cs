@@ -60,6 +60,7 @@ namespace GalroVex.ViewModels
             var presenterWrapper = Mapper.Map<List<TimeClockUser>, List<TimeClockUserPresenter>>(response);
 
             Users.Clocks = presenterWrapper;
+            Users.Reset();
         }
 
         /// <summary>
@@ -115,7 +116,7 @@ namespace GalroVex.ViewModels
         
         /// <summary>
         /// Enumerable view over Clocks that raises Replace events so bound views redraw elapsed
-        /// times. Clocks is null until it is first assigned.
+        /// times. Clocks is empty until it is first assigned.
         /// </summary>
         public class TimeClockUserCollection : IEnumerable<TimeClockUserPresenter>, INotifyCollectionChanged, IDisposable
         {
@@ -129,7 +130,7 @@ namespace GalroVex.ViewModels
             }
 
 
-            public List<TimeClockUserPresenter> Clocks { get; set; }
+            public List<TimeClockUserPresenter> Clocks { get; set; } = new List<TimeClockUserPresenter>();
 
 
             public void UpdateClocks(object obj)

@@ -148,6 +148,7 @@ namespace GalroVex.ViewModels
                 Id = GUID.Job(Settings.CurrentCompany, Settings.UserID),
                 CompanyId = Settings.CurrentCompany,
                 UserId = Settings.UserID,
+                Services = new System.Collections.Generic.List<JobService>(),
                 Tasks = new System.Collections.Generic.List<JobTask>(),
                 Notes = new System.Collections.Generic.List<Note>()
             };

@@ -7,8 +7,8 @@ namespace GalroVex.ViewModels
     public partial class SignItViewModel
     {
         /// <summary>
-        /// Writes the signature image to a file in local storage, signs the job with it
-        /// ("JobSigned" tells the job's page) and goes back.
+        /// Writes the signature image to a file in local storage, signs the job with it and goes
+        /// back; "JobSigned" then tells the job's page, which listens while it is shown.
         /// </summary>
         async void SaveSignature()
         {
@@ -22,8 +22,8 @@ namespace GalroVex.ViewModels
             }
 
             Job = await JobService.Sign(Job.Id, file.Name, new FileInfo(file.Path).Length);
-            MessagingCenter.Send(this, "JobSigned", Job);
             await Navigation.PopAsync();
+            MessagingCenter.Send(this, "JobSigned", Job);
         }
     }
 }

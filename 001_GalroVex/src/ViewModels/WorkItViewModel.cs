@@ -292,6 +292,7 @@ namespace GalroVex.ViewModels
 					newClient.Location.Street2 = string.Empty;
 					newClient.Location.Zip = string.Empty;
 					newClient.Location.Id = GUID.Location(Settings.CurrentCompany);
+					newClient.LocationId = newClient.Location.Id;
 
 					newClient.Contacts = new List<Contact>();
 					newClient.Contacts.Add(new Contact());
@@ -955,7 +956,7 @@ namespace GalroVex.ViewModels
 				OnPropertyChanged("AddClientCommand");
 			}
 		}
-		void AddClient()
+		async void AddClient()
 		{
 			try
 			{
@@ -976,7 +977,7 @@ namespace GalroVex.ViewModels
 							Name = newClient.Name
 						};
 						newClient = null;
-						JobService.AddClient(job.Client);
+						await JobService.AddClient(job.Client);
 						// The job's location follows the newly added client's location.
 						Job.LocationId = job.Client.Location.Id;
 						Job.Location = job.Client.Location;

@@ -15,12 +15,16 @@ namespace GalroVex.Cloud.DTO
         public List<LocationDTO> Locations { get; set; }
 
         /// <summary>
-        /// The client's own record, as it is kept locally.
+        /// The client's own record, as it is kept locally, at its first location.
         /// </summary>
         [JsonIgnore]
         public Models.Old.Client CompanyClient
         {
-            get { return new Models.Old.Client { Id = ID, Name = Name, CompanyId = CompanyID }; }
+            get
+            {
+                var location = Locations != null && Locations.Count > 0 ? Locations[0].ID : null;
+                return new Models.Old.Client { Id = ID, Name = Name, CompanyId = CompanyID, LocationId = location };
+            }
         }
     }
 

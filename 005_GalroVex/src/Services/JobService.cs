@@ -494,7 +494,7 @@ namespace GalroVex.Services
         #endregion
 
         #region  Clients
-		public void AddClient(Client client)
+		public async Task AddClient(Client client)
         {
             //need to create this mapping
             Mapper.CreateMap<Client, ClientDTO>()
@@ -543,7 +543,7 @@ namespace GalroVex.Services
             queue.Enqueue(new QueueItem() { CloudCall = CloudCallEnum.AddClientAsync, CloudParameters = new List<Object>() { client.CompanyId, clientDto } });
 
             //save it to db
-            CloudDbMap.SaveFromCloud.CompanyClient(clientDto, (int)client.CompanyId);
+            await CloudDbMap.SaveFromCloud.CompanyClient(clientDto, (int)client.CompanyId);
 		}
         #endregion
 

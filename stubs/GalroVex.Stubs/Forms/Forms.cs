@@ -20,8 +20,15 @@ namespace Xamarin.Forms
     {
         public static bool IsInitialized { get; private set; }
 
+        /// <summary>
+        /// The activity the app runs in, as Init was given it.
+        /// </summary>
+        public static global::Android.Content.Context Context { get; private set; }
+
         public static void Init(params object[] platformArguments)
         {
+            if (platformArguments.Length > 0 && platformArguments[0] is global::Android.Content.Context context)
+                Context = context;
             if (IsInitialized)
                 return;
             Device.PlatformServices = new HeadlessPlatformServices();
@@ -49,6 +56,11 @@ namespace Xamarin.Forms.Platform.Android
         static readonly Stopwatch Clock = Stopwatch.StartNew();
         static readonly AutoResetEvent Posted = new AutoResetEvent(false);
 
+        /// <summary>
+        /// The UI thread's id, once a thread has attached.
+        /// </summary>
+        public static int? ThreadId { get; private set; }
+
         class Context : SynchronizationContext
         {
             public override void Post(SendOrPostCallback d, object state)
@@ -67,6 +79,7 @@ namespace Xamarin.Forms.Platform.Android
         /// </summary>
         public static void Attach()
         {
+            ThreadId = Environment.CurrentManagedThreadId;
             SynchronizationContext.SetSynchronizationContext(new Context());
         }
 
@@ -137,7 +150,7 @@ namespace Xamarin.Forms.Platform.Android
 
     public class HeadlessPlatformServices : IPlatformServices
     {
-        public bool IsInvokeRequired { get { return false; } }
+        public bool IsInvokeRequired { get { return MainThread.ThreadId.HasValue && MainThread.ThreadId != Environment.CurrentManagedThreadId; } }
         public OSAppTheme RequestedTheme { get { return OSAppTheme.Light; } }
         public string RuntimePlatform { get { return Device.Android; } }
 

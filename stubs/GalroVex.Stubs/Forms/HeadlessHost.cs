@@ -17,6 +17,11 @@ namespace Xamarin.Forms.Platform.Android
         public HeadlessHost()
         {
             Forms.Init();
+            if (Current != null)
+            {
+                MessagingCenter.Unsubscribe<Page, AlertArguments>(Current, Page.AlertSignalName);
+                MessagingCenter.Unsubscribe<Page, ActionSheetArguments>(Current, Page.ActionSheetSignalName);
+            }
             Current = this;
             MessagingCenter.Subscribe<Page, AlertArguments>(this, Page.AlertSignalName, (page, alert) =>
             {

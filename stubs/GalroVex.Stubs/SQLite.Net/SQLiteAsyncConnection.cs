@@ -14,6 +14,7 @@ namespace SQLite.Net.Async
     public class SQLiteAsyncConnection
     {
         readonly Func<SQLiteConnectionWithLock> _connectionFactory;
+        readonly SemaphoreSlim _transaction = new SemaphoreSlim(1);
 
         public SQLiteAsyncConnection(Func<SQLiteConnectionWithLock> connectionFactory)
         {
@@ -103,20 +104,29 @@ namespace SQLite.Net.Async
         }
 
         /// <summary>
-        /// Runs the asynchronous action inside a transaction; an exception rolls it back.
+        /// Runs the asynchronous action inside a transaction; an exception rolls it back. Such
+        /// transactions run one at a time.
         /// </summary>
         public async Task RunInTransactionAsync(Func<SQLiteAsyncConnection, Task> action)
         {
-            var point = await RunAsync(c => c.SaveTransactionPoint());
+            await _transaction.WaitAsync();
             try
             {
-                await action(this);
-                await RunAsync(c => { c.Release(point); return 0; });
+                var point = await RunAsync(c => c.SaveTransactionPoint());
+                try
+                {
+                    await action(this);
+                    await RunAsync(c => { c.Release(point); return 0; });
+                }
+                catch
+                {
+                    await RunAsync(c => { c.RollbackTo(point); return 0; });
+                    throw;
+                }
             }
-            catch
+            finally
             {
-                await RunAsync(c => { c.RollbackTo(point); return 0; });
-                throw;
+                _transaction.Release();
             }
         }
     }

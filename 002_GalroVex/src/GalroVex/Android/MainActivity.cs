@@ -6,11 +6,9 @@ using System.Security.Cryptography;
 using Android.App;
 using Android.Content;
 using Android.Content.PM;
-using Android.Runtime;
 using Android.Views;
 using Android.Widget;
 using Android.OS;
-using Android.Telephony;
 
 using SQLite.Net;
 using SQLite.Net.Platform.XamarinAndroid;
@@ -23,17 +21,13 @@ using Xamarin.Forms.Platform.Android;
 
 using Autofac;
 
-using GalroVex.Core.Helpers;
 using GalroVex.Core;
 using Newtonsoft.Json;
 
 using XLabs.Platform.Device;
 using XLabs.Platform.Services.Geolocation;
 using GalroVex.Cloud;
-using GalroVex.Shared;
 using GalroVex.Interface;
-using XLabs.Platform.Mvvm;
-using XLabs.Forms.Mvvm;
 using GalroVex.Controls;
 using System.IO;
 using System.Collections.Generic;
@@ -42,14 +36,12 @@ using System.Security.Cryptography;
 using Android.App;
 using Android.Content;
 using Android.OS;
-using Android.Runtime;
 using Android.Views;
 using Android.Widget;
 using SQLite.Net;
 using SQLite.Net.Platform.XamarinAndroid;
 using System;
 using System.Collections.Generic;
-using Java.Net;
 using Java.IO;
 
 using Xamarin;
@@ -59,9 +51,7 @@ using Xamarin.Forms.Platform.Android;
 using Autofac;
 using XLabs.Platform.Device;
 using GalroVex.Interface;
-using GalroVex.Core.Models;
 using GalroVex.Cloud;
-using GalroVex.Shared;
 using Newtonsoft.Json;
 
 namespace GalroVex.Android

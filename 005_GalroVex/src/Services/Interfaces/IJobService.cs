@@ -150,6 +150,6 @@ namespace GalroVex.Services.Interfaces
         /// Creates a new client.
         /// </summary>
         /// <param name="client">The client to create.</param>
-        void AddClient(Client client);
+        Task AddClient(Client client);
     }
 }

@@ -25,11 +25,12 @@ namespace GalroVex.Database
         /// </summary>
         public static async Task Init(Func<SQLiteConnectionWithLock> platform)
         {
-            Instance = new SQLiteAsyncConnection(platform);
+            var connection = new SQLiteAsyncConnection(platform);
             foreach (var model in StoredModels)
             {
-                await Instance.CreateTableAsync(model);
+                await connection.CreateTableAsync(model);
             }
+            Instance = connection;
         }
     }
 }
