@@ -14,7 +14,7 @@ namespace GalroVex
             BindingContext = ViewModel = vmFactory(Navigation);
             InitializeComponent();
 
-            MessagingCenter.Subscribe<ForgotPasswordViewModel, bool>(this, "PasswordReset", PasswordReset);
+            MessagingCenter.Subscribe<ForgotPasswordViewModel, bool>(this, "PasswordReset", PasswordReset, ViewModel);
         }
 
         private ForgotPasswordViewModel ViewModel { get; set; }

@@ -57,9 +57,8 @@ namespace GalroVex.Tests
         /// <summary>
         /// The time entries the stand-in has received (a route of the stand-in, for inspection).
         /// </summary>
-        public static async Task<JArray> TimeEntriesAsync()
+        public static async Task<JArray> TimeEntriesAsync(string baseUrl)
         {
-            var baseUrl = await StartAsync();
             using (var http = new HttpClient { BaseAddress = new Uri(baseUrl) })
             {
                 var login = JObject.Parse(await (await http.PostAsync("/auth/login", new StringContent("{\"email\":\"" + WorkerEmail + "\",\"password\":\"" + WorkerPassword + "\"}"))).Content.ReadAsStringAsync());

@@ -8,21 +8,24 @@ namespace GalroVex.Tests
 {
     /// <summary>
     /// The app on the host stand-in's phone, started as Android starts MainActivity, in a new
-    /// empty home folder, against the test run's stand-in cloud.
+    /// empty home folder, against a stand-in cloud of its own.
     /// </summary>
     public sealed class TestPhone : IDisposable
     {
         readonly SynchronizationContext context = SynchronizationContext.Current;
 
-        public TestPhone(Action<string> prepare = null)
+        /// <summary>
+        /// A new install, or the app started again in the home folder of an earlier one (and on
+        /// its cloud).
+        /// </summary>
+        public TestPhone(string home = null, Action<string> prepare = null, string baseUrl = null)
         {
-            TestCloud.StartAsync().GetAwaiter().GetResult();
-            Home = Path.Combine(Path.GetTempPath(), "galrovex-phone-" + Guid.NewGuid().ToString("N"));
+            Home = home ?? Path.Combine(Path.GetTempPath(), "galrovex-phone-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Path.Combine(Home, "Documents"));
             Environment.SetEnvironmentVariable("HOME", Home);
             Settings.Reload();
             prepare?.Invoke(Home);
-            Phone = new Phone(new HostSettings { BaseURL = TestCloud.StartAsync().Result, SingleSignOnURL = "http://127.0.0.1:5081/" });
+            Phone = new Phone(new HostSettings { BaseURL = baseUrl ?? string.Empty, SingleSignOnURL = "http://127.0.0.1:5081/" });
             Phone.Start();
         }
 
@@ -40,15 +43,37 @@ namespace GalroVex.Tests
         public string Do(params string[] lines)
         {
             foreach (var line in lines)
+            {
                 Phone.Run(line);
-            Phone.Settle();
+                Phone.Settle();
+            }
             return Phone.Screen();
+        }
+
+        /// <summary>
+        /// Waits for a condition that the app's background work makes true, pumping meanwhile.
+        /// </summary>
+        public bool Eventually(Func<bool> condition)
+        {
+            return Xamarin.Forms.Platform.Android.MainThread.PumpUntil(condition, TimeSpan.FromSeconds(10));
+        }
+
+        /// <summary>
+        /// A database query, run off the main thread while it is pumped.
+        /// </summary>
+        public T Query<T>(Func<System.Threading.Tasks.Task<T>> query)
+        {
+            var task = System.Threading.Tasks.Task.Run(query);
+            Eventually(() => task.IsCompleted);
+            return task.Result;
         }
 
         public void SignIn(string email = TestCloud.WorkerEmail, string password = TestCloud.WorkerPassword)
         {
+            Phone.WaitFor("=== Sign In ===");
             Do("type 1 " + email, "type 2 " + password, "tap Login");
             Phone.WaitFor("[Bid It]");
+            Phone.Settle();
             Phone.Settle();
         }
 

@@ -1,4 +1,4 @@
-using System.Net.Http;
+using System;
 using System.Threading.Tasks;
 using GalroVex.Cloud;
 using GalroVex.Cloud.Request;
@@ -82,11 +82,7 @@ namespace GalroVex.ViewModels
             {
                 throw new LoginFailureException(LoginFailureException.LoginFailure.InvalidEmailOrPassword);
             }
-            catch (HttpRequestException)
-            {
-                throw new LoginFailureException(LoginFailureException.LoginFailure.NoInternetConnection);
-            }
-            catch (TaskCanceledException)
+            catch (Exception)
             {
                 throw new LoginFailureException(LoginFailureException.LoginFailure.NoInternetConnection);
             }

@@ -269,16 +269,25 @@ namespace GalroVex.Services
 			queue.Enqueue(queueItem);
 		}
 
+		/// <summary>
+		/// Punches run on pool threads at once, so the pond is changed and saved under a lock.
+		/// </summary>
 		private void HoldEntryForGPS(TimeEntryDTO timeEntry)
 		{
-			_holdingPond.Add(timeEntry);
-			PersistHoldingPond();
+			lock (_holdingPond)
+			{
+				_holdingPond.Add(timeEntry);
+				PersistHoldingPond();
+			}
 		}
 
 		private void PopEntryForGPS(TimeEntryDTO timeEntry)
 		{
-			_holdingPond.Remove(timeEntry);
-			PersistHoldingPond();
+			lock (_holdingPond)
+			{
+				_holdingPond.Remove(timeEntry);
+				PersistHoldingPond();
+			}
 		}
 	}
 

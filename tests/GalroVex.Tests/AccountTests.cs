@@ -1,0 +1,153 @@
+using System;
+using System.Linq;
+using GalroVex.Core;
+using GalroVex.Database;
+using GalroVex.Models.Old;
+using GalroVex.Pages;
+using Xamarin.Forms.Platform.Android;
+using Xunit;
+
+namespace GalroVex.Tests
+{
+    /// <summary>
+    /// Sign in, forgot password, organizations, log out, admin and terms, on the phone.
+    /// </summary>
+    public class AccountTests
+    {
+        static bool Opened(string address)
+        {
+            lock (HeadlessPlatformServices.OpenedUris)
+                return HeadlessPlatformServices.OpenedUris.Any(u => u.ToString().Contains(address));
+        }
+
+        [Fact]
+        public void SigningInKeepsTheSessionSyncsAndSurvivesARestart()
+        {
+            using (var phone = new TestPhone())
+            {
+                Assert.True(phone.Phone.WaitFor("=== Sign In ==="));
+                Assert.Contains("=== Sign In ===", phone.Do("back"));
+                phone.SignIn();
+
+                Assert.Equal(TestCloud.WorkerId, Settings.UserID);
+                Assert.Equal(TestCloud.CompanyId, Settings.CurrentCompany);
+                Assert.False(string.IsNullOrEmpty(Settings.SessionID) || string.IsNullOrEmpty(Settings.Authorization));
+                Assert.True(phone.Eventually(() => Settings.SuccessfulSync != null));
+                Assert.Equal(13, phone.Query(() => DatabaseConnection.Instance.Table<Job>().CountAsync()));
+                Assert.Equal(4, phone.Query(() => DatabaseConnection.Instance.Table<CompanyService>().CountAsync()));
+                Assert.Equal("edit", phone.Query(() => DatabaseConnection.Instance.Table<UserPermission>().FirstOrDefaultAsync()).ServiceQuantity);
+                var synced = Settings.SuccessfulSync;
+
+                using (var restarted = new TestPhone(phone.Home, baseUrl: phone.Phone.BaseUrl))
+                {
+                    Assert.True(restarted.Phone.WaitFor("[Bid It]"));
+                    Assert.DoesNotContain("Sign In", restarted.Screen);
+                    Assert.True(restarted.Eventually(() => Settings.SuccessfulSync > synced));
+                }
+            }
+        }
+
+        [Fact]
+        public void SignInShowsWhyItFailed()
+        {
+            using (var phone = new TestPhone())
+            {
+                Assert.True(phone.Phone.WaitFor("=== Sign In ==="));
+                var cloud = Settings.BaseURL;
+                Settings.BaseURL = "http://127.0.0.1:9";
+                Assert.Contains("alert: Login Error: Please enter your email and password.", phone.Do("tap Login"));
+                phone.Do("answer Ok", "type 1 " + TestCloud.WorkerEmail, "type 2 wrong");
+                Assert.Contains("alert: Login Error: Unable to reach the server.", phone.Do("tap Login"));
+                Settings.BaseURL = cloud;
+                phone.Do("answer Ok");
+                Assert.Contains("alert: Login Error: Invalid email or password.", phone.Do("tap Login"));
+                Assert.Contains("[Login]", phone.Screen);
+            }
+        }
+
+        [Fact]
+        public void ForgotPasswordChangeServerAndTheLinks()
+        {
+            using (var phone = new TestPhone())
+            {
+                Assert.True(phone.Phone.WaitFor("=== Sign In ==="));
+                phone.Do("tap Forgot Password?", "type 1 nobody@example.com");
+                Assert.Contains("Unable to reset password, please contact your administrator.", phone.Do("tap Reset Password"));
+                Assert.Contains("=== Sign In ===", phone.Do("answer Ok"));
+                phone.Do("tap Forgot Password?", "type 1 " + TestCloud.WorkerEmail);
+                Assert.Contains("A link to reset your password has been sent to your email address.", phone.Do("tap Reset Password"));
+                Assert.Contains("=== Sign In ===", phone.Do("answer Ok"));
+
+                Assert.Contains("sheet: Server [Server A] [Server B] [Server C] [Staging] [Cancel]", phone.Do("tap Change Server"));
+                Assert.Contains("=== Sign In ===", phone.Do("answer Cancel", "tap Terms and Privacy", "tap Sign Up"));
+                Assert.True(Opened("legal.php") && Opened("register.php"));
+            }
+        }
+
+        [Fact]
+        public void AUserWithNoCompanySeesOrganizationsAndLogsOut()
+        {
+            using (var phone = new TestPhone())
+            {
+                Assert.True(phone.Phone.WaitFor("=== Sign In ==="));
+                var screen = phone.Do("type 1 nocompany@example.com", "type 2 nocompany-pass", "tap Login");
+                Assert.Contains("Your account is not associated with any companies", screen);
+                Assert.Contains("Please have your employer invite you to their company", screen);
+                Assert.Contains("=== Sign In ===", phone.Do("tap Logout"));
+                Assert.True(string.IsNullOrEmpty(Settings.SessionID));
+            }
+        }
+
+        [Fact]
+        public void LogOutSendsTheQueueFirstAndAsksWhileTheTimeCardRuns()
+        {
+            using (var phone = new TestPhone())
+            {
+                phone.SignIn();
+                phone.Do("tap Clock It", "row 1", "back", "menu");
+                var ask = phone.Do("tap Logout");
+                Assert.Contains("alert: Logout?: You are attempting to logout with the time card running. This will stop the time card.", ask);
+                phone.Do("answer Cancel");
+                Assert.Single(phone.Query(() => IoC.Resolve<Services.Interfaces.ITimePunchService>().GetClockedInUsers()));
+
+                var started = phone.Do("menu", "tap Work It", "tap START");
+                Assert.Contains("[PAUSE]", started);
+                phone.Do("back", "menu");
+                Assert.Contains("alert: Logout?: You are attempting to logout with a job in progress and the time card running.", phone.Do("tap Logout"));
+                Assert.Contains("=== Sign In ===", phone.Do("answer Logout"));
+                Assert.Equal(0, phone.Query(() => IoC.Resolve<Services.Interfaces.ITimePunchService>().NumberWorkersOnJob("J-105")));
+                Assert.Empty(phone.Query(() => IoC.Resolve<Services.Interfaces.ITimePunchService>().GetClockedInUsers()));
+                Assert.True(string.IsNullOrEmpty(Settings.SessionID));
+                Assert.Equal(0, IoC.Resolve<Queue>().Count);
+            }
+        }
+
+        [Fact]
+        public void OnlyTheAdminGetsTheAdminSite()
+        {
+            using (var phone = new TestPhone())
+            {
+                phone.SignIn();
+                Assert.DoesNotContain("[Admin]", phone.Do("menu"));
+            }
+            using (var phone = new TestPhone())
+            {
+                phone.SignIn("admin@example.com", "admin-pass");
+                phone.Do("menu", "tap Admin");
+                Assert.True(Opened("http://127.0.0.1:5081/sso.php?s=" + Settings.SessionID + "&c=1"));
+            }
+        }
+
+        [Fact]
+        public void TheTermsScreenCloses()
+        {
+            using (var phone = new TestPhone())
+            {
+                Assert.True(phone.Phone.WaitFor("=== Sign In ==="));
+                phone.Phone.Host.App.MainPage.Navigation.PushModalAsync(new TermsAndConditionsPage());
+                Assert.Contains("=== Terms and Conditions ===", phone.Do());
+                Assert.Contains("=== Sign In ===", phone.Do("tap Close"));
+            }
+        }
+    }
+}
