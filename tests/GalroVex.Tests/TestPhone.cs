@@ -51,6 +51,18 @@ namespace GalroVex.Tests
         }
 
         /// <summary>
+        /// Runs a host command that changes the page, waits for the new page's text and answers
+        /// the screen.
+        /// </summary>
+        public string Go(string line, string shows)
+        {
+            Phone.Run(line);
+            Phone.WaitFor(shows);
+            Phone.Settle();
+            return Phone.Screen();
+        }
+
+        /// <summary>
         /// Waits for a condition that the app's background work makes true, pumping meanwhile.
         /// </summary>
         public bool Eventually(Func<bool> condition)
@@ -77,8 +89,15 @@ namespace GalroVex.Tests
             Phone.Settle();
         }
 
+        /// <summary>
+        /// Closes the app as Android does when it leaves the screen: its pages disappear (which
+        /// stops their timers) and it goes to sleep (which stops the upload queue).
+        /// </summary>
         public void Dispose()
         {
+            foreach (var page in Phone.Host.VisibleChain())
+                page.SendDisappearing();
+            Phone.Host.Sleep();
             Phone.Dispose();
             SynchronizationContext.SetSynchronizationContext(context);
         }

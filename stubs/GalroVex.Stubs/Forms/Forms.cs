@@ -75,10 +75,15 @@ namespace Xamarin.Forms.Platform.Android
         }
 
         /// <summary>
-        /// Makes the calling thread the UI thread.
+        /// Makes the calling thread the UI thread, with nothing queued on it yet.
         /// </summary>
         public static void Attach()
         {
+            lock (Work)
+            {
+                Work.Clear();
+                Timers.Clear();
+            }
             ThreadId = Environment.CurrentManagedThreadId;
             SynchronizationContext.SetSynchronizationContext(new Context());
         }

@@ -1,0 +1,107 @@
+using System.IO;
+using System.Linq;
+using Acr.XamForms.Mobile.Media;
+using GalroVex.Core;
+using GalroVex.Database;
+using GalroVex.Models.Old;
+using GalroVex.Services.Interfaces;
+using GalroVex.ViewModels;
+using Xunit;
+
+namespace GalroVex.Tests
+{
+    /// <summary>
+    /// Home, Schedule It and Clock It, on the phone.
+    /// </summary>
+    public class HomeTests
+    {
+        static TimeClockUser User(TestPhone phone, int id)
+        {
+            return phone.Query(() => DatabaseConnection.Instance.FindWithPredicateAsync<TimeClockUser>(u => u.Id == id));
+        }
+
+        [Fact]
+        public void HomeOpensWorkItAndCaptureItOrSaysWhyNot()
+        {
+            using (var phone = new TestPhone())
+            {
+                phone.SignIn();
+                var home = phone.Screen;
+                Assert.True(new[] { "[Schedule It]", "[Clock It]", "[Work It]", "[Capture It]", "[Bid It]" }.All(home.Contains));
+
+                Assert.Contains("alert: Not Clocked In: You must clock in to proceed", phone.Do("tap Work It"));
+                Assert.Contains("alert: Invalid Action: No job in progress to assign a photo to", phone.Do("answer Ok", "tap Capture It"));
+                phone.Do("answer Ok", "tap Clock It", "row 1", "back");
+                Assert.Contains("Harper mow and trim", phone.Go("tap Work It", "=== Work It ==="));
+                Assert.Contains("[PAUSE]", phone.Go("tap START", "[PAUSE]"));
+                phone.Do("back");
+
+                MediaPicker.PhotoFile = null;
+                Assert.Contains("alert: No Camera: No camera available", phone.Do("tap Capture It"));
+                MediaPicker.PhotoFile = Path.Combine(phone.Home, "photo.png");
+                File.WriteAllBytes(MediaPicker.PhotoFile, new byte[] { 137, 80, 78, 71, 13, 10, 26, 10 });
+                phone.Do("answer Ok", "tap Capture It");
+                Assert.True(phone.Eventually(() => phone.Query(() => DatabaseConnection.Instance.Table<Note>().Where(n => n.JobId == "J-105" && n.ImageId != null).CountAsync()) == 1));
+
+                phone.Query(() => DatabaseConnection.Instance.DeleteAllAsync<Job>());
+                Assert.Contains("alert: No Jobs: No Jobs Found", phone.Do("tap Work It"));
+            }
+        }
+
+        [Fact]
+        public void ScheduleItListsTheDayAndOpensAJobOrItsMap()
+        {
+            using (var phone = new TestPhone())
+            {
+                phone.SignIn();
+                var today = phone.Go("tap Schedule It", "row 5");
+                Assert.Contains("row 1: <Harper mow and trim | 8:00 AM - 10:00 AM | 12 Elm St  Springfield, IL 62701", today);
+                Assert.Contains("row 5: <Harper leaf cleanup", today);
+                var jobs = ((ScheduleItViewModel)phone.Phone.Host.CurrentPage.BindingContext).Jobs;
+                Assert.Equal(new[] { true, false, false, false, false }, jobs.Select(j => j.IsActiveOrNext));
+
+                Assert.Contains("row 4: <Lakeside fertilizing", phone.Go("tap Previous Day", "Lakeside fertilizing"));
+                Assert.DoesNotContain("row 5:", phone.Screen);
+                Assert.Contains("row 4: <", phone.Do("tap Next Day", "tap Next Day"));
+                Assert.Contains("row 5: <Harper leaf cleanup", phone.Do("tap Today"));
+
+                Assert.Contains("map: Oakridge entrance mow", phone.Go("tap Map It #2", "map:"));
+                phone.Do("back");
+                var work = phone.Go("row 3", "=== Work It ===");
+                Assert.Contains("=== Work It ===", work);
+                Assert.Contains("Lakeside hedges", work);
+                Assert.Equal("edit", Settings.UserPermissions.ServiceQuantity);
+            }
+        }
+
+        [Fact]
+        public void ClockItClocksPeopleInAndOutAndPausesTheJobOnOnesOwnClockOut()
+        {
+            using (var phone = new TestPhone())
+            {
+                phone.SignIn();
+                var list = phone.Go("tap Clock It", "row 4");
+                Assert.Contains("row 2: Alex Morgan | OUT", list);
+                Assert.Contains("row 2: Alex Morgan | IN", phone.Do("row 2"));
+                Assert.Contains("row 2: Alex Morgan | OUT", phone.Do("row 2"));
+                phone.Do("row 1", "back");
+                phone.Go("tap Work It", "[START]");
+                phone.Go("tap START", "[PAUSE]");
+                phone.Do("back");
+                phone.Go("tap Clock It", "row 4");
+                phone.Do("row 2");
+                Assert.True(phone.Eventually(() => User(phone, 2).ClockedJob == "J-105"));
+
+                Assert.Contains("alert: Pause Job?: You are attempting to clockout with a job in progress", phone.Do("row 1"));
+                phone.Do("answer Cancel");
+                Assert.Equal("CIN", User(phone, TestCloud.WorkerId).ClockStatus);
+                Assert.Equal(2, phone.Query(() => IoC.Resolve<ITimePunchService>().NumberWorkersOnJob("J-105")));
+
+                phone.Do("row 1", "answer Pause Job");
+                Assert.True(phone.Eventually(() => phone.Query(() => IoC.Resolve<ITimePunchService>().GetClockedInUsers()).Count == 0));
+                Assert.False(phone.Query(() => DatabaseConnection.Instance.GetAsync<Job>("J-105")).IsActive);
+                Assert.True(phone.Eventually(() => phone.Query(() => TestCloud.TimeEntriesAsync(phone.Phone.BaseUrl)).Count(e => (string)e["type"] == "COUT") == 3));
+            }
+        }
+    }
+}
