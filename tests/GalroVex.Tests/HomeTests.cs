@@ -88,7 +88,7 @@ namespace GalroVex.Tests
                 phone.Go("tap Work It", "[START]");
                 phone.Go("tap START", "[PAUSE]");
                 phone.Do("back");
-                phone.Go("tap Clock It", "row 4");
+                Assert.DoesNotContain("row 5", phone.Go("tap Clock It", "row 4"));
                 phone.Do("row 2");
                 Assert.True(phone.Eventually(() => User(phone, 2).ClockedJob == "J-105"));
 

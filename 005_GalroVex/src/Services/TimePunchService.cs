@@ -223,7 +223,8 @@ namespace GalroVex.Services
 		public async Task<List<TimeClockUser>> GetListOfUsers()
 		{
 			var db = DatabaseConnection.Instance;
-			return await db.Table<TimeClockUser>().ToListAsync();
+			// Rows that record work on a job (JobService.StartJob's) are not users of the clock.
+			return await db.Table<TimeClockUser>().Where(s => s.TimeClockId == null).ToListAsync();
 		}
 
 		/// <summary>
