@@ -135,6 +135,7 @@ namespace GalroVex.CloudDbMap
                             LastName = contact.LastName,
                             Phone = contact.Phone,
                             Email = contact.Email,
+                            Title = contact.Title,
                             ClientId = dbClient.ID,
                             // Temp for each loop
                             LocationId = dbLocation.Id,
@@ -152,6 +153,7 @@ namespace GalroVex.CloudDbMap
                         LastName = dtoContact.LastName,
                         Phone = dtoContact.Phone,
                         Email = dtoContact.Email,
+                        Title = dtoContact.Title,
                         ClientId = dbClient.ID,
                     };
                     await connection.UpdateOrInsertByIDAsync(dbContact);

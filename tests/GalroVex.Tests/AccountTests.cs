@@ -55,12 +55,12 @@ namespace GalroVex.Tests
                 Assert.True(phone.Phone.WaitFor("=== Sign In ==="));
                 var cloud = Settings.BaseURL;
                 Settings.BaseURL = "http://127.0.0.1:9";
-                Assert.Contains("alert: Login Error: Please enter your email and password.", phone.Do("tap Login"));
+                Assert.Contains("alert: Login Error: Please enter your email and password.", phone.Go("tap Login", "alert:"));
                 phone.Do("answer Ok", "type 1 " + TestCloud.WorkerEmail, "type 2 wrong");
-                Assert.Contains("alert: Login Error: Unable to reach the server.", phone.Do("tap Login"));
+                Assert.Contains("alert: Login Error: Unable to reach the server.", phone.Go("tap Login", "alert:"));
                 Settings.BaseURL = cloud;
                 phone.Do("answer Ok");
-                Assert.Contains("alert: Login Error: Invalid email or password.", phone.Do("tap Login"));
+                Assert.Contains("alert: Login Error: Invalid email or password.", phone.Go("tap Login", "alert:"));
                 Assert.Contains("[Login]", phone.Screen);
             }
         }
@@ -71,14 +71,16 @@ namespace GalroVex.Tests
             using (var phone = new TestPhone())
             {
                 Assert.True(phone.Phone.WaitFor("=== Sign In ==="));
-                phone.Do("tap Forgot Password?", "type 1 nobody@example.com");
-                Assert.Contains("Unable to reset password, please contact your administrator.", phone.Do("tap Reset Password"));
-                Assert.Contains("=== Sign In ===", phone.Do("answer Ok"));
-                phone.Do("tap Forgot Password?", "type 1 " + TestCloud.WorkerEmail);
-                Assert.Contains("A link to reset your password has been sent to your email address.", phone.Do("tap Reset Password"));
-                Assert.Contains("=== Sign In ===", phone.Do("answer Ok"));
+                phone.Go("tap Forgot Password?", "=== Forgot Password ===");
+                phone.Do("type 1 nobody@example.com");
+                Assert.Contains("Unable to reset password, please contact your administrator.", phone.Go("tap Reset Password", "alert:"));
+                Assert.Contains("=== Sign In ===", phone.Go("answer Ok", "=== Sign In ==="));
+                phone.Go("tap Forgot Password?", "=== Forgot Password ===");
+                phone.Do("type 1 " + TestCloud.WorkerEmail);
+                Assert.Contains("A link to reset your password has been sent to your email address.", phone.Go("tap Reset Password", "alert:"));
+                Assert.Contains("=== Sign In ===", phone.Go("answer Ok", "=== Sign In ==="));
 
-                Assert.Contains("sheet: Server [Server A] [Server B] [Server C] [Staging] [Cancel]", phone.Do("tap Change Server"));
+                Assert.Contains("sheet: Server [Server A] [Server B] [Server C] [Staging] [Cancel]", phone.Go("tap Change Server", "sheet:"));
                 Assert.Contains("=== Sign In ===", phone.Do("answer Cancel", "tap Terms and Privacy", "tap Sign Up"));
                 Assert.True(Opened("legal.php") && Opened("register.php"));
             }
@@ -90,10 +92,11 @@ namespace GalroVex.Tests
             using (var phone = new TestPhone())
             {
                 Assert.True(phone.Phone.WaitFor("=== Sign In ==="));
-                var screen = phone.Do("type 1 nocompany@example.com", "type 2 nocompany-pass", "tap Login");
+                phone.Do("type 1 nocompany@example.com", "type 2 nocompany-pass");
+                var screen = phone.Go("tap Login", "[Logout]");
                 Assert.Contains("Your account is not associated with any companies", screen);
                 Assert.Contains("Please have your employer invite you to their company", screen);
-                Assert.Contains("=== Sign In ===", phone.Do("tap Logout"));
+                Assert.Contains("=== Sign In ===", phone.Go("tap Logout", "=== Sign In ==="));
                 Assert.True(string.IsNullOrEmpty(Settings.SessionID));
             }
         }
@@ -104,17 +107,19 @@ namespace GalroVex.Tests
             using (var phone = new TestPhone())
             {
                 phone.SignIn();
-                phone.Do("tap Clock It", "row 1", "back", "menu");
-                var ask = phone.Do("tap Logout");
+                phone.Go("tap Clock It", "row 4");
+                phone.Do("row 1", "back", "menu");
+                var ask = phone.Go("tap Logout", "alert:");
                 Assert.Contains("alert: Logout?: You are attempting to logout with the time card running. This will stop the time card.", ask);
                 phone.Do("answer Cancel");
                 Assert.Single(phone.Query(() => IoC.Resolve<Services.Interfaces.ITimePunchService>().GetClockedInUsers()));
 
-                var started = phone.Do("menu", "tap Work It", "tap START");
-                Assert.Contains("[PAUSE]", started);
+                phone.Do("menu");
+                phone.Go("tap Work It", "[START]");
+                Assert.Contains("[PAUSE]", phone.Go("tap START", "[PAUSE]"));
                 phone.Do("back", "menu");
-                Assert.Contains("alert: Logout?: You are attempting to logout with a job in progress and the time card running.", phone.Do("tap Logout"));
-                Assert.Contains("=== Sign In ===", phone.Do("answer Logout"));
+                Assert.Contains("alert: Logout?: You are attempting to logout with a job in progress and the time card running.", phone.Go("tap Logout", "alert:"));
+                Assert.Contains("=== Sign In ===", phone.Go("answer Logout", "=== Sign In ==="));
                 Assert.Equal(0, phone.Query(() => IoC.Resolve<Services.Interfaces.ITimePunchService>().NumberWorkersOnJob("J-105")));
                 Assert.Empty(phone.Query(() => IoC.Resolve<Services.Interfaces.ITimePunchService>().GetClockedInUsers()));
                 Assert.True(string.IsNullOrEmpty(Settings.SessionID));
@@ -128,12 +133,13 @@ namespace GalroVex.Tests
             using (var phone = new TestPhone())
             {
                 phone.SignIn();
-                Assert.DoesNotContain("[Admin]", phone.Do("menu"));
+                Assert.DoesNotContain("[Admin]", phone.Go("menu", "[Logout]"));
             }
             using (var phone = new TestPhone())
             {
                 phone.SignIn("admin@example.com", "admin-pass");
-                phone.Do("menu", "tap Admin");
+                phone.Go("menu", "[Admin]");
+                phone.Do("tap Admin");
                 Assert.True(Opened("http://127.0.0.1:5081/sso.php?s=" + Settings.SessionID + "&c=1"));
             }
         }
@@ -145,7 +151,7 @@ namespace GalroVex.Tests
             {
                 Assert.True(phone.Phone.WaitFor("=== Sign In ==="));
                 phone.Phone.Host.App.MainPage.Navigation.PushModalAsync(new TermsAndConditionsPage());
-                Assert.Contains("=== Terms and Conditions ===", phone.Do());
+                Assert.Contains("=== Terms and Conditions ===", phone.Go("wait Terms", "=== Terms and Conditions ==="));
                 Assert.Contains("=== Sign In ===", phone.Do("tap Close"));
             }
         }

@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Linq;
 using Acr.XamForms.Mobile.Media;
@@ -29,22 +30,25 @@ namespace GalroVex.Tests
                 var home = phone.Screen;
                 Assert.True(new[] { "[Schedule It]", "[Clock It]", "[Work It]", "[Capture It]", "[Bid It]" }.All(home.Contains));
 
-                Assert.Contains("alert: Not Clocked In: You must clock in to proceed", phone.Do("tap Work It"));
-                Assert.Contains("alert: Invalid Action: No job in progress to assign a photo to", phone.Do("answer Ok", "tap Capture It"));
-                phone.Do("answer Ok", "tap Clock It", "row 1", "back");
+                Assert.Contains("alert: Not Clocked In: You must clock in to proceed", phone.Go("tap Work It", "alert:"));
+                phone.Do("answer Ok");
+                Assert.Contains("alert: Invalid Action: No job in progress to assign a photo to", phone.Go("tap Capture It", "alert:"));
+                phone.Do("answer Ok");
+                phone.Go("tap Clock It", "row 4");
+                phone.Do("row 1", "back");
                 Assert.Contains("Harper mow and trim", phone.Go("tap Work It", "=== Work It ==="));
                 Assert.Contains("[PAUSE]", phone.Go("tap START", "[PAUSE]"));
                 phone.Do("back");
 
                 MediaPicker.PhotoFile = null;
-                Assert.Contains("alert: No Camera: No camera available", phone.Do("tap Capture It"));
+                Assert.Contains("alert: No Camera: No camera available", phone.Go("tap Capture It", "alert:"));
                 MediaPicker.PhotoFile = Path.Combine(phone.Home, "photo.png");
                 File.WriteAllBytes(MediaPicker.PhotoFile, new byte[] { 137, 80, 78, 71, 13, 10, 26, 10 });
                 phone.Do("answer Ok", "tap Capture It");
                 Assert.True(phone.Eventually(() => phone.Query(() => DatabaseConnection.Instance.Table<Note>().Where(n => n.JobId == "J-105" && n.ImageId != null).CountAsync()) == 1));
 
                 phone.Query(() => DatabaseConnection.Instance.DeleteAllAsync<Job>());
-                Assert.Contains("alert: No Jobs: No Jobs Found", phone.Do("tap Work It"));
+                Assert.Contains("alert: No Jobs: No Jobs Found", phone.Go("tap Work It", "alert:"));
             }
         }
 
@@ -62,8 +66,9 @@ namespace GalroVex.Tests
 
                 Assert.Contains("row 4: <Lakeside fertilizing", phone.Go("tap Previous Day", "Lakeside fertilizing"));
                 Assert.DoesNotContain("row 5:", phone.Screen);
-                Assert.Contains("row 4: <", phone.Do("tap Next Day", "tap Next Day"));
-                Assert.Contains("row 5: <Harper leaf cleanup", phone.Do("tap Today"));
+                phone.Go("tap Next Day", DateTime.Today.ToString("dddd, MMMM d"));
+                Assert.Contains("row 4: <", phone.Go("tap Next Day", DateTime.Today.AddDays(1).ToString("dddd, MMMM d")));
+                Assert.Contains("row 5: <Harper leaf cleanup", phone.Go("tap Today", "row 5"));
 
                 Assert.Contains("map: Oakridge entrance mow", phone.Go("tap Map It #2", "map:"));
                 phone.Do("back");
@@ -92,7 +97,7 @@ namespace GalroVex.Tests
                 phone.Do("row 2");
                 Assert.True(phone.Eventually(() => User(phone, 2).ClockedJob == "J-105"));
 
-                Assert.Contains("alert: Pause Job?: You are attempting to clockout with a job in progress", phone.Do("row 1"));
+                Assert.Contains("alert: Pause Job?: You are attempting to clockout with a job in progress", phone.Go("row 1", "alert:"));
                 phone.Do("answer Cancel");
                 Assert.Equal("CIN", User(phone, TestCloud.WorkerId).ClockStatus);
                 Assert.Equal(2, phone.Query(() => IoC.Resolve<ITimePunchService>().NumberWorkersOnJob("J-105")));

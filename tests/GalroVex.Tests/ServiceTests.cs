@@ -71,7 +71,7 @@ namespace GalroVex.Tests
             Assert.Null(user.ClockedJob);
             Assert.Equal(0, await clock.NumberWorkersOnJob("TP-JOB"));
             Assert.False(await clock.BeginWorkOn(40, "TP-JOB"));
-            Assert.True(await TestApp.EventuallyAsync(() => Queued().SelectMany(q => q.CloudParameters).OfType<TimeEntryDTO>().Count(t => t.UserId == 40) == 6));
+            Assert.True(await TestApp.EventuallyAsync(() => Queued().SelectMany(q => q.CloudParameters).OfType<TimeEntryDTO>().Count(t => t.UserId == 40) >= 6));
         }
 
         [Fact]

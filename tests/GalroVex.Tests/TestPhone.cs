@@ -1,8 +1,10 @@
 using System;
 using System.IO;
+using System.Reflection;
 using System.Threading;
 using GalroVex.Core;
 using GalroVex.Host;
+using Xamarin.Forms;
 
 namespace GalroVex.Tests
 {
@@ -20,6 +22,8 @@ namespace GalroVex.Tests
         /// </summary>
         public TestPhone(string home = null, Action<string> prepare = null, string baseUrl = null)
         {
+            // A new phone is a new process: nothing an earlier app subscribed to hears it.
+            typeof(MessagingCenter).GetMethod("ClearSubscribers", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
             Home = home ?? Path.Combine(Path.GetTempPath(), "galrovex-phone-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Path.Combine(Home, "Documents"));
             Environment.SetEnvironmentVariable("HOME", Home);

@@ -127,6 +127,8 @@ namespace GalroVex.ViewModels
                 {
                     await NoteService.AddNote(Note);
                 }
+                // Saved, the note is no longer new: editing it later updates it.
+                Note.IsNew = false;
 
                 await Navigation.PopAsync();
                 MessagingCenter.Send(this, "NoteCreated", Note);

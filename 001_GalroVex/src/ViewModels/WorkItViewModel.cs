@@ -1221,6 +1221,7 @@ namespace GalroVex.ViewModels
 			{
 				NoteItViewModel vm = NoteItViewModelFactory(Navigation, note);
 				vm.IsEditing = true;
+				vm.IsBid = IsBid;
 				await Navigation.PushAsync(new NoteItPage(vm));
 			}
 			catch (Exception)
@@ -1565,7 +1566,14 @@ namespace GalroVex.ViewModels
 
 					MessagingCenter.Send(this, "UpdatePhotos");
 
-					await NoteService.DeleteNote(note);
+					if (IsBid)
+					{
+						await NoteService.DeleteBidNote(note);
+					}
+					else
+					{
+						await NoteService.DeleteNote(note);
+					}
 				}
 			}
 			catch (Exception)
@@ -1628,7 +1636,15 @@ namespace GalroVex.ViewModels
 
 				MessagingCenter.Send(this, "UpdateNotes");
 
-				await NoteService.DeleteNote(note);
+				// Bid notes and job notes are deleted through different service calls.
+				if (IsBid)
+				{
+					await NoteService.DeleteBidNote(note);
+				}
+				else
+				{
+					await NoteService.DeleteNote(note);
+				}
 			}
 			catch (Exception)
 			{ }

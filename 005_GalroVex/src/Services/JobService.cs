@@ -488,8 +488,16 @@ namespace GalroVex.Services
         #region Bid Job
         public async Task SubmitBid(JobBid jobBid)
         {
+            var jobBidDto = Mapper.Map<JobBidDTO>(jobBid);
+            // Each service carries the company service it provides.
+            for (int i = 0; i < (jobBid.Services?.Count ?? 0); i++)
+            {
+                await DatabaseConnection.Instance.GetChildAsync(jobBid.Services[i], js => js.Service);
+                jobBidDto.Services[i].CompanyService = Mapper.Map<CompanyServiceDTO>(jobBid.Services[i].Service);
+            }
+
             var queue = IoC.Resolve<Queue>();
-            queue.Enqueue(new QueueItem() { CloudCall = CloudCallEnum.AddJobBidAsync, CloudParameters = new List<Object>() { Mapper.Map<JobBidDTO>(jobBid) } });
+            queue.Enqueue(new QueueItem() { CloudCall = CloudCallEnum.AddJobBidAsync, CloudParameters = new List<Object>() { jobBidDto } });
         }
         #endregion
 

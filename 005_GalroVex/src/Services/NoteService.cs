@@ -112,13 +112,13 @@ namespace GalroVex.Services
 
 		public async Task AddBidNote(Note note)
 		{
-			// As with AddNote, the save inside the continuation adds the location later, while the
-			// awaited save below stores the note at once.
+			// As with AddNote, the awaited save stores the note at once, and the save inside the
+			// continuation adds the location later.
+			await DatabaseConnection.Instance.UpdateOrInsertByGUIDAsync(note);
 			UpdateGeolocation(note).ContinueWith(async (x) =>
 			{
 				await DatabaseConnection.Instance.UpdateOrInsertByGUIDAsync(note);
 			});
-			await DatabaseConnection.Instance.UpdateOrInsertByGUIDAsync(note);
 		}
 
 		public async Task AddBidPhoto(Note note)
