@@ -67,7 +67,7 @@ namespace GalroVex.CloudDbMap
                     // Records that the user belongs to this company, keyed by the user and company
                     // pair.
                     await connection.UpdateOrInsertByIDAsync(new EmploymentDetails() {
-                        Id = GUID.EmploymentDetails(userID),
+                        Id = string.Format("{0}-{1}", userID, employer.Company.ID),
                         UserId = userID,
                         CompanyId = employer.Company.ID
                     }); // Async

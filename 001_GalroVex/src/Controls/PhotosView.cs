@@ -131,7 +131,8 @@ namespace GalroVex.Controls
 							Command = Command,
 							CommandParameter = img,
 							LongTapCommand = LongTapCommand,
-							LongTapCommandParameter = img
+							LongTapCommandParameter = img,
+							GestureRecognizers = { new TapGestureRecognizer { Command = Command, CommandParameter = img } }
 						});
 					}
 

@@ -100,6 +100,7 @@ namespace GalroVex.Controls
             // The task is marked as no longer new before it is wrapped and listed.
             jobTask.IsNew = false;
             TaskViewModel taskViewModel = new TaskViewModel(ViewModel.Navigation, TaskService, ViewModel.Job, jobTask);
+            taskViewModel.UpdateCommands(ViewModel.IsRunning);
             this.Tasks.Add(taskViewModel);
             this.UpdateTasks();
         }
@@ -111,6 +112,7 @@ namespace GalroVex.Controls
             int i = this.Tasks.ToList().FindIndex(x => x.Task.Id == updatedTask.Id);
             
             TaskViewModel taskViewModel = new TaskViewModel(ViewModel.Navigation, TaskService, ViewModel.Job, updatedTask);
+            taskViewModel.UpdateCommands(ViewModel.IsRunning);
             this.Tasks[i] = taskViewModel;
 
             this.UpdateTasks();

@@ -29,13 +29,12 @@ namespace GalroVex.ViewModels
 			TaskService = taskService;
 			IsBid = isBid;
 
-			// The picker index is computed before the services are sorted, so it is an offset into
-			// the unsorted list.
-			SetPickerSelectedIndex();
-			UpdateTextFields();
-
 			Company.CompanyServices.Sort((sv1, sv2) => 
 				sv1.Name.CompareTo(sv2.Name));
+
+			// The picker index is computed once the services are sorted, as the picker lists them.
+			SetPickerSelectedIndex();
+			UpdateTextFields();
 
 			// Picker row 0 means no service, so row n maps to CompanyServices[n - 1].
 			Services = (from service in Company.CompanyServices
@@ -134,9 +133,9 @@ namespace GalroVex.ViewModels
 			}
 
 			var service = Task.JobService;
-			// IndexOf returns -1 when the service is not in the company list, which gives index 0
-			// (no selection).
-			_servicePickerSelectedIndex = Company.CompanyServices.IndexOf(service.Service) + 1;
+			// The task's service is a copy of the company's (CompanyServiceId names the original) or
+			// the company's own. -1 when it is not in the company list gives index 0 (no selection).
+			_servicePickerSelectedIndex = Company.CompanyServices.FindIndex(s => s.Id == service.CompanyServiceId || s.Id == service.ServiceId) + 1;
 		}
 
 		void UpdateTextFields(bool forceUpdate=false)

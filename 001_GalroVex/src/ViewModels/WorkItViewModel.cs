@@ -654,7 +654,7 @@ namespace GalroVex.ViewModels
 							await noteDto.SaveLocallyAsync(
 								Settings.CurrentCompany,
 								Job.Id,
-								NoteDto.Type.None
+								NoteDto.Type.Job
 							);
 						}
 					}
@@ -1166,7 +1166,7 @@ namespace GalroVex.ViewModels
 							await noteDto.SaveLocallyAsync(
 								Settings.CurrentCompany,
 								job.Id,
-								NoteDto.Type.None
+								NoteDto.Type.Job
 							);
 
 							job.Notes.Add(newNote);

@@ -57,12 +57,13 @@ namespace GalroVex
         }
 
         /// <summary>
-        /// Keeps a local copy of an uploaded attachment, downloading it when there is none yet;
-        /// a failed download leaves the attachment as it was.
+        /// Keeps a local copy of an uploaded image, downloading it when there is none yet; a
+        /// failed download leaves the attachment as it was. A PDF stays remote: the viewer opens
+        /// its Url.
         /// </summary>
         public static async Task<Attachment> ToLocal(this Attachment attachment)
         {
-            if (attachment.Url == null || (attachment.LocalUrl != null && File.Exists(Path.Combine(FileSystem.Current.LocalStorage.Path, attachment.LocalUrl))))
+            if (attachment.Url == null || attachment.MimeType == "application/pdf" || (attachment.LocalUrl != null && File.Exists(Path.Combine(FileSystem.Current.LocalStorage.Path, attachment.LocalUrl))))
                 return attachment;
             try
             {

@@ -288,6 +288,9 @@ namespace GalroVex.Services
                     }
                 }
 
+                // Everyone else clocked in works on the started job too.
+                await BeginWorkOnForClockedInUsers(job);
+
                 // Started, the job is the current one.
                 job.IsActive = true;
                 await DatabaseConnection.Instance.UpdateAsync(job);
@@ -322,8 +325,7 @@ namespace GalroVex.Services
             {
                 foreach (var user in timeClockUsers)
                 {
-                    // Only the current user's punches are closed. Other staff on the same job stay
-                    // punched in.
+                    // The current user's punches are closed here, the other staff's below.
                     if (user.UserId == Settings.UserID)
                     {
                         // If one punch fails, the exception stops the loop, and StopJobTime is
@@ -335,6 +337,10 @@ namespace GalroVex.Services
                         }
                     }
                 }
+            }
+            foreach (var user in await DatabaseConnection.Instance.Table<TimeClockUser>().Where(x => x.ClockedJob == job.Id).ToListAsync())
+            {
+                await TimePunchService.EndWorkOn(user.Id.Value);
             }
             //get the job then update it
             await StopJobTime(job.Id);
@@ -360,8 +366,23 @@ namespace GalroVex.Services
                     }
                 }
             }
+            await BeginWorkOnForClockedInUsers(job);
             //resume the job
             await StartJobTime(job.Id);
+        }
+
+        /// <summary>
+        /// Puts everyone clocked in, other than the signed-in user, on the job.
+        /// </summary>
+        private async Task BeginWorkOnForClockedInUsers(Job job)
+        {
+            foreach (var user in await TimePunchService.GetClockedInUsers())
+            {
+                if (user.Id != Settings.UserID)
+                {
+                    await TimePunchService.BeginWorkOn(user.Id.Value, job.Id);
+                }
+            }
         }
 
         public async Task CompleteJob(Job job)
@@ -469,13 +490,14 @@ namespace GalroVex.Services
 
             //local file
             IFile local = await attachment.LocalUrl.GetFileFromLocal();
-            Stream localStream = await local.OpenAsync(PCLStorage.FileAccess.Read);
-
+            byte[] buffer = new byte[fileSize];
             // The buffer is sized from the fileSize the caller passes in, which must match the
             // file length and fit in an int. A single ReadAsync may return fewer bytes than asked
-            // for, and the stream is never disposed.
-            byte[] buffer = new byte[fileSize];
-            await localStream.ReadAsync(buffer,0,(int)fileSize);
+            // for. The stream is closed so the file can be written again.
+            using (Stream localStream = await local.OpenAsync(PCLStorage.FileAccess.Read))
+            {
+                await localStream.ReadAsync(buffer,0,(int)fileSize);
+            }
 
             // The signature bytes are sent as a queued call, after the local attachment and the
             // job link have already been saved.

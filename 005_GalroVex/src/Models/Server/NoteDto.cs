@@ -38,7 +38,7 @@ namespace GalroVex.Models.Server
 
         public Task SaveLocallyAsync()
         {
-            return SaveLocallyAsync(Settings.CurrentCompany, null, Type.None);
+            return SaveLocallyAsync(Settings.CurrentCompany, null, Type.Job);
         }
 
         public Task SaveLocallyAsync(string jobId, int companyId, int? userId)
@@ -141,7 +141,7 @@ namespace GalroVex.Models.Server
 
         public enum Type
         {
-            Job, Task, None
+            Job, Task
         }
     }
 }

@@ -22,6 +22,7 @@ namespace GalroVex.Models.Old
             Quantity = oldService.Quantity;
 
             ServiceId = oldService.ServiceId;
+            CompanyServiceId = oldService.CompanyServiceId;
             JobId = oldService.JobId;
             CompletedBy = oldService.CompletedBy;
 
