@@ -55,7 +55,8 @@ namespace GalroVexCloud
 
         public static string NewId(string prefix) => prefix + Guid.NewGuid().ToString("N").Substring(0, 12);
 
-        // Adds item to list, keeping its id if it has one (replacing an entry with the same id), else giving it a new one.
+        // Adds item to list, keeping its id if it has one, else giving it a new one. An entry with the same
+        // id takes the item's non-null fields (so a note that an upload created keeps its attachment).
         public static string Upsert(JArray list, JObject item, string prefix)
         {
             var id = Str(item, "id");
@@ -65,7 +66,7 @@ namespace GalroVexCloud
                 item.AddFirst(new JProperty("id", id = NewId(prefix)));
             }
             var existing = ById(list, id);
-            if (existing != null) existing.Replace(item);
+            if (existing != null) Merge(existing, item, false);
             else list.Add(item);
             return id;
         }

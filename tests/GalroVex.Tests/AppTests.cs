@@ -48,6 +48,7 @@ namespace GalroVex.Tests
                 Assert.True(MainThread.PumpUntil(() => host.CurrentPage is HomePage home && home.ViewModel.IsLoggedIn, Wait));
                 Assert.Equal(TestCloud.WorkerId, Settings.UserID);
                 Assert.False(string.IsNullOrEmpty(Settings.SessionID));
+                host.Sleep();
             }
             finally
             {

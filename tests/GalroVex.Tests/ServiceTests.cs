@@ -23,14 +23,17 @@ namespace GalroVex.Tests
         {
             TestApp.InitAsync().GetAwaiter().GetResult();
             TestApp.Queue.Stop();
+            TestApp.Queue.Persist = x => persisted = x;
         }
 
+        static string persisted = "[]";
+
         /// <summary>
-        /// The calls waiting in the app's upload queue (not started in these tests).
+        /// The calls waiting in the app's upload queue (not started in these tests), as it saves them.
         /// </summary>
         static List<QueueItem> Queued()
         {
-            return JsonConvert.DeserializeObject<List<QueueItem>>(Settings.Queue, new JsonSerializerSettings { TypeNameHandling = TypeNameHandling.Auto });
+            return JsonConvert.DeserializeObject<List<QueueItem>>(persisted, new JsonSerializerSettings { TypeNameHandling = TypeNameHandling.Auto });
         }
 
         static bool IsQueued(CloudCallEnum call, string id)
@@ -71,13 +74,16 @@ namespace GalroVex.Tests
             Assert.Null(user.ClockedJob);
             Assert.Equal(0, await clock.NumberWorkersOnJob("TP-JOB"));
             Assert.False(await clock.BeginWorkOn(40, "TP-JOB"));
-            Assert.True(await TestApp.EventuallyAsync(() => Queued().SelectMany(q => q.CloudParameters).OfType<TimeEntryDTO>().Count(t => t.UserId == 40) >= 6));
+            // Each punch is queued as a time entry (or, where the queue already sent it, is in the cloud).
+            Assert.True(await TestApp.EventuallyAsync(async () => Queued().SelectMany(q => q.CloudParameters).OfType<TimeEntryDTO>().Count(t => t.UserId == 40)
+                + (await TestCloud.TimeEntriesAsync(await TestCloud.StartAsync())).Count(e => (int)e["userId"] == 40) >= 6));
         }
 
         [Fact]
         public async Task AJobStartsPausesResumesAndCompletes()
         {
             await TestApp.InitAsync();
+            Settings.SuccessfulSync = null;
             await SyncService.SyncIncompleteJobs(Settings.CurrentCompany, Settings.UserID);
             await SyncService.SyncTimeClockUsers(Settings.UserID);
             var jobs = IoC.Resolve<IJobService>();

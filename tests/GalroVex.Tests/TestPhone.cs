@@ -89,7 +89,9 @@ namespace GalroVex.Tests
             Phone.WaitFor("=== Sign In ===");
             Do("type 1 " + email, "type 2 " + password, "tap Login");
             Phone.WaitFor("[Bid It]");
-            Phone.Settle();
+            // The sign-in's sync: services, jobs, then permissions.
+            Eventually(() => Settings.SuccessfulSync != null && Query(() => GalroVex.Database.DatabaseConnection.Instance.Table<GalroVex.Models.Old.UserPermission>().CountAsync()) > 0
+                && Query(() => GalroVex.Database.DatabaseConnection.Instance.Table<GalroVex.Models.Old.CompanyService>().CountAsync()) > 0);
             Phone.Settle();
         }
 
