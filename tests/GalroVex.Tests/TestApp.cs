@@ -50,6 +50,7 @@ namespace GalroVex.Tests
             {
                 StartContainer();
                 await DatabaseConnection.Init(() => TestDatabase.Connection);
+                await SignInAsync();
             }
         }
 
@@ -72,7 +73,11 @@ namespace GalroVex.Tests
             DependencyService.Register<Geolocator>();
             StartContainer();
             await TestDatabase.InitAsync();
+            await SignInAsync();
+        }
 
+        static async Task SignInAsync()
+        {
             var login = await IoC.Resolve<IGalroVexCloud>().Login(new LoginRequest { Email = TestCloud.WorkerEmail, Password = TestCloud.WorkerPassword });
             Settings.SessionID = login.SessionID;
             Settings.Authorization = login.Authorization;
