@@ -26,7 +26,6 @@ namespace PCLStorage
         string Name { get; }
         string Path { get; }
         Task<Stream> OpenAsync(FileAccess fileAccess, CancellationToken cancellationToken = default(CancellationToken));
-        Task DeleteAsync(CancellationToken cancellationToken = default(CancellationToken));
     }
 
     public interface IFolder
@@ -40,7 +39,6 @@ namespace PCLStorage
     public interface IFileSystem
     {
         IFolder LocalStorage { get; }
-        Task<IFile> GetFileFromPathAsync(string path, CancellationToken cancellationToken = default(CancellationToken));
     }
 
     public class FileSystemFile : IFile
@@ -59,12 +57,6 @@ namespace PCLStorage
                 ? File.OpenRead(Path)
                 : File.Open(Path, FileMode.OpenOrCreate, System.IO.FileAccess.ReadWrite);
             return Task.FromResult(stream);
-        }
-
-        public Task DeleteAsync(CancellationToken cancellationToken = default(CancellationToken))
-        {
-            File.Delete(Path);
-            return Task.CompletedTask;
         }
     }
 
@@ -115,11 +107,6 @@ namespace PCLStorage
         public IFolder LocalStorage
         {
             get { return new FileSystemFolder(Environment.GetFolderPath(Environment.SpecialFolder.Personal)); }
-        }
-
-        public Task<IFile> GetFileFromPathAsync(string path, CancellationToken cancellationToken = default(CancellationToken))
-        {
-            return Task.FromResult<IFile>(File.Exists(path) ? new FileSystemFile(path) : null);
         }
     }
 }
