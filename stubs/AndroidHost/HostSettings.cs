@@ -1,5 +1,7 @@
 // Stand-in for the phone itself: the host's settings (hostsettings.json), the things a real phone
-// would supply: the cloud address the app is pointed at, the photo its camera takes and its position.
+// would supply: the cloud address the app is pointed at, the photo its camera takes, its position and the
+// addresses its geocoder finds.
+using System.Collections.Generic;
 using System.IO;
 using Newtonsoft.Json;
 
@@ -27,6 +29,11 @@ namespace GalroVex.Host
         public double? Longitude { get; set; }
 
         /// <summary>
+        /// The addresses the map's geocoder finds, each with its position.
+        /// </summary>
+        public List<Place> Places { get; set; } = new List<Place>();
+
+        /// <summary>
         /// Reads the settings; a relative CameraPhoto is taken from the settings file's folder.
         /// </summary>
         public static HostSettings Load(string path)
@@ -38,5 +45,12 @@ namespace GalroVex.Host
             }
             return settings;
         }
+    }
+
+    public class Place
+    {
+        public string Address { get; set; }
+        public double Latitude { get; set; }
+        public double Longitude { get; set; }
     }
 }

@@ -79,11 +79,12 @@ namespace GalroVex.Host
         {
             // .NET answers "" for a personal folder that does not exist, and the app keeps its
             // database and settings there.
-            Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.Personal, Environment.SpecialFolderOption.DoNotVerify));
+            var personal = Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.Personal, Environment.SpecialFolderOption.DoNotVerify)).FullName;
             BaseUrl = Settings.BaseURL;
             if (string.IsNullOrEmpty(BaseUrl))
             {
-                var server = Task.Run(() => CloudServer.StartAsync()).GetAwaiter().GetResult();
+                // The stand-in cloud keeps its data beside the app's, so that a later start continues it.
+                var server = Task.Run(() => CloudServer.StartAsync(dataPath: Path.Combine(personal, "galrovexcloud.json"))).GetAwaiter().GetResult();
                 cloud = server.App;
                 BaseUrl = server.BaseUrl;
             }
@@ -93,6 +94,12 @@ namespace GalroVex.Host
             Geolocator.CurrentPosition = Settings.Latitude.HasValue && Settings.Longitude.HasValue
                 ? new XLabs.Platform.Services.Geolocation.Position { Latitude = Settings.Latitude.Value, Longitude = Settings.Longitude.Value }
                 : null;
+            lock (Geocoder.Places)
+            {
+                Geocoder.Places.Clear();
+                foreach (var place in Settings.Places ?? new List<Place>())
+                    Geocoder.Places[place.Address] = new Xamarin.Forms.Maps.Position(place.Latitude, place.Longitude);
+            }
 
             MainThread.Attach();
             Activity = new MainActivity();

@@ -21,9 +21,16 @@ namespace GalroVexCloud
     {
         public const int PageSize = 10;
 
-        public static async Task<(WebApplication App, string BaseUrl)> StartAsync(int port = 0, string seedPath = null)
+        /// <summary>
+        /// Starts the server on the port given (0: a free one), seeded from seedPath; with a dataPath, the data
+        /// (sessions and files included) is kept in that file after each change, and a later start from the same
+        /// file continues it on its earlier address.
+        /// </summary>
+        public static async Task<(WebApplication App, string BaseUrl)> StartAsync(int port = 0, string seedPath = null, string dataPath = null)
         {
-            var store = CloudStore.Load(Path.GetFullPath(seedPath ?? Path.Combine(AppContext.BaseDirectory, "seed.json")));
+            var kept = dataPath != null && File.Exists(dataPath);
+            var store = CloudStore.Load(kept ? dataPath : Path.GetFullPath(seedPath ?? Path.Combine(AppContext.BaseDirectory, "seed.json")));
+            if (kept) port = new Uri(store.BaseUrl).Port;
             var builder = WebApplication.CreateBuilder(new WebApplicationOptions { ContentRootPath = AppContext.BaseDirectory });
             builder.Logging.SetMinimumLevel(LogLevel.Warning);
             builder.WebHost.ConfigureKestrel(k => k.Listen(IPAddress.Loopback, port));
@@ -41,13 +48,22 @@ namespace GalroVexCloud
                     return;
                 }
                 await next();
+                if (dataPath != null && !HttpMethods.IsGet(ctx.Request.Method))
+                    lock (store.Lock) store.Save(dataPath);
             });
             MapAccountRoutes(app, store);
             JobRoutes.Map(app, store);
 
             await app.StartAsync();
-            var address = app.Services.GetRequiredService<IServer>().Features.Get<IServerAddressesFeature>().Addresses.First();
-            return (app, address.TrimEnd('/'));
+            var address = app.Services.GetRequiredService<IServer>().Features.Get<IServerAddressesFeature>().Addresses.First().TrimEnd('/');
+            lock (store.Lock)
+            {
+                foreach (var attachment in store.Jobs.SelectTokens("$..attachment").OfType<JObject>())
+                    if (Json.Str(attachment, "url")?.StartsWith("/") == true) attachment["url"] = address + attachment["url"];
+                store.BaseUrl = address;
+                if (dataPath != null) store.Save(dataPath);
+            }
+            return (app, address);
         }
 
         static void MapAccountRoutes(WebApplication app, CloudStore s)

@@ -1,10 +1,12 @@
-// Stand-in for the GalroVex cloud server: the in-memory data, seeded from a JSON file. Guard every use with Lock.
+// Stand-in for the GalroVex cloud server: the data, seeded from a JSON file and kept in memory, or in a data file
+// when one is given. Guard every use with Lock.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 namespace GalroVexCloud
@@ -12,22 +14,56 @@ namespace GalroVexCloud
     public class CloudStore
     {
         public readonly object Lock = new object();
-        public JArray Users, Companies, Employment, Clients, Jobs, TimeClockUsers;
-        public readonly JArray Bids = new JArray(), TimeEntries = new JArray();
-        public readonly Dictionary<string, int> Sessions = new Dictionary<string, int>();
-        public readonly Dictionary<string, byte[]> Files = new Dictionary<string, byte[]>();
+        public JArray Users, Companies, Employment, Clients, Jobs, TimeClockUsers, Bids, TimeEntries;
+        public Dictionary<string, int> Sessions = new Dictionary<string, int>();
+        public Dictionary<string, byte[]> Files = new Dictionary<string, byte[]>();
 
+        /// <summary>
+        /// Where the server was last seen, kept with the data so that a later run comes back there.
+        /// </summary>
+        public string BaseUrl;
+
+        string seedFolder;
+
+        /// <summary>
+        /// A seed (seed.json) or the data file that Save wrote.
+        /// </summary>
         public static CloudStore Load(string path)
         {
-            var seed = (JObject)Json.Parse(File.ReadAllText(path));
+            var data = (JObject)Json.Parse(File.ReadAllText(path));
             var s = new CloudStore
             {
-                Users = Json.Arr(seed, "users"), Companies = Json.Arr(seed, "companies"), Employment = Json.Arr(seed, "employment"),
-                Clients = Json.Arr(seed, "clients"), Jobs = Json.Arr(seed, "jobs"), TimeClockUsers = Json.Arr(seed, "timeClockUsers"),
+                Users = Json.Arr(data, "users"), Companies = Json.Arr(data, "companies"), Employment = Json.Arr(data, "employment"),
+                Clients = Json.Arr(data, "clients"), Jobs = Json.Arr(data, "jobs"), TimeClockUsers = Json.Arr(data, "timeClockUsers"),
+                Bids = Json.Arr(data, "bids"), TimeEntries = Json.Arr(data, "timeEntries"), BaseUrl = Json.Str(data, "baseUrl"),
+                seedFolder = Path.GetDirectoryName(path),
             };
-            var now = DateTime.UtcNow;
-            foreach (var job in s.Jobs.OfType<JObject>()) s.PrepareSeedJob(job, now);
+            if (s.BaseUrl == null)
+            {
+                var now = DateTime.UtcNow;
+                foreach (var job in s.Jobs.OfType<JObject>()) s.PrepareSeedJob(job, now);
+                return s;
+            }
+            // Session tokens and file ids are data, not keys: Json.Parse camel-cased them.
+            var raw = JObject.Parse(File.ReadAllText(path));
+            s.Sessions = raw["sessions"].ToObject<Dictionary<string, int>>();
+            s.Files = raw["files"].ToObject<Dictionary<string, string>>().ToDictionary(f => f.Key, f => Convert.FromBase64String(f.Value));
             return s;
+        }
+
+        /// <summary>
+        /// Writes all of the data, sessions and files included, for Load to read back.
+        /// </summary>
+        public void Save(string path)
+        {
+            var data = new JObject
+            {
+                ["baseUrl"] = BaseUrl, ["users"] = Users, ["companies"] = Companies, ["employment"] = Employment, ["clients"] = Clients,
+                ["jobs"] = Jobs, ["timeClockUsers"] = TimeClockUsers, ["bids"] = Bids, ["timeEntries"] = TimeEntries,
+                ["sessions"] = JObject.FromObject(Sessions), ["files"] = JObject.FromObject(Files.ToDictionary(f => f.Key, f => Convert.ToBase64String(f.Value))),
+            };
+            File.WriteAllText(path + ".new", data.ToString(Formatting.None));
+            File.Move(path + ".new", path, true);
         }
 
         // Turns a seed job (dayOffset/time and client/contact/location/service references) into a full JobDTO.
@@ -62,7 +98,20 @@ namespace GalroVexCloud
                 Json.Arr(service, "completedTasks");
             }
             foreach (var note in Json.Arr(job, "notes").OfType<JObject>())
+            {
                 if (Json.Get(note, "timeStamp") == null) note["timeStamp"] = Json.Date(now.AddHours(-2));
+                // A seeded attachment names a file beside the seed; its url gets the server's address at the start.
+                if (Json.Get(note, "attachment") is JObject attachment && Json.Str(attachment, "file") is string file)
+                {
+                    var id = Json.Str(attachment, "id");
+                    Files[id] = File.ReadAllBytes(Path.Combine(seedFolder, file));
+                    attachment.Remove("file");
+                    attachment["jobID"] = job["id"];
+                    attachment["size"] = Files[id].Length;
+                    attachment["uploaded"] = true;
+                    attachment["url"] = "/files/" + id;
+                }
+            }
             var defaults = new JObject
             {
                 ["createdBy"] = 2, ["due"] = null, ["startedAt"] = null, ["completed"] = null, ["isActive"] = false, ["paid"] = false,

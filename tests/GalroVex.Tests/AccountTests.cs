@@ -23,6 +23,8 @@ namespace GalroVex.Tests
         [Fact]
         public void SigningInKeepsTheSessionSyncsAndSurvivesARestart()
         {
+            string home, cloud;
+            DateTime? synced;
             using (var phone = new TestPhone())
             {
                 Assert.True(phone.Phone.WaitFor("=== Sign In ==="));
@@ -36,14 +38,18 @@ namespace GalroVex.Tests
                 Assert.Equal(13, phone.Query(() => DatabaseConnection.Instance.Table<Job>().CountAsync()));
                 Assert.Equal(4, phone.Query(() => DatabaseConnection.Instance.Table<CompanyService>().CountAsync()));
                 Assert.Equal("edit", phone.Query(() => DatabaseConnection.Instance.Table<UserPermission>().FirstOrDefaultAsync()).ServiceQuantity);
-                var synced = Settings.SuccessfulSync;
+                synced = Settings.SuccessfulSync;
+                home = phone.Home;
+                cloud = phone.Phone.BaseUrl;
+            }
 
-                using (var restarted = new TestPhone(phone.Home, baseUrl: phone.Phone.BaseUrl))
-                {
-                    Assert.True(restarted.Phone.WaitFor("[Bid It]"));
-                    Assert.DoesNotContain("Sign In", restarted.Screen);
-                    Assert.True(restarted.Eventually(() => Settings.SuccessfulSync > synced));
-                }
+            // Started again, the phone's stand-in cloud comes back where it was, session and all.
+            using (var restarted = new TestPhone(home))
+            {
+                Assert.Equal(cloud, restarted.Phone.BaseUrl);
+                Assert.True(restarted.Phone.WaitFor("[Bid It]"));
+                Assert.DoesNotContain("Sign In", restarted.Screen);
+                Assert.True(restarted.Eventually(() => Settings.SuccessfulSync > synced));
             }
         }
 

@@ -52,6 +52,28 @@ namespace GalroVex.Tests
         }
 
         [Fact]
+        public async Task ATransactionThatThrowsIsRolledBackAndLaterWritesAreCommitted()
+        {
+            await TestDatabase.InitAsync();
+            var db = DatabaseConnection.Instance;
+            var lost = new Location { Id = TestDatabase.NewId() };
+            await Assert.ThrowsAsync<InvalidOperationException>(() => db.RunInTransactionAsync(async connection =>
+            {
+                await connection.InsertAsync(lost);
+                throw new InvalidOperationException("a job without a location");
+            }));
+            var kept = new Location { Id = TestDatabase.NewId() };
+            await db.InsertAsync(kept);
+
+            // Another connection reads only what was committed.
+            using (var reader = new SQLite.SQLiteConnection(TestDatabase.Connection.DatabasePath))
+            {
+                Assert.Equal(0, reader.ExecuteScalar<int>("SELECT COUNT(*) FROM Location WHERE Id = ?", lost.Id));
+                Assert.Equal(1, reader.ExecuteScalar<int>("SELECT COUNT(*) FROM Location WHERE Id = ?", kept.Id));
+            }
+        }
+
+        [Fact]
         public async Task AJobReadsBackWithAllItsRelations()
         {
             await TestDatabase.InitAsync();

@@ -17,10 +17,10 @@ namespace GalroVex.Tests
         readonly SynchronizationContext context = SynchronizationContext.Current;
 
         /// <summary>
-        /// A new install, or the app started again in the home folder of an earlier one (and on
-        /// its cloud).
+        /// A new install, or the app started again in the home folder of an earlier one (and so
+        /// on its cloud's data).
         /// </summary>
-        public TestPhone(string home = null, Action<string> prepare = null, string baseUrl = null)
+        public TestPhone(string home = null, Action<string> prepare = null)
         {
             // A new phone is a new process: nothing an earlier app subscribed to hears it.
             typeof(MessagingCenter).GetMethod("ClearSubscribers", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
@@ -29,7 +29,8 @@ namespace GalroVex.Tests
             Environment.SetEnvironmentVariable("HOME", Home);
             Settings.Reload();
             prepare?.Invoke(Home);
-            Phone = new Phone(new HostSettings { BaseURL = baseUrl ?? string.Empty, SingleSignOnURL = "http://127.0.0.1:5081/" });
+            var places = HostSettings.Load(Path.Combine(AppContext.BaseDirectory, "hostsettings.json")).Places;
+            Phone = new Phone(new HostSettings { BaseURL = string.Empty, SingleSignOnURL = "http://127.0.0.1:5081/", Places = places });
             Phone.Start();
         }
 

@@ -107,12 +107,7 @@ namespace GalroVex.Tests
         [Fact]
         public void NotesAreAddedEditedAndDeletedAndAPdfNoteOpensInTheViewer() => OnPhone(phone =>
         {
-            // A PDF note as a sync brings it: its attachment's file is served by the cloud.
-            var pdf = "N-PDF-" + Guid.NewGuid().ToString("N");
-            var url = (string)JObject.Parse(Run(() => Cloud.AddPhotoAsync("J-108", pdf, Encoding.ASCII.GetBytes("%PDF-1.4 work order"))))["attachment"]["url"];
-            Run(() => Cloud.DeleteJobNoteAsync("J-108", pdf)); // the cloud keeps serving the file
-            Run(() => Db.InsertAsync(new Attachment { Id = "A-" + pdf, Url = url, MimeType = "application/pdf", JobID = "J-108", NoteID = pdf, CompanyID = TestCloud.CompanyId }));
-            Run(() => Db.InsertAsync(new Note { Id = pdf, JobId = "J-108", ImageId = "A-" + pdf, TimeStamp = DateTime.UtcNow }));
+            // The seed's work order, a PDF note, comes with the sign-in's sync.
             Start(phone, "Clubhouse mow", "Sam Rivera");
             var notes = NoteIt(phone, "Gate was open", "tap Note It");
             var lines = Lines(notes);
@@ -127,7 +122,7 @@ namespace GalroVex.Tests
             Assert.True(Eventually(async () => !(await Cloud.GetJobNotesAsync("J-108")).Notes.Any(n => n.ID == note.Id)), "DeleteJobNoteAsync reaches the cloud");
             Assert.Single(Lines(edited), l => l.Contains("Gate was locked"));
             Assert.DoesNotContain("Gate was locked", deleted);
-            Assert.True(Prints(() => phone.Do("tap PDF File"), @"\[intent\] .*application/pdf|\[toast\] "), "IFileType opens the PDF");
+            Assert.True(Prints(() => phone.Do("tap PDF File"), @"\[intent\] .*application/pdf"), "IFileType opens the PDF");
         }, "J-108");
 
         [Fact]
@@ -218,12 +213,12 @@ namespace GalroVex.Tests
             Assert.Equal("Harper mow and trim", map.Pins.Single().Label);
             Assert.StartsWith("geo:39.7817,-89.6501", Opens(phone, "tap Navigate").Single().ToString());
             Assert.Contains("Harper mow and trim", Steps(phone, "tap Work It", "wait Tasks (2)"));
-            // A location without coordinates is looked up by its address.
+            // A location without coordinates is looked up by its address (hostsettings.json lists it).
             Steps(phone, "back", "back");
             map = MapOf(phone, "tap Map It #" + Number(schedule, "row", "Clubhouse mow"));
-            Assert.Equal(new Position(0, 0), map.VisibleRegion.Center);
+            Assert.Equal(new Position(39.8012, -89.6419), map.VisibleRegion.Center);
             Assert.Equal("Clubhouse mow", map.Pins.Single().Label);
-            Assert.StartsWith("geo:0,0", Opens(phone, "tap Navigate").Single().ToString());
+            Assert.StartsWith("geo:39.8012,-89.6419", Opens(phone, "tap Navigate").Single().ToString());
         });
 
         [Fact]

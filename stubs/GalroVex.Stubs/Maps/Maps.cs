@@ -1,8 +1,9 @@
 // Stand-in for Xamarin.Forms.Maps, whose renderer and geocoding service can't run here: the map,
-// its pins and span, and a geocoder that finds nothing.
+// its pins and span, and a geocoder that finds only the addresses it is given.
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Linq;
 using System.Threading.Tasks;
 
 namespace Xamarin.Forms.Maps
@@ -99,9 +100,19 @@ namespace Xamarin.Forms.Maps
 
     public class Geocoder
     {
+        /// <summary>
+        /// The addresses that can be found, with their positions (the host fills it from its settings).
+        /// </summary>
+        public static readonly Dictionary<string, Position> Places = new Dictionary<string, Position>();
+
+        /// <summary>
+        /// The positions of the addresses in Places that equal this one, case and runs of spaces aside.
+        /// </summary>
         public Task<IEnumerable<Position>> GetPositionsForAddressAsync(string address)
         {
-            return Task.FromResult<IEnumerable<Position>>(new Position[0]);
+            Func<string, string> words = a => string.Join(" ", (a ?? "").ToLowerInvariant().Split((char[])null, StringSplitOptions.RemoveEmptyEntries));
+            lock (Places)
+                return Task.FromResult<IEnumerable<Position>>(Places.Where(p => words(p.Key) == words(address)).Select(p => p.Value).ToList());
         }
     }
 }

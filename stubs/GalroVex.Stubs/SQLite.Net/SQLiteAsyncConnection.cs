@@ -104,7 +104,7 @@ namespace SQLite.Net.Async
         }
 
         /// <summary>
-        /// Runs the asynchronous action inside a transaction; an exception rolls it back. Such
+        /// Runs the asynchronous action inside a transaction; an exception rolls the whole of it back. Such
         /// transactions run one at a time.
         /// </summary>
         public async Task RunInTransactionAsync(Func<SQLiteAsyncConnection, Task> action)
@@ -120,7 +120,7 @@ namespace SQLite.Net.Async
                 }
                 catch
                 {
-                    await RunAsync(c => { c.RollbackTo(point); return 0; });
+                    await RunAsync(c => { c.Rollback(); return 0; });
                     throw;
                 }
             }
