@@ -109,6 +109,9 @@ namespace GalroVex
             else
             {
                 home.ViewModel.IsLoggedIn = true;
+                // A kept session of a user who works for no company shows the organizations screen, as signing in does.
+                if (Core.Settings.CurrentCompany == 0)
+                    await Navigation.PushModalAsync(OrganizationsPageFactory());
 
                 //perform syncing for current company.                     
                 try

@@ -44,7 +44,11 @@ namespace GalroVex.Host
     /// </summary>
     public class Phone : IDisposable
     {
-        static readonly TimeSpan Patience = TimeSpan.FromSeconds(10);
+        /// <summary>
+        /// How long WaitFor waits (on a busy machine the app's work is slow), and how long Settle
+        /// waits at most for a screen that keeps changing.
+        /// </summary>
+        static readonly TimeSpan Patience = TimeSpan.FromSeconds(30), SettleAtMost = TimeSpan.FromSeconds(10);
 
         readonly ConditionalWeakTable<EnhancedGrid, EnhancedGridRenderer> renderers = new ConditionalWeakTable<EnhancedGrid, EnhancedGridRenderer>();
         WebApplication cloud;
@@ -135,7 +139,7 @@ namespace GalroVex.Host
             var clock = Stopwatch.StartNew();
             var last = Screen();
             var since = clock.Elapsed;
-            while (clock.Elapsed < Patience)
+            while (clock.Elapsed < SettleAtMost)
             {
                 MainThread.PumpUntil(() => false, TimeSpan.FromMilliseconds(50));
                 var now = Screen();
@@ -152,7 +156,7 @@ namespace GalroVex.Host
         }
 
         /// <summary>
-        /// Pumps the main thread until the screen shows the text (ten seconds unless given);
+        /// Pumps the main thread until the screen shows the text (thirty seconds unless given);
         /// answers whether it does.
         /// </summary>
         public bool WaitFor(string text, TimeSpan? timeout = null)

@@ -95,6 +95,7 @@ namespace GalroVex.Tests
         [Fact]
         public void AUserWithNoCompanySeesOrganizationsAndLogsOut()
         {
+            string home;
             using (var phone = new TestPhone())
             {
                 Assert.True(phone.Phone.WaitFor("=== Sign In ==="));
@@ -102,6 +103,12 @@ namespace GalroVex.Tests
                 var screen = phone.Go("tap Login", "[Logout]");
                 Assert.Contains("Your account is not associated with any companies", screen);
                 Assert.Contains("Please have your employer invite you to their company", screen);
+                home = phone.Home;
+            }
+            // Started again with the session kept, the app shows the organizations screen again.
+            using (var phone = new TestPhone(home))
+            {
+                Assert.Contains("Your account is not associated with any companies", phone.Go("wait [Logout]", "[Logout]"));
                 Assert.Contains("=== Sign In ===", phone.Go("tap Logout", "=== Sign In ==="));
                 Assert.True(string.IsNullOrEmpty(Settings.SessionID));
             }
@@ -138,15 +145,14 @@ namespace GalroVex.Tests
         {
             using (var phone = new TestPhone())
             {
-                phone.SignIn();
-                Assert.DoesNotContain("[Admin]", phone.Go("menu", "[Logout]"));
-            }
-            using (var phone = new TestPhone())
-            {
                 phone.SignIn("admin@example.com", "admin-pass");
                 phone.Go("menu", "[Admin]");
                 phone.Do("tap Admin");
                 Assert.True(Opened("http://127.0.0.1:5081/sso.php?s=" + Settings.SessionID + "&c=1"));
+                // The worker, signed in on the same phone after the admin, keeps a permission row of their own.
+                phone.Go("tap Logout", "=== Sign In ===");
+                phone.SignIn();
+                Assert.DoesNotContain("[Admin]", phone.Go("menu", "[Logout]"));
             }
         }
 

@@ -14,7 +14,6 @@ namespace GalroVex.Tests
 {
     public class AppTests
     {
-        static readonly TimeSpan Wait = TimeSpan.FromSeconds(15);
 
         /// <summary>
         /// What MainActivity registers: the upload queue rebuilt from the settings.
@@ -39,13 +38,13 @@ namespace GalroVex.Tests
                 host.Load(app);
                 Assert.IsType<SplashPage>(host.CurrentPage);
 
-                Assert.True(MainThread.PumpUntil(() => host.CurrentPage is LoginPage, Wait));
+                Assert.True(MainThread.PumpUntil(() => host.CurrentPage is LoginPage, TestApp.Patience));
                 var login = (LoginViewModel)host.CurrentPage.BindingContext;
                 login.Email = TestCloud.WorkerEmail;
                 login.Password = TestCloud.WorkerPassword;
                 login.LoginCommand.Execute(null);
 
-                Assert.True(MainThread.PumpUntil(() => host.CurrentPage is HomePage home && home.ViewModel.IsLoggedIn, Wait));
+                Assert.True(MainThread.PumpUntil(() => host.CurrentPage is HomePage home && home.ViewModel.IsLoggedIn, TestApp.Patience));
                 Assert.Equal(TestCloud.WorkerId, Settings.UserID);
                 Assert.False(string.IsNullOrEmpty(Settings.SessionID));
                 host.Sleep();

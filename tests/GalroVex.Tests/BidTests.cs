@@ -49,7 +49,7 @@ namespace GalroVex.Tests
 
             void Until(Func<bool> condition)
             {
-                Assert.True(MainThread.PumpUntil(condition, TimeSpan.FromSeconds(10)), Screen);
+                Assert.True(MainThread.PumpUntil(condition, TestApp.Patience), Screen);
                 Phone.Phone.Settle();
             }
 

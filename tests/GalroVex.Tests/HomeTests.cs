@@ -45,7 +45,12 @@ namespace GalroVex.Tests
                 MediaPicker.PhotoFile = Path.Combine(phone.Home, "photo.png");
                 File.WriteAllBytes(MediaPicker.PhotoFile, new byte[] { 137, 80, 78, 71, 13, 10, 26, 10 });
                 phone.Do("answer Ok", "tap Capture It");
-                Assert.True(phone.Eventually(() => phone.Query(() => DatabaseConnection.Instance.Table<Note>().Where(n => n.JobId == "J-105" && n.ImageId != null).CountAsync()) == 1));
+                // The upload's reply gives the note's photo its address, so Work It lists it.
+                Assert.True(phone.Eventually(() => phone.Query(() => DatabaseConnection.Instance.Table<Attachment>().Where(a => a.JobID == "J-105" && a.Url != null).CountAsync()) == 1));
+                phone.Go("tap Work It", "=== Work It ===");
+                var work = (WorkItViewModel)phone.Phone.Host.CurrentPage.BindingContext;
+                Assert.True(phone.Eventually(() => work.Notes.Any(n => n.Note.ImageId != null)));
+                phone.Do("back");
 
                 phone.Query(() => DatabaseConnection.Instance.DeleteAllAsync<Job>());
                 Assert.Contains("alert: No Jobs: No Jobs Found", phone.Go("tap Work It", "alert:"));
@@ -103,7 +108,8 @@ namespace GalroVex.Tests
                 Assert.Equal(2, phone.Query(() => IoC.Resolve<ITimePunchService>().NumberWorkersOnJob("J-105")));
 
                 phone.Do("row 1", "answer Pause Job");
-                Assert.True(phone.Eventually(() => phone.Query(() => IoC.Resolve<ITimePunchService>().GetClockedInUsers()).Count == 0));
+                Assert.True(phone.Eventually(() => phone.Screen.Contains("row 1: Sam Rivera | OUT") && phone.Screen.Contains("row 2: Alex Morgan | OUT")));
+                Assert.Empty(phone.Query(() => IoC.Resolve<ITimePunchService>().GetClockedInUsers()));
                 Assert.False(phone.Query(() => DatabaseConnection.Instance.GetAsync<Job>("J-105")).IsActive);
                 Assert.True(phone.Eventually(() => phone.Query(() => TestCloud.TimeEntriesAsync(phone.Phone.BaseUrl)).Count(e => (string)e["type"] == "COUT") == 3));
             }

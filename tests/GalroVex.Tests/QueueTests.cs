@@ -69,6 +69,19 @@ namespace GalroVex.Tests
         }
 
         [Fact]
+        public void ItemsQueuedFromManyThreadsAtOnceAreAllSaved()
+        {
+            string persisted = null;
+            // The first saves are slow (as writing the app's settings file can be) while the others are queued.
+            var queue = new Queue(new SharedConcurrentQueue<QueueItem>(null)) { Persist = x => { if (Restarted(x).Count < 3) System.Threading.Thread.Sleep(300); persisted = x; } };
+            var threads = Enumerable.Range(0, 20).Select(i => new System.Threading.Thread(() =>
+                queue.Enqueue(new QueueItem { CloudCall = CloudCallEnum.AddTimeEntry, CloudParameters = new List<object> { new TimeEntryDTO { UserId = i } } }))).ToList();
+            threads.ForEach(t => t.Start());
+            threads.ForEach(t => t.Join());
+            Assert.Equal(20, Restarted(persisted).Count);
+        }
+
+        [Fact]
         public async Task APhotoReplyGoesToThePhotoResponse()
         {
             await TestApp.InitAsync();

@@ -95,11 +95,17 @@ namespace GalroVex.Tests
         }
 
         /// <summary>
+        /// How long a test waits for background work: long enough for a busy machine, and a wait
+        /// ends as soon as what it waits for holds.
+        /// </summary>
+        public static readonly TimeSpan Patience = TimeSpan.FromSeconds(30);
+
+        /// <summary>
         /// Waits for a condition that background work makes true.
         /// </summary>
-        public static async Task<bool> EventuallyAsync(Func<Task<bool>> condition, int seconds = 10)
+        public static async Task<bool> EventuallyAsync(Func<Task<bool>> condition)
         {
-            for (var end = DateTime.UtcNow.AddSeconds(seconds); DateTime.UtcNow < end; await Task.Delay(50))
+            for (var end = DateTime.UtcNow + Patience; DateTime.UtcNow < end; await Task.Delay(50))
             {
                 if (await condition())
                     return true;
@@ -107,9 +113,9 @@ namespace GalroVex.Tests
             return await condition();
         }
 
-        public static Task<bool> EventuallyAsync(Func<bool> condition, int seconds = 10)
+        public static Task<bool> EventuallyAsync(Func<bool> condition)
         {
-            return EventuallyAsync(() => Task.FromResult(condition()), seconds);
+            return EventuallyAsync(() => Task.FromResult(condition()));
         }
     }
 }

@@ -72,7 +72,7 @@ namespace GalroVex.Tests
         /// </summary>
         public bool Eventually(Func<bool> condition)
         {
-            return Xamarin.Forms.Platform.Android.MainThread.PumpUntil(condition, TimeSpan.FromSeconds(10));
+            return Xamarin.Forms.Platform.Android.MainThread.PumpUntil(condition, TestApp.Patience);
         }
 
         /// <summary>

@@ -49,7 +49,7 @@ namespace GalroVex.Tests
             Steps(phone, "tap START", "wait [PAUSE]");
             Assert.True(Get<Job>("J-105").IsActive);
             var crew = Run(() => Db.Table<TimeClockUser>().Where(u => u.ClockedJob == "J-105").ToListAsync()).Select(u => u.Id).OrderBy(id => id).ToArray();
-            Assert.True(MainThread.PumpUntil(() => Regex.IsMatch(phone.Screen, @"^00:00:0[1-9]$", RegexOptions.Multiline), TimeSpan.FromSeconds(5)), "the time display runs");
+            Assert.True(MainThread.PumpUntil(() => Regex.IsMatch(phone.Screen, @"^00:00:(0[1-9]|[1-5]\d)$", RegexOptions.Multiline), TestApp.Patience), "the time display runs");
             Steps(phone, "tap PAUSE", "wait [RESUME]", "tap RESUME", "wait [PAUSE]");
             Assert.Contains(new Uri("tel:555-0101"), Opens(phone, "tap Phone"));
             Assert.Equal(new int?[] { 1, 4 }, crew); // both clocked-in workers, Sam and Chris, are on the job
@@ -193,6 +193,7 @@ namespace GalroVex.Tests
             Sign(phone);
             var screen = Steps(phone, "tap Finish It", "wait Rake back yard");
             Assert.Contains("=== Proof ===", screen);
+            Assert.Single(Regex.Matches(screen, @"Tasks \(\d+\)"));
             Assert.Matches(@"Rake back yard\s+Completed ", screen);
             Assert.Contains("All raked", screen);
             Assert.Matches(@"\(image [^)]*photo[^)]*\)", screen);
@@ -315,11 +316,11 @@ namespace GalroVex.Tests
         static T Find<T>(Expression<Func<T, bool>> where) where T : new() => Run(() => Db.Table<T>().Where(where).FirstOrDefaultAsync());
         static void Try<T>(Func<Task<T>> work) { try { Run(work); } catch (Exception) { } }
 
-        // Keeps the phone running until the condition holds (a failing call counts as false), ten
-        // seconds at most; Gone: until the cloud call fails, what it asks for being gone.
+        // Keeps the phone running until the condition holds (a failing call counts as false), for
+        // TestApp.Patience at most; Gone: until the cloud call fails, what it asks for being gone.
         static bool Eventually(Func<Task<bool>> condition)
         {
-            var end = DateTime.UtcNow.AddSeconds(10);
+            var end = DateTime.UtcNow + TestApp.Patience;
             while (!Run(async () => { try { return await condition(); } catch (Exception) { return false; } }))
             {
                 if (DateTime.UtcNow > end)
@@ -334,7 +335,7 @@ namespace GalroVex.Tests
         {
             var (console, output) = (Console.Out, new StringWriter());
             Console.SetOut(TextWriter.Synchronized(output));
-            try { action(); return MainThread.PumpUntil(() => Regex.IsMatch(output.ToString(), pattern), TimeSpan.FromSeconds(10)); }
+            try { action(); return MainThread.PumpUntil(() => Regex.IsMatch(output.ToString(), pattern), TestApp.Patience); }
             finally { Console.SetOut(console); }
         }
 

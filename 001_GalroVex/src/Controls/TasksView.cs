@@ -151,14 +151,12 @@ namespace GalroVex.Controls
         public async void UpdateTasks(JobTask editTask = null)
         {
             // Requires ViewModel and its Job. The method is async void, so callers never wait for
-            // it. Children are cleared first, and the header grid is added only after every
-            // service-type await in the loop has finished.
+            // it and rebuilds overlap. Children are cleared only when the header grid is added,
+            // after every service-type await in the loop, so each rebuild replaces the last.
             if (ViewModel != null && ViewModel.Job != null)
             {
                 try
                 {
-                    Children.Clear();
-
                     StackLayout taskLayout = new StackLayout { Spacing = 1 };
                     // A null Tasks collection throws here and is logged by the catch below.
                     foreach (TaskViewModel taskViewModel in Tasks)
@@ -216,6 +214,7 @@ namespace GalroVex.Controls
                     };
                     // Header columns are 8 (stripe), star (title), 30 (add button) and 8. Row 0 is
                     // fixed at 44 and row 1 sizes to the task list.
+                    Children.Clear();
                     Children.Add(new EnhancedGrid
                     {
                         HorizontalOptions = LayoutOptions.FillAndExpand,

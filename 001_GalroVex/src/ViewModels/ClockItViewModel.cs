@@ -101,7 +101,7 @@ namespace GalroVex.ViewModels
 
         /// <summary>
         /// The user argument is not read; every worker whose status is "CIN" is clocked out, one
-        /// awaited call at a time.
+        /// awaited call at a time, then the list is read again.
         /// </summary>
         public async Task ClockAllOut(TimeClockUser user)
         {
@@ -111,6 +111,11 @@ namespace GalroVex.ViewModels
                 if (item.ClockStatus == "CIN")
                     await _timePunchService.ClockOutUser(item.Id.Value);
             }
+
+            //get the list again
+            response = await _timePunchService.GetListOfUsers();
+            Users.Clocks = Mapper.Map<List<TimeClockUser>, List<TimeClockUserPresenter>>(response);
+            Users.Reset();
         }
 
         

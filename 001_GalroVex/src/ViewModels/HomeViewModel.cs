@@ -129,6 +129,8 @@ namespace GalroVex.ViewModels
 
             var vm = WorkItViewModelFactory(Navigation, job);
             await vm.InitAsync();
+            // Work It is not shown, but its view model must hear the upload's reply ("UpdatePhoto").
+            vm.OnEnter();
             vm.CaptureItCommand.Execute(null);
         }
 

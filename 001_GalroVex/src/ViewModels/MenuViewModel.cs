@@ -32,7 +32,7 @@ namespace GalroVex.ViewModels
             if (!string.IsNullOrEmpty(Core.Settings.SessionID))
             {
                 UserPermission perms = await CompanyService.GetUserPermissionsAsync();
-                this.AdminVisible = Models.Old.PermissionTypes.IsExecutable(perms.AccessBackend);
+                this.AdminVisible = perms != null && Models.Old.PermissionTypes.IsExecutable(perms.AccessBackend);
             }
             else
             {

@@ -93,9 +93,14 @@ namespace GalroVex.Core
             _running = null;
         }
 
+        /// <summary>
+        /// Items are queued from several threads; one save at a time, each of the items as they are
+        /// then, keeps an older list from being saved last.
+        /// </summary>
         void Save()
         {
-            Persist?.Invoke(JsonConvert.SerializeObject(_items.ToList(), JsonSettings));
+            lock (_items)
+                Persist?.Invoke(JsonConvert.SerializeObject(_items.ToList(), JsonSettings));
         }
 
         async Task Run(CancellationToken token)

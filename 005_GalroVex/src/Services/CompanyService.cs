@@ -26,9 +26,8 @@ namespace GalroVex.Services
 
         public async Task<UserPermission> GetUserPermissionsAsync()
         {
-            // Takes the first permission row for the current company without filtering by user, so
-            // it can return null.
-            UserPermission userPermission = await DatabaseConnection.Instance.Table<UserPermission>().Where(c => c.CompanyId == Settings.CurrentCompany)?.FirstOrDefaultAsync();
+            // The signed-in user's permission row for the current company; null when there is none.
+            UserPermission userPermission = await DatabaseConnection.Instance.Table<UserPermission>().Where(c => c.CompanyId == Settings.CurrentCompany && c.UserId == Settings.UserID)?.FirstOrDefaultAsync();
             return userPermission;
         }
     }
