@@ -660,27 +660,32 @@ namespace GalroVex.Host
         }
 
         /// <summary>
-        /// Presses a button of the open alert (its accept or cancel button) or action sheet.
+        /// Presses a button of the open alert (its accept or cancel button) or action sheet; as the
+        /// app opens them after work of its own, waits (thirty seconds at most) for one to have it.
         /// </summary>
         public void Answer(string button)
         {
             button = button.Trim();
-            AlertArguments alert;
-            lock (Host.Alerts)
+            AlertArguments alert = null;
+            ActionSheetArguments sheet = null;
+            string chosen = null;
+            MainThread.PumpUntil(() =>
             {
-                alert = Host.Alerts.LastOrDefault(a => Same(a.Accept, button) || Same(a.Cancel, button));
-            }
+                lock (Host.Alerts)
+                {
+                    alert = Host.Alerts.LastOrDefault(a => Same(a.Accept, button) || Same(a.Cancel, button));
+                }
+                lock (Host.ActionSheets)
+                {
+                    sheet = Host.ActionSheets.LastOrDefault(s => SheetButtons(s).Any(b => Same(b, button)));
+                    chosen = sheet == null ? null : SheetButtons(sheet).First(b => Same(b, button));
+                }
+                return alert != null || sheet != null;
+            }, Patience);
             if (alert != null)
             {
                 Host.Answer(alert, Same(alert.Accept, button));
                 return;
-            }
-            ActionSheetArguments sheet;
-            string chosen;
-            lock (Host.ActionSheets)
-            {
-                sheet = Host.ActionSheets.LastOrDefault(s => SheetButtons(s).Any(b => Same(b, button)));
-                chosen = sheet == null ? null : SheetButtons(sheet).First(b => Same(b, button));
             }
             if (sheet == null)
             {
