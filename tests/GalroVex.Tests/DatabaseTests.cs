@@ -55,7 +55,7 @@ namespace GalroVex.Tests
         public async Task ATransactionThatThrowsIsRolledBackAndLaterWritesAreCommitted()
         {
             await TestDatabase.InitAsync();
-            var db = DatabaseConnection.Instance;
+            var db = new SQLite.Net.Async.SQLiteAsyncConnection(() => TestDatabase.Connection);
             var lost = new Location { Id = TestDatabase.NewId() };
             await Assert.ThrowsAsync<InvalidOperationException>(() => db.RunInTransactionAsync(async connection =>
             {
