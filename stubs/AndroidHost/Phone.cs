@@ -101,7 +101,7 @@ namespace GalroVex.Host
             lock (Geocoder.Places)
             {
                 Geocoder.Places.Clear();
-                foreach (var place in Settings.Places ?? new List<Place>())
+                foreach (var place in Settings.Places)
                     Geocoder.Places[place.Address] = new Xamarin.Forms.Maps.Position(place.Latitude, place.Longitude);
             }
 
