@@ -44,9 +44,15 @@ namespace GalroVex.Tests
                 Assert.Contains("alert: No Camera: No camera available", phone.Go("tap Capture It", "alert:"));
                 MediaPicker.PhotoFile = Path.Combine(phone.Home, "photo.png");
                 File.WriteAllBytes(MediaPicker.PhotoFile, new byte[] { 137, 80, 78, 71, 13, 10, 26, 10 });
-                phone.Do("answer Ok", "tap Capture It");
-                // The upload's reply gives the note's photo its address, so Work It lists it.
-                Assert.True(phone.Eventually(() => phone.Query(() => DatabaseConnection.Instance.Table<Attachment>().Where(a => a.JobID == "J-105" && a.Url != null).CountAsync()) == 1));
+                phone.Do("answer Ok");
+                phone.Phone.Run("tap Capture It");
+                // The upload's reply gives the note's photo its address, so Work It lists it, even
+                // when memory is collected while it is on its way.
+                Assert.True(phone.Eventually(() =>
+                {
+                    GC.Collect();
+                    return phone.Query(() => DatabaseConnection.Instance.Table<Attachment>().Where(a => a.JobID == "J-105" && a.Url != null).CountAsync()) == 1;
+                }));
                 phone.Go("tap Work It", "=== Work It ===");
                 var work = (WorkItViewModel)phone.Phone.Host.CurrentPage.BindingContext;
                 Assert.True(phone.Eventually(() => work.Notes.Any(n => n.Note.ImageId != null)));

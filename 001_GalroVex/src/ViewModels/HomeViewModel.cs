@@ -36,6 +36,9 @@ namespace GalroVex.ViewModels
         ScheduleItViewModel.Factory ScheduleItViewModelFactory { get; set; }
         ClockItViewModel.Factory ClockItViewModelFactory { get; set; }
         WorkItViewModel.Factory WorkItViewModelFactory { get; set; }
+        // MessagingCenter holds its subscribers weakly, so Capture It's view model is kept here
+        // for as long as its upload's reply may come.
+        WorkItViewModel CaptureItViewModel { get; set; }
 
         bool isLoggedIn;
         public bool IsLoggedIn
@@ -127,7 +130,7 @@ namespace GalroVex.ViewModels
                 return;
             }
 
-            var vm = WorkItViewModelFactory(Navigation, job);
+            var vm = CaptureItViewModel = WorkItViewModelFactory(Navigation, job);
             await vm.InitAsync();
             // Work It is not shown, but its view model must hear the upload's reply ("UpdatePhoto").
             vm.OnEnter();
