@@ -95,10 +95,14 @@ namespace GalroVex
 
 		static void BuildUIResources(ContainerBuilder builder)
 		{
-			builder.RegisterViewModels ();
+			// The container refuses a null from a registration, so while the main page's Detail is
+			// not a NavigationPage a view model is handed a null INavigation here instead.
+			builder.RegisterViewModels (new Autofac.Core.ResolvedParameter (
+				(p, c) => p.ParameterType == typeof(INavigation) && !(c.Resolve<MainPage>().Detail is NavigationPage),
+				(p, c) => null));
 			builder.RegisterPages ();
 
-			// Resolves to null when the main page's Detail is not a NavigationPage.
+			// The main page's Detail, resolved only while it is a NavigationPage.
 			builder.Register (x => {
 					var mainPage = x.Resolve<MainPage>();
 

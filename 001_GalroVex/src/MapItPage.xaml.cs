@@ -83,7 +83,7 @@ namespace GalroVex
             map.Pins.Add(pin);
             if (ViewModel.IsBid)
             {
-                noteItBtn.Text = "Bit It";
+                noteItBtn.Text = "Bid It";
             }
         }
     }

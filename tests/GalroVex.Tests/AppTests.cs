@@ -37,6 +37,8 @@ namespace GalroVex.Tests
                 var host = new HeadlessHost();
                 host.Load(app);
                 Assert.IsType<SplashPage>(host.CurrentPage);
+                // Until the shell's Detail is a navigation page, a view model gets no navigation.
+                Assert.Null(IoC.Resolve<MenuViewModel>().Navigation);
 
                 Assert.True(MainThread.PumpUntil(() => host.CurrentPage is LoginPage, TestApp.Patience));
                 var login = (LoginViewModel)host.CurrentPage.BindingContext;

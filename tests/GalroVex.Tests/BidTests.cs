@@ -166,6 +166,12 @@ namespace GalroVex.Tests
                     Assert.True(draft != null, "the draft was not saved on the " + tab + " tab");
                     Assert.Equal(new[] { "C-101", "L-2" }, new[] { draft.ClientId, draft.LocationId });
                 }
+
+                // A client without a location takes Oakridge's address off the bid.
+                Db(db => db.ExecuteAsync("UPDATE Client SET LocationId = NULL WHERE Name = 'Lakeside Dental'"));
+                open.Steps("pick 1 Lakeside Dental", "[Lakeside Dental]");
+                Assert.DoesNotContain("Address 1\n1 Oakridge Blvd", open.Screen.Replace("\r", ""));
+                Assert.Null(bid.Job.LocationId);
             }
         }
 

@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using Acr.XamForms.Mobile.Media;
 using GalroVex.Core;
 using GalroVex.Database;
@@ -80,6 +82,17 @@ namespace GalroVex.Tests
                 phone.Go("tap Next Day", DateTime.Today.ToString("dddd, MMMM d"));
                 Assert.Contains("row 4: <", phone.Go("tap Next Day", DateTime.Today.AddDays(1).ToString("dddd, MMMM d")));
                 Assert.Contains("row 5: <Harper leaf cleanup", phone.Go("tap Today", "row 5"));
+                // A second day change while the first load waits for a busy database shows the last day alone.
+                var schedule = (ScheduleItViewModel)phone.Phone.Host.CurrentPage.BindingContext;
+                var todays = jobs.Select(j => j.Job.Id).ToList();
+                var busy = Task.Run(() => DatabaseConnection.Instance.ExecuteScalarAsync<int>("WITH RECURSIVE c(x) AS (SELECT 1 UNION ALL SELECT x + 1 FROM c WHERE x < 5000000) SELECT count(*) FROM c"));
+                phone.Phone.Run("tap Next Day");
+                Assert.True(phone.Eventually(() => !schedule.AddDayEnabled));
+                phone.Phone.Run("tap Today");
+                Assert.True(phone.Eventually(() => busy.IsCompleted));
+                phone.Phone.Settle();
+                Assert.Equal(todays, jobs.Select(j => j.Job.Id));
+                Assert.True(schedule.AddDayEnabled);
 
                 Assert.Contains("map: Oakridge entrance mow", phone.Go("tap Map It #2", "map:"));
                 phone.Do("back");
@@ -99,6 +112,11 @@ namespace GalroVex.Tests
                 var list = phone.Go("tap Clock It", "row 4");
                 Assert.Contains("row 2: Alex Morgan | OUT", list);
                 Assert.Contains("row 2: Alex Morgan | IN", phone.Do("row 2"));
+                // The running clocks are redrawn on the UI thread.
+                var threads = new List<int>();
+                ((ClockItViewModel)phone.Phone.Host.CurrentPage.BindingContext).Users.CollectionChanged += (s, e) => { lock (threads) threads.Add(Environment.CurrentManagedThreadId); };
+                Assert.True(phone.Eventually(() => { lock (threads) return threads.Count > 1; }));
+                lock (threads) Assert.All(threads, t => Assert.Equal(Xamarin.Forms.Platform.Android.MainThread.ThreadId, t));
                 Assert.Contains("row 2: Alex Morgan | OUT", phone.Do("row 2"));
                 phone.Do("row 1", "back");
                 phone.Go("tap Work It", "[START]");

@@ -38,6 +38,8 @@ namespace GalroVex.Tests
             ClockIn(phone, "Sam Rivera", "Chris Dunn");
             var screen = Steps(phone, "tap Work It", "wait Tasks (2)");
             Assert.Subset(Lines(screen).ToHashSet(), new[] { "=== Work It ===", "Harper mow and trim", "12 Elm St", "Springfield, IL 62701", "[START]", "{hold 1: Mow front lawn | [Complete]}", "{hold 2: Edge the driveway | [Complete]}" }.ToHashSet());
+            // The task list spans the header's columns, not just its stripe.
+            Assert.All(phone.Phone.Host.CurrentPage.Descendants().OfType<EnhancedGrid>().Where(g => g.LongTapCommandParameter is JobTask), g => Assert.True(g.Width > 100, "task row width " + g.Width));
             screen = phone.Do("tap Notes");
             Assert.Contains("{hold 1: Client asked for short cut}", screen);
             Assert.DoesNotContain("Mow front lawn", screen);
@@ -67,6 +69,12 @@ namespace GalroVex.Tests
             Assert.Contains("alert: Invalid Action: Cannot start new job without completing current job [Ok]", Steps(phone, "tap START", "wait alert: "));
             Assert.Contains("[START]", phone.Do("answer Ok"));
             Assert.False(Get<Job>("J-106").IsActive);
+            // Sam clocks out (pausing the job) and Chris clocks in and starts it again: a pause then
+            // fails, since Sam can't be punched out, and leaves the button usable.
+            var clock = Steps(phone, "back", "back", "tap Clock It", "wait Sam Rivera");
+            Steps(phone, "row " + Number(clock, "row", "Sam Rivera"), "wait alert: ", "answer Pause Job", "wait Sam Rivera | OUT", "row " + Number(clock, "row", "Chris Dunn"), "back");
+            Open(phone, "Harper mow and trim");
+            Assert.Contains("[PAUSE]" + Environment.NewLine, Steps(phone, "tap START", "wait [PAUSE]", "tap PAUSE") + Environment.NewLine);
         }, "J-105", "J-106");
 
         [Fact]
@@ -77,13 +85,18 @@ namespace GalroVex.Tests
             // The worker may edit the quantity and only see the base and actual prices.
             var screen = phone.Do("pick 1 Hedge Trimming");
             Assert.Subset(Lines(screen).ToHashSet(), new[] { "entry 1: Shape hedges and shrubs", "entry 2: 60.00 (disabled)", "entry 3: 1", "entry 4: 60.00 (disabled)", "[Save]" }.ToHashSet());
+            // A quantity that is not a number gives way to 1 when another service is picked.
+            Assert.Contains("entry 3: 1", Lines(phone.Do("type 3 many", "pick 1 Lawn Mowing", "pick 1 Hedge Trimming")));
             Assert.Contains("entry 4: 180.00 (disabled)", Lines(phone.Do("type 3 3")));
             screen = Steps(phone, "tap Save", "wait Tasks (2)");
             var added = Lines(screen).Single(l => l.Contains("Shape hedges and shrubs"));
             var task = Find<JobTask>(t => t.JobId == "J-106" && t.Description == "Shape hedges and shrubs");
             Assert.Equal(180.0, Run(() => Db.GetWithChildrenAsync<JobTask>(task.Id)).JobService.ActualPrice);
             Assert.True(Eventually(async () => (await Cloud.GetJobTaskAsync("J-106", task.Id)).Description == "Shape hedges and shrubs"), "AddJobTaskAsync reaches the cloud");
+            // The editor keeps a total that is not quantity times unit price, as it was saved.
+            Run(() => Db.ExecuteAsync("UPDATE JobService SET ActualPrice = 150 WHERE Id = ?", task.JobServiceId));
             var editor = Steps(phone, "hold " + Number(screen, "hold", "Shape hedges and shrubs"), "answer Edit", "wait [Cancel]");
+            Assert.Contains("entry 4: 150.00 (disabled)", Lines(editor));
             screen = Steps(phone, "pick 1 Hedge Trimming", "type 1 Trim the tall hedge", "tap Save", "wait Tasks (2)");
             Assert.Contains("Trim the tall hedge", screen);
             Assert.True(Eventually(async () => (await Cloud.GetJobTaskAsync("J-106", task.Id)).Description == "Trim the tall hedge"), "UpdateJobTaskAsync reaches the cloud");

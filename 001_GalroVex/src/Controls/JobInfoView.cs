@@ -107,8 +107,8 @@ namespace GalroVex.Controls
                 ViewModel.Job.ClientId = client.Id;
 
                 // The job is saved as a bid only when the client has a location. Otherwise
-                // ClientId is set on the job but not saved here, and the address labels keep their
-                // previous text.
+                // ClientId is set on the job but not saved here, and the job drops the previous
+                // client's location, so the address labels are emptied.
                 if (client.Location != null)
                 {
                     ViewModel.Job.Location = client.Location;
@@ -120,6 +120,12 @@ namespace GalroVex.Controls
                     city.Text = ViewModel.Job.Location.City;
                     state.Text = ViewModel.Job.Location.State;
                     zip.Text = ViewModel.Job.Location.Zip;
+                }
+                else
+                {
+                    ViewModel.Job.Location = null;
+                    ViewModel.Job.LocationId = null;
+                    address1.Text = city.Text = state.Text = zip.Text = String.Empty;
                 }
             } else if (selectedIndex <= 0) {
                 ViewModel.Client = null;

@@ -272,7 +272,7 @@ namespace GalroVex.Controls
                                     }
                                 }, 2, 0
                             },
-                            { taskLayout, 0, 1, 1, 4 }
+                            { taskLayout, 0, 4, 1, 2 }
                         }
                     });
                 }

@@ -11,11 +11,11 @@ namespace GalroVex.Converters
 
 		public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
 		{
-			// Branches on targetType, not on the value's runtime type. For example, value 3 with
-			// targetType int gives true, and any other target type gives false.
-			if (targetType == typeof(int) || targetType == typeof(long))
+			// Branches on the value's runtime type, since the target is a bool. For example, value 3
+			// gives true, and a value that is not a number gives false.
+			if (value is int || value is long)
 				return System.Convert.ToInt64(value) > 0;
-			else if(targetType == typeof(float) || targetType == typeof(double))
+			else if(value is float || value is double)
 				return System.Convert.ToDouble(value) > 0;
 
 			return false;

@@ -17,12 +17,12 @@ namespace GalroVex.Core
             return builder;
         }
 
-        public static ContainerBuilder RegisterViewModels(this ContainerBuilder builder)
+        public static ContainerBuilder RegisterViewModels(this ContainerBuilder builder, params Autofac.Core.Parameter[] parameters)
         {
             var asm = Assembly.Load (new AssemblyName ("GalroVex"));
             // Same convention for names ending in "ViewModel", which is how
             // NotificationViewModel.Factory is supplied by Autofac.
-            builder.RegisterAssemblyTypes (asm).Where (x => x.GetTypeInfo ().IsClass && !x.GetTypeInfo ().IsAbstract && x.Name.EndsWith ("ViewModel")).InstancePerDependency ();
+            builder.RegisterAssemblyTypes (asm).Where (x => x.GetTypeInfo ().IsClass && !x.GetTypeInfo ().IsAbstract && x.Name.EndsWith ("ViewModel")).InstancePerDependency ().WithParameters (parameters);
             return builder;
         }
     }

@@ -149,10 +149,11 @@ namespace GalroVex.ViewModels
                 // fires when none are clocked in.
                 var newlyClocked = Clocks.Where(x => x.TimeIn != null).ToList();
 
+                // The change is raised on the UI thread, where bound views may redraw.
                 if (CollectionChanged != null && newlyClocked.Count > 0)
                 {
-                    CollectionChanged(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Replace,
-                        newlyClocked, newlyClocked));
+                    Device.BeginInvokeOnMainThread(() => CollectionChanged?.Invoke(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Replace,
+                        newlyClocked, newlyClocked)));
                 }
             }
 

@@ -91,26 +91,28 @@ namespace GalroVex.ViewModels
                 await Task.Delay(18);
             }
 
-            _jobSource = new CancellationTokenSource();
+            var jobSource = _jobSource = new CancellationTokenSource();
             _jobToken = _jobSource.Token;
 
             AddDayEnabled = SubtractDayEnabled = false;
             await UpdateJobs();
-            AddDayEnabled = SubtractDayEnabled = true;
+            if (_jobSource == jobSource)
+                AddDayEnabled = SubtractDayEnabled = true;
         }
 
         /// <summary>
-        /// Checks the token after every await, because a newer load may have started meanwhile; a
-        /// cancelled pass returns without touching Jobs, or empties it if it was already filling.
+        /// Checks its own token after every await, because a newer load may have started meanwhile;
+        /// a cancelled pass returns without touching Jobs, or empties it if it was already filling.
         /// </summary>
         async Task UpdateJobs()
         {
-            if (_jobToken.IsCancellationRequested) return;
+            var jobToken = _jobToken;
+            if (jobToken.IsCancellationRequested) return;
 
             var fact = IoC.Resolve<JobViewModel.Factory>();
             var jobs = await JobService.GetScheduleOfJobsForDay(Date);
 
-            if (_jobToken.IsCancellationRequested) return;
+            if (jobToken.IsCancellationRequested) return;
 
             // Select is lazy: the view models are built and subscribed only while the foreach
             // below runs, after Jobs.Clear and the current-job lookup, and again on any second
@@ -125,8 +127,10 @@ namespace GalroVex.ViewModels
                 return jobViewModel;
             });
 
-            if (_jobToken.IsCancellationRequested) return;
+            if (jobToken.IsCancellationRequested) return;
 
+            // The earlier list's view models no longer open their jobs.
+            MessagingCenter.Unsubscribe<JobViewModel, ScheduledJob>(this, "ItemSelected");
             Jobs.Clear();
 
             Job job = await JobService.GetCurrentOrNextJob();
@@ -139,7 +143,7 @@ namespace GalroVex.ViewModels
                 Jobs.Add(jobViewModel);
                 // Checked per item so a load that has been superseded stops adding and leaves an
                 // empty list instead of a mix of two days.
-                if (_jobToken.IsCancellationRequested)
+                if (jobToken.IsCancellationRequested)
                 {
                     Jobs.Clear();
                     return;

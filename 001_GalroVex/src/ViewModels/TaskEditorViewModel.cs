@@ -58,13 +58,14 @@ namespace GalroVex.ViewModels
 		
 		/// <summary>
 		/// Setting this replaces the task's job service; the backing field is written directly
-		/// during construction to avoid that.
+		/// during construction to avoid that, and the page showing the same index changes nothing.
 		/// </summary>
 		public int ServicePickerSelectedIndex
 		{
 			get { return _servicePickerSelectedIndex; }
 			set
 			{
+				if (_servicePickerSelectedIndex == value) return;
 				_servicePickerSelectedIndex = value;
 				OnPropertyChanged("ServicePickerSelectedIndex");
 				UpdateForSelectedIndex(value);
@@ -101,7 +102,7 @@ namespace GalroVex.ViewModels
                 ActualPrice = Company.CompanyServices[value - 1].BasePrice,
                 IsDirty = true,
                 JobId = Task.JobId,
-                Quantity = string.IsNullOrEmpty(QuantityText) ? 1 : Convert.ToInt32(QuantityText),
+                Quantity = int.TryParse(QuantityText, out int quantity) ? quantity : 1,
                 ServiceId = jobServiceId,
                 Service = new CompanyService
                 {
@@ -143,10 +144,12 @@ namespace GalroVex.ViewModels
 			if (Task.JobService != null)
 			{
 				// Quantities below 1 show as "1", and writing that back through the setter sets
-				// the stored quantity to 1.
+				// the stored quantity to 1. A new service's total is its unit price times the
+				// quantity; otherwise the saved total is kept.
+				var actualPrice = Task.JobService.ActualPrice;
 				QuantityText = Task.JobService.Quantity < 1 ? "1" : Task.JobService.Quantity.ToString();
 				PerUnitText = Task.JobService.Service.BasePrice.ToString("F2");
-				TotalText = Task.JobService.ActualPrice.ToString("F2");
+				TotalText = (forceUpdate ? Task.JobService.Service.BasePrice * Task.JobService.Quantity : actualPrice).ToString("F2");
 			}
 
 			// Only called with forceUpdate after a job service has been assigned, since it reads
@@ -163,8 +166,8 @@ namespace GalroVex.ViewModels
 			set
 			{
 				// Edits are ignored until a service is selected, so the field is not stored
-				// either.
-				if (Task.JobService != null)
+				// either. Text the field already holds (a binding echoes it back) changes nothing.
+				if (Task.JobService != null && value != _perUnitText)
 				{
 					_perUnitText = value;
 					try { Task.JobService.Service.BasePrice = Convert.ToDouble(value); }
@@ -191,7 +194,7 @@ namespace GalroVex.ViewModels
 			get { return _quantityText; }
 			set
 			{
-				if (Task.JobService != null)
+				if (Task.JobService != null && value != _quantityText)
 				{
 					_quantityText = value;
 					// Text that does not parse becomes quantity 0, so the total becomes 0.

@@ -1365,7 +1365,10 @@ namespace GalroVex.ViewModels
 				}
 			}
 			catch (Exception)
-			{ }
+			{
+				// A failed start, pause or resume leaves the job's commands usable again.
+				Busy = false;
+			}
 		}
 
 		public async Task ConfirmStart()
