@@ -9,6 +9,7 @@ using GalroVex.Database;
 using GalroVex.Models.Old;
 using GalroVex.Services.Interfaces;
 using GalroVex.ViewModels;
+using Xamarin.Forms.Platform.Android;
 using Xunit;
 
 namespace GalroVex.Tests
@@ -86,13 +87,12 @@ namespace GalroVex.Tests
                 var schedule = (ScheduleItViewModel)phone.Phone.Host.CurrentPage.BindingContext;
                 var todays = jobs.Select(j => j.Job.Id).ToList();
                 var busy = Task.Run(() => DatabaseConnection.Instance.ExecuteScalarAsync<int>("WITH RECURSIVE c(x) AS (SELECT 1 UNION ALL SELECT x + 1 FROM c WHERE x < 5000000) SELECT count(*) FROM c"));
+                MainThread.PumpUntil(() => false, TimeSpan.FromMilliseconds(200));
                 phone.Phone.Run("tap Next Day");
                 Assert.True(phone.Eventually(() => !schedule.AddDayEnabled));
                 phone.Phone.Run("tap Today");
-                Assert.True(phone.Eventually(() => busy.IsCompleted));
-                phone.Phone.Settle();
+                Assert.True(phone.Eventually(() => busy.IsCompleted && schedule.AddDayEnabled));
                 Assert.Equal(todays, jobs.Select(j => j.Job.Id));
-                Assert.True(schedule.AddDayEnabled);
 
                 Assert.Contains("map: Oakridge entrance mow", phone.Go("tap Map It #2", "map:"));
                 phone.Do("back");
