@@ -125,10 +125,12 @@ namespace GalroVex.Cloud {
         
         /// <returns>The note async.</returns>
         /// <param name="noteID">Note I.</param>
-        public virtual System.Threading.Tasks.Task<string> UpdateNoteAsync(string noteID) {
-            // Only the note ID is sent; this call has no body parameter.
+        /// <param name="note">Note.</param>
+        public virtual System.Threading.Tasks.Task<string> UpdateNoteAsync(string noteID, NoteDTO note) {
+            // The note ID fills the route; the note is the body.
             object[] paramList = new object[] {
-                    noteID};
+                    noteID,
+                    note};
             return ((System.Threading.Tasks.Task<string>)(methodImpls["UpdateNoteAsync"](Client, paramList)));
         }
         
@@ -327,9 +329,7 @@ namespace GalroVex.Cloud {
         /// <returns>The bid task async.</returns>
         /// <param name="bidID">Bid I.</param>
         /// <param name="taskID">Task I.</param>
-        public virtual System.Threading.Tasks.Task<string> DeleteBidTaskAsync(string bidID, JobServiceDTO taskID) {
-            // Here taskID is a JobServiceDTO, not a string, while the route still holds a {taskID}
-            // placeholder.
+        public virtual System.Threading.Tasks.Task<string> DeleteBidTaskAsync(string bidID, string taskID) {
             object[] paramList = new object[] {
                     bidID,
                     taskID};

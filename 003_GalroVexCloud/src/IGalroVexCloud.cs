@@ -58,8 +58,9 @@ namespace GalroVex.Cloud
 
         /// <returns>The note async.</returns>
         /// <param name="noteID">Note I.</param>
+        /// <param name="note">Note.</param>
         [Put("/api/notes/{noteID}")]
-        Task<string> UpdateNoteAsync(string noteID);
+        Task<string> UpdateNoteAsync(string noteID, [Body] NoteDTO note);
 
         /// <returns>The note async.</returns>
         /// <param name="noteID">Note I.</param>
@@ -178,7 +179,7 @@ namespace GalroVex.Cloud
         /// <param name="bidID">Bid I.</param>
         /// <param name="taskID">Task I.</param>
         [Delete("/api/bids/{bidID}/jobService/{taskID}")]
-        Task<string> DeleteBidTaskAsync(string bidID, JobServiceDTO taskID);
+        Task<string> DeleteBidTaskAsync(string bidID, string taskID);
 
         /// <returns>The signature async.</returns>
         /// <param name="jobID">Job I.</param>

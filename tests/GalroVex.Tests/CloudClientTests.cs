@@ -47,10 +47,26 @@ namespace GalroVex.Tests
             var client = await TestCloud.SignedInClientAsync();
             var jobId = (await client.GetIncompleteJobs(new IncompleteJobsRequest { AssigneeID = TestCloud.WorkerId, CompanyID = TestCloud.CompanyId }, 0)).Jobs[0].ID;
 
-            await client.AddJobNoteAsync(jobId, new NoteDTO { ID = TestDatabase.NewId(), Text = "Dog in the yard" });
+            var noteId = TestDatabase.NewId();
+            await client.AddJobNoteAsync(jobId, new NoteDTO { ID = noteId, Text = "Dog in the yard" });
 
             var notes = await client.GetJobNotesAsync(jobId);
             Assert.Contains(notes.Notes, n => n.Text == "Dog in the yard");
+            await client.UpdateNoteAsync(noteId, new NoteDTO { ID = noteId, Text = "Dog in the house" });
+            Assert.Equal("Dog in the house", (await client.GetNoteAsync(noteId)).Text);
+        }
+
+        [Fact]
+        public async Task ABidTaskIsDeletedByItsId()
+        {
+            var client = await TestCloud.SignedInClientAsync();
+            var bidId = await client.AddJobBidAsync(new JobBidDTO { ID = TestDatabase.NewId(), Name = "Hedges" });
+            var taskId = await client.AddBidTaskAsync(bidId, new JobServiceDTO { ID = TestDatabase.NewId(), Quantity = 1 });
+
+            await client.DeleteBidTaskAsync(bidId, taskId);
+
+            var gone = await Assert.ThrowsAsync<ApiException>(() => client.DeleteBidTaskAsync(bidId, taskId));
+            Assert.Equal(System.Net.HttpStatusCode.NotFound, gone.StatusCode);
         }
 
         [Fact]
