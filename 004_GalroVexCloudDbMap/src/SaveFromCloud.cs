@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading.Tasks;
 using AutoMapper;
 using SQLite.Net.Async;
@@ -183,7 +184,7 @@ namespace GalroVex.CloudDbMap
                         // Otherwise DeleteJob removes the stored row first, but it also returns
                         // false, leaving the local copy untouched, when that row is still active
                         // or already has a Completed date.
-                        if (!await DeleteJob(jobDTO)) continue;
+                        if (!await DeleteJob(jobDTO, connection)) continue;
                         // Map to db Jon
                         dbJob = new Job()
                         {
@@ -225,8 +226,9 @@ namespace GalroVex.CloudDbMap
                         // User
                         dbJob.CreatedByUserId = jobDTO.CreatedBy;
                         // Save Dashboard vars
-                        dbJob.DashboardFirstname = jobDTO.Client.Contacts[0].FirstName;
-                        dbJob.DashboardLastname = jobDTO.Client.Contacts[0].LastName;
+                        // A client without contacts leaves the contact's names empty.
+                        dbJob.DashboardFirstname = jobDTO.Client.Contacts?.FirstOrDefault()?.FirstName;
+                        dbJob.DashboardLastname = jobDTO.Client.Contacts?.FirstOrDefault()?.LastName;
                         dbJob.DashboardClientName = jobDTO.Client.CompanyClient.Name;
                         dbJob.DashboardAddress = Cloud.Request.Body.Job.CollateAddress(jobDTO.Location);
 
@@ -346,14 +348,13 @@ namespace GalroVex.CloudDbMap
         }
         /// <summary>
         /// Returns true when the caller may write the job: either there was no local row, or an
-        /// inactive, uncompleted row has just been deleted. This goes through
-        /// DatabaseConnection.Instance directly, not the transaction's connection.
+        /// inactive, uncompleted row has just been deleted. This goes through the transaction's
+        /// connection, so a rollback keeps the row.
         /// </summary>
-        private static async Task<bool> DeleteJob(JobDTO jobDTO)
+        private static async Task<bool> DeleteJob(JobDTO jobDTO, SQLiteAsyncConnection DB)
         {
             if (string.IsNullOrEmpty(jobDTO.SyncOperation))
                 return false;
-            var DB = DatabaseConnection.Instance;
             var old = await DB.Table<Job>().Where(r => r.Id == jobDTO.ID).FirstOrDefaultAsync();
             if (old == null)
                 return true;

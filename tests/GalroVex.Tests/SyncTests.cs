@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using GalroVex.CloudServices;
@@ -26,6 +28,16 @@ namespace GalroVex.Tests
         {
             await TestApp.InitAsync();
             Settings.SuccessfulSync = null;
+            // A job whose client has no contacts is stored with the rest.
+            var cloud = IoC.Resolve<IGalroVexCloud>();
+            var lone = await cloud.GetJobAsync("J-110");
+            lone.ID = "J-" + TestDatabase.NewId();
+            lone.Appointment = DateTime.UtcNow.AddDays(60);
+            lone.Client.ID = TestDatabase.NewId();
+            lone.Client.Contacts = new List<ContactDTO>();
+            lone.Services = new List<JobServiceDTO>();
+            lone.Notes = new List<NoteDTO>();
+            await cloud.AddJobAsync(lone);
 
             await SyncAllAsync();
 
@@ -40,6 +52,7 @@ namespace GalroVex.Tests
             Assert.Equal(2, job.Tasks.Count);
             Assert.NotEmpty(job.Notes);
             Assert.NotNull(await db.FindWithPredicateAsync<Job>(j => j.Id == "J-113"));
+            Assert.NotNull(await db.FindWithPredicateAsync<Job>(j => j.Id == lone.ID));
             Assert.NotNull(Settings.SuccessfulSync);
 
             Assert.Equal(4, await db.Table<CompanyService>().Where(s => s.CompanyId == TestCloud.CompanyId && s.OriginalService).CountAsync());
