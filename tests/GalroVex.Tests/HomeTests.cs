@@ -72,6 +72,8 @@ namespace GalroVex.Tests
             using (var phone = new TestPhone())
             {
                 phone.SignIn();
+                // A job without a duration is listed with no times.
+                phone.Query(() => DatabaseConnection.Instance.ExecuteAsync("UPDATE Job SET Duration = NULL WHERE Id = 'J-109'"));
                 var today = phone.Go("tap Schedule It", "row 5");
                 Assert.Contains("row 1: <Harper mow and trim | 8:00 AM - 10:00 AM | 12 Elm St  Springfield, IL 62701", today);
                 Assert.Contains("row 5: <Harper leaf cleanup", today);

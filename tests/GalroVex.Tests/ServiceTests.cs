@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using GalroVex.Cloud;
@@ -101,8 +102,15 @@ namespace GalroVex.Tests
             Assert.Null((await UserAsync(Settings.UserID)).ClockedJob);
             await jobs.ResumeJob(job);
             Assert.Equal("J-107", (await UserAsync(Settings.UserID)).ClockedJob);
+            Assert.NotNull((await DatabaseConnection.Instance.GetAsync<Job>("J-107")).StartedAt);
 
+            // An hour's work, paused, then completed: the hour counts once.
+            var entry = await DatabaseConnection.Instance.GetAsync<TimeEntry>("J-107");
+            entry.Start = DateTime.UtcNow.AddHours(-1);
+            await DatabaseConnection.Instance.UpdateAsync(entry);
+            await jobs.PauseJob(job);
             await jobs.CompleteJob(job);
+            Assert.InRange((await DatabaseConnection.Instance.GetAsync<TimeEntry>("J-107")).TotalHours, 0.99, 1.05);
             Assert.NotNull((await DatabaseConnection.Instance.GetAsync<Job>("J-107")).Completed);
             Assert.True(IsQueued(CloudCallEnum.UpdateJobAsync, "J-107"));
             Assert.Null((await UserAsync(Settings.UserID)).ClockedJob);
@@ -111,6 +119,35 @@ namespace GalroVex.Tests
             stored.IsActive = false;
             await DatabaseConnection.Instance.UpdateAsync(stored);
             await clock.ClockOutUser(Settings.UserID);
+        }
+
+        [Fact]
+        public async Task ADayStartsAtMidnightAndTheNextJobIsAnOpenOne()
+        {
+            await TestApp.InitAsync();
+            var db = DatabaseConnection.Instance;
+            var jobs = IoC.Resolve<IJobService>();
+            var company = Settings.CurrentCompany;
+            Settings.CurrentCompany = 77;
+            try
+            {
+                // A company not stored yet is none; then its only job is an old, completed one.
+                Assert.Null(await IoC.Resolve<ICompanyService>().GetCurrentCompanyAsync());
+                await db.InsertAsync(new Company { Id = 77, Name = "Night shift" });
+                var location = new Location { Id = TestDatabase.NewId(), Street1 = "1 Late St" };
+                await db.InsertAsync(location);
+                await db.InsertAsync(new Job { Id = TestDatabase.NewId(), CompanyId = 77, LocationId = location.Id, Appointment = DateTime.Today.AddDays(-3).ToUniversalTime(), Completed = DateTime.UtcNow.AddDays(-3) });
+                Assert.Null(await jobs.GetCurrentOrNextJob());
+
+                var midnight = new Job { Id = TestDatabase.NewId(), CompanyId = 77, LocationId = location.Id, Appointment = DateTime.Today.ToUniversalTime(), Duration = 60 };
+                await db.InsertAsync(midnight);
+                Assert.Single(await jobs.GetScheduleOfJobsForDay(DateTime.Today), j => j.Id == midnight.Id);
+                Assert.Equal(midnight.Id, (await jobs.GetCurrentOrNextJob()).Id);
+            }
+            finally
+            {
+                Settings.CurrentCompany = company;
+            }
         }
 
         [Fact]
@@ -133,6 +170,14 @@ namespace GalroVex.Tests
             Assert.True(await TestApp.EventuallyAsync(() => IsQueued(CloudCallEnum.UpdateJobNoteAsync, note.Id)));
             await notes.DeleteNote(note);
             Assert.True(IsQueued(CloudCallEnum.DeleteJobNoteAsync, note.Id));
+            // A photo is queued after its note, and its file is closed once read.
+            var file = Path.Combine(TestApp.Home, "Documents", "photo-" + TestDatabase.NewId() + ".png");
+            File.WriteAllBytes(file, new byte[] { 1, 2, 3 });
+            var photo = new Note { Id = TestDatabase.NewId(), JobId = "J-108", TimeStamp = DateTime.Now, Image = new Attachment { Id = TestDatabase.NewId(), JobID = "J-108", LocalUrl = Path.GetFileName(file), Size = 3 } };
+            await notes.AddPhoto(photo);
+            Assert.True(await TestApp.EventuallyAsync(() => IsQueued(CloudCallEnum.AddPhotoAsync, photo.Id)));
+            Assert.Equal(new[] { CloudCallEnum.AddJobNoteAsync, CloudCallEnum.AddPhotoAsync }, Queued().Where(q => JsonConvert.SerializeObject(q.CloudParameters).Contains(photo.Id)).Select(q => q.CloudCall));
+            File.Open(file, FileMode.Open, FileAccess.Read, FileShare.None).Dispose();
             Assert.NotNull(await db.FindWithPredicateAsync<Note>(n => n.Id == bidNote.Id));
 
             var job = new Job { Id = "J-LOCAL-" + TestDatabase.NewId(), CompanyId = TestCloud.CompanyId };

@@ -41,7 +41,7 @@ namespace GalroVex.ViewModels
 		{
             ((BaseGUIDModel)JobBid).Id = GUID.Job(Settings.CurrentCompany, Settings.UserID);
 
-            JobBidService.SubmitBid(JobBid);
+            await JobBidService.SubmitBid(JobBid);
 
             await Navigation.PopAsync ();
 

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Net.Http;
+using System.Threading.Tasks;
 using PCLStorage;
 using GalroVex.Core;
 using GalroVex.Services.Interfaces;
@@ -24,10 +25,9 @@ namespace GalroVex.CloudServices
         }
 
         /// <summary>
-        /// Because this is async void, callers cannot await it, and any exception thrown before the
-        /// try block escapes unobserved.
+        /// Callers await it, so an exception thrown before the try block reaches them.
         /// </summary>
-        public static async void UploadImage(AttachmentDto.UploadDestination destination, Attachment attachment)
+        public static async Task UploadImage(AttachmentDto.UploadDestination destination, Attachment attachment)
         {
             var imageFile = await attachment.LocalUrl.GetFileFromLocal();
 
@@ -64,9 +64,9 @@ namespace GalroVex.CloudServices
 
                 try
                 {
-                    // The response status is not checked, so any reply that arrives still records
-                    // the destination Url as the attachment's address.
-                    await client.SendAsync(httpRequestMessage, HttpCompletionOption.ResponseContentRead);
+                    // Only a successful reply records the destination Url as the attachment's
+                    // address.
+                    (await client.SendAsync(httpRequestMessage, HttpCompletionOption.ResponseContentRead)).EnsureSuccessStatusCode();
                     attachment.Url = destination.Url;
                     await DatabaseConnection.Instance.UpdateAsync(attachment);
                 }

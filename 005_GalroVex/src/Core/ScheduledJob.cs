@@ -22,10 +22,10 @@ namespace GalroVex.Core
         public string Zip { get; set; }
 
         /// <summary>
-        /// Throws when Appointment or Duration is null. Both ends are converted to local time, so
+        /// Empty when Appointment or Duration is null. Both ends are converted to local time, so
         /// 14:00 UTC with Duration 90 at UTC+1 shows "3:00 PM - 4:30 PM".
         /// </summary>
-        public string StartToEndDisplay { get { return string.Format("{0} - {1}", Appointment.Value.ToLocalTime().ToString("h:mm tt"), Appointment.Value.ToLocalTime().AddMinutes(Duration.Value).ToString("h:mm tt")); } }
+        public string StartToEndDisplay { get { return !Appointment.HasValue || !Duration.HasValue ? string.Empty : string.Format("{0} - {1}", Appointment.Value.ToLocalTime().ToString("h:mm tt"), Appointment.Value.ToLocalTime().AddMinutes(Duration.Value).ToString("h:mm tt")); } }
         /// <summary>
         /// Empty parts still leave their separators, so a missing Street2 gives a double space.
         /// </summary>

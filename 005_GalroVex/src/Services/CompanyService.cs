@@ -15,11 +15,10 @@ namespace GalroVex.Services
 
         public async Task<Company> GetCurrentCompanyAsync()
         {
-            // Returns null when no company matches the current setting, and the next line then
-            // throws.
+            // Returns null when no company matches the current setting.
             var company = await DatabaseConnection.Instance.Table<Company>().Where(c => c.Id == Settings.CurrentCompany).FirstOrDefaultAsync();
             // Loads only services flagged OriginalService for this company.
-            company.CompanyServices = await DatabaseConnection.Instance.Table<Models.Old.CompanyService>().Where(c => c.CompanyId == company.Id && c.OriginalService).ToListAsync();
+            if (company != null) company.CompanyServices = await DatabaseConnection.Instance.Table<Models.Old.CompanyService>().Where(c => c.CompanyId == company.Id && c.OriginalService).ToListAsync();
 
             return company;
         }

@@ -2,6 +2,7 @@ using GalroVex.Database;
 using GalroVex.Services.Interfaces;
 using GalroVex.Models.Old;
 using System;
+using System.Threading.Tasks;
 
 namespace GalroVex.Services
 {
@@ -10,9 +11,9 @@ namespace GalroVex.Services
         public JobBidService() { }
 
         /// <summary>
-        /// async void: the caller cannot await the insert or catch its failure.
+        /// The caller awaits the insert and sees its failure.
         /// </summary>
-        public async void SubmitBid(JobBid bid)
+        public async Task SubmitBid(JobBid bid)
         {
             await DatabaseConnection.Instance.InsertAsync(bid);
         }

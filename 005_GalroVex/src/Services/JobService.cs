@@ -78,9 +78,9 @@ namespace GalroVex.Services
                 }
                 else
                 {
-                    //uh ok, I guess we need more than that
+                    //uh ok, I guess we need more than that: the earliest open job before today
                     var results = await this.JobQuery(company.Id)
-                        .Where(j => j.Appointment < DateTime.Now.Date)
+                        .Where(j => j.Appointment < DateTime.Now.Date && j.Completed == null)
                         .OrderBy(j => j.Appointment)
                         .ToListAsync()
                         ;
@@ -191,8 +191,8 @@ namespace GalroVex.Services
             DateTime endDay = day.Date + TimeSpan.FromDays(1);
             var company = await this.GetCompany();
             
-            // Both bounds are exclusive, so a job whose stored appointment converts to exactly
-            // local midnight is left out of both that day and the day before. Appointments are
+            // The start bound is inclusive and the end bound exclusive, so a job whose stored
+            // appointment converts to exactly local midnight belongs to that day. Appointments are
             // turned into local time with datetime(...,'localtime') before being compared with the
             // local start and end of the day.
             return await DatabaseConnection.Instance.QueryAsync<Job>("SELECT "+
@@ -212,7 +212,7 @@ namespace GalroVex.Services
                  "LEFT JOIN Contact ON Contact.Id = Job.ContactId " +
                  "INNER JOIN Location ON Location.Id = Job.LocationId "+
                  "WHERE Job.CompanyId = ? "+
-                 "AND datetime(Job.Appointment, \"localtime\") > ? "+
+                 "AND datetime(Job.Appointment, \"localtime\") >= ? "+
                  "AND datetime(Job.Appointment, \"localtime\") < ? "+
                  "ORDER BY Appointment;", company.Id, startDay, endDay
             );
@@ -240,7 +240,7 @@ namespace GalroVex.Services
                     "LEFT JOIN Contact ON Contact.Id = Job.ContactId " +
                     "INNER JOIN Location ON Location.Id = Job.LocationId "+
                     "WHERE Job.CompanyId = ? "+
-                    "AND datetime(Job.Appointment, 'localtime') > ? "+
+                    "AND datetime(Job.Appointment, 'localtime') >= ? "+
                     "AND datetime(Job.Appointment, 'localtime') < ? "+
                     "ORDER BY Appointment;", company.Id, startDay, endDay
             );
@@ -299,8 +299,8 @@ namespace GalroVex.Services
                 // running.
                 await StartJobTime(job.Id);
 
-                // StartedAt is set and the cloud start call is made only the first time. The new
-                // StartedAt is not written to the local database here.
+                // StartedAt is set and the cloud start call is made only the first time. Once the
+                // call is made, the new StartedAt is written to the local database.
                 if (!job.StartedAt.HasValue)
                 {
                     job.StartedAt = DateTime.UtcNow;
@@ -309,6 +309,7 @@ namespace GalroVex.Services
                     var jobToStartDto = Mapper.Map<JobDTO>(job);
 
                     await IoC.Resolve<IGalroVexCloud>().UpdateJobAsync(job.Id, jobToStartDto);
+                    await DatabaseConnection.Instance.UpdateAsync(job);
                 }
             }
 
@@ -399,8 +400,9 @@ namespace GalroVex.Services
                 .ForMember(x => x.Contact, opt => opt.Ignore())
                 ;
 
-            //pause it
-            await this.PauseJob(job);
+            //pause it, unless it is already paused (no worker is on it)
+            if (await TimePunchService.NumberWorkersOnJob(job.Id) > 0)
+                await this.PauseJob(job);
 
             job.Completed = DateTime.UtcNow;
             job.IsActive = false;
@@ -441,7 +443,8 @@ namespace GalroVex.Services
         public async Task StopJobTime(string jobId)
         {
             var jobService = await DatabaseConnection.Instance.Table<TimeEntry>().Where(s => s.Id == jobId).FirstOrDefaultAsync();
-            if (jobService != null)
+            // Start is set only while a work period is open, so a stopped entry adds nothing.
+            if (jobService != null && jobService.Start != null)
             {
                 var start = jobService.Start;
                 var stop = DateTime.UtcNow;
@@ -449,9 +452,10 @@ namespace GalroVex.Services
                 var netTime = stop - start;
 
                 // Elapsed time is added as hours. For example, a Start of 10:00 and a stop at
-                // 10:45 add 0.75. Start is not cleared, so calling this twice without StartJobTime
-                // in between counts the same interval twice.
+                // 10:45 add 0.75. Start is cleared, so calling this twice without StartJobTime in
+                // between counts the interval once.
                 jobService.TotalHours = jobService.TotalHours + netTime.Value.TotalSeconds / 60 / 60;
+                jobService.Start = null;
                 await DatabaseConnection.Instance.UpdateOrInsertByGUIDAsync(jobService);
             }
         }

@@ -26,6 +26,8 @@ namespace GalroVex.Services
 	{
 		#region Private Variables
 		private IGeolocator _geolocator;
+		// The last note's AddNote item, queued once its location lookup ends.
+		private Task _noteQueued;
 		#endregion
 
 		#region Service Properties
@@ -45,7 +47,7 @@ namespace GalroVex.Services
 			// Not awaited: AddNote returns after the first save, and the second save and the queue
 			// item follow only once the location lookup finishes, so a caller cannot rely on the
 			// item being queued yet.
-			UpdateGeolocation(note).ContinueWith(async (x) => {
+			_noteQueued = UpdateGeolocation(note).ContinueWith(async (x) => {
 				await DatabaseConnection.Instance.UpdateOrInsertByGUIDAsync(note);
 				var _queue = GalroVex.Core.IoC.Resolve<Queue>();
 				_queue.Enqueue(new QueueItem()
@@ -53,14 +55,15 @@ namespace GalroVex.Services
 					CloudCall = CloudCallEnum.AddJobNoteAsync,
 					CloudParameters = new List<object>() { note.JobId, Mapper.Map<NoteDTO>(note) }
 				});
-			});
+			}).Unwrap();
 		}
 
 		public async Task AddPhoto(Note note)
 		{
 			// The note itself is queued by AddNote; the photo bytes follow as a separate AddPhoto
-			// item.
+			// item, queued after the note's.
 			await AddNote(note);
+			var noteQueued = _noteQueued;
 			var attachmentDTO = new AttachmentDTO
 			{
 				Data = null,
@@ -73,12 +76,15 @@ namespace GalroVex.Services
 			};
 
 			var file = await ImageExtensions.GetFileFromLocal(note.Image.LocalUrl);
-			var stream = await file.OpenAsync(PCLStorage.FileAccess.Read);
 			// The buffer is sized from the stored Size, so it assumes the file still has that
 			// length.
 			byte[] buffer = new byte[note.Image.Size];
-			await stream.ReadAsync(buffer, 0, (int)note.Image.Size);
+			using (var stream = await file.OpenAsync(PCLStorage.FileAccess.Read))
+			{
+				await stream.ReadExactlyAsync(buffer, 0, (int)note.Image.Size);
+			}
 
+			await noteQueued;
 			var _queue = GalroVex.Core.IoC.Resolve<Queue>();
 			_queue.Enqueue(new QueueItem { CloudCall = CloudCallEnum.AddPhotoAsync, response = new AddPhotoResponseService(), CloudParameters = new List<object>() { note.Image.JobID, note.Id, buffer } });
 		}

@@ -78,9 +78,8 @@ namespace GalroVex.Models.Server
 
             if (dto.Destination != null)
             {
-                // The upload call is not awaited here, so this method may return before the image
-                // is sent.
-                ImagesSyncService.UploadImage(dto.Destination, attachment);
+                // The upload is awaited, so this method returns once the image is sent.
+                await ImagesSyncService.UploadImage(dto.Destination, attachment);
             }
         }
 

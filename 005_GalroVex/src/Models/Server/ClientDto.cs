@@ -60,17 +60,16 @@ namespace GalroVex.Models.Server
 		/// <param name="companyId">Company identifier.</param>
 		public async Task SaveLocallyAsync (int companyId)
 		{
-			// Builds from the stored row when one already has this Id, so the insert below can
-			// collide with that existing key.
+			// Builds from the stored row when one already has this Id, which is then replaced.
 			var client = await this.ToClient (companyId);
 
-			await DatabaseConnection.Instance.InsertAsync (client);
+			await DatabaseConnection.Instance.InsertOrReplaceAsync (client);
 			// Contacts must not be null here; an empty list saves the client alone. Each contact
-			// is converted and inserted on its own, with no shared transaction.
+			// is converted and stored on its own, with no shared transaction.
 			foreach (var item in Contacts) {
 				var newContact = await item.ToContact ();
 
-				await DatabaseConnection.Instance.InsertAsync (newContact);
+				await DatabaseConnection.Instance.InsertOrReplaceAsync (newContact);
 			}
 		}
 

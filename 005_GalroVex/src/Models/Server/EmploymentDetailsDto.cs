@@ -39,6 +39,7 @@ namespace GalroVex.Models.Server
             await DatabaseConnection.Instance.InsertOrReplaceAsync(ed);
 
             // Company.Id must have a value here; a null Id throws InvalidOperationException.
+            await Company.SaveLocallyAsync();
             Company c = await Company.ToCompany();
             await Permissions.SaveLocallyAsync(c.Id.Value, userId);
 

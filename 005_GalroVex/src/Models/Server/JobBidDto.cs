@@ -46,8 +46,9 @@ namespace GalroVex.Models.Server
         /// </summary>
         public async Task SaveLocallyAsync(int companyId)
         {
-            // Only builds the JobBid, it is not inserted here; children refer to it by j.Id.
+            // The JobBid is stored first; children refer to it by j.Id.
             JobBid j = await ToJobBid(companyId);
+            await DatabaseConnection.Instance.InsertOrReplaceAsync(j);
 
             foreach (var item in Tasks)
             {

@@ -41,9 +41,8 @@ namespace GalroVex.Models.Server
         public async Task SaveLocallyAsync(int companyId)
         {
             Job j = await this.ToJob(companyId);
-            // ToJob may return an existing row, and a plain insert of a row whose Id is already
-            // stored can fail on the key.
-            await DatabaseConnection.Instance.InsertAsync(j);
+            // ToJob may return an existing row, which is then replaced.
+            await DatabaseConnection.Instance.InsertOrReplaceAsync(j);
 
             // Null or empty Tasks, Notes and Services lists are skipped, so nothing is removed
             // locally.
@@ -59,7 +58,7 @@ namespace GalroVex.Models.Server
             {
                 foreach (var note in this.Notes)
                 {
-                    await note.SaveLocallyAsync();
+                    await note.SaveLocallyAsync(companyId, j.Id, NoteDto.Type.Job);
                 }
             }
 
@@ -67,7 +66,7 @@ namespace GalroVex.Models.Server
             {
                 foreach (var service in this.Services)
                 {
-                    await service.SaveLocallyAsync();
+                    await service.SaveLocallyAsync(companyId, j.Id);
                 }
             }
         }

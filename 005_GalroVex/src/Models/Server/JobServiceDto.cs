@@ -33,13 +33,8 @@ namespace GalroVex.Models.Server
             foreach (var task in this.Tasks)
             {
                 task.JobServiceId = this.Id;
-                await task.SaveLocallyAsync();
+                await task.SaveLocallyAsync(companyId, jobId);
             }
-        }
-
-        public Task SaveLocallyAsync()
-        {
-            return SaveLocallyAsync(Core.Settings.CurrentCompany, null);
         }
 
         public Task SaveLocallyAsync(string jobId, int companyId, int? userId)

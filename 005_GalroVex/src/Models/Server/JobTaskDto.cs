@@ -38,14 +38,9 @@ namespace GalroVex.Models.Server
             {
                 foreach (var note in this.Notes)
                 {
-                    await note.SaveLocallyAsync();
+                    await note.SaveLocallyAsync(companyId, this.Id, NoteDto.Type.Task);
                 }
             }
-        }
-
-        public Task SaveLocallyAsync()
-        {
-            return SaveLocallyAsync(Core.Settings.CurrentCompany, null);
         }
 
         public Task SaveLocallyAsync(string jobId, int companyId, int? userId)

@@ -36,11 +36,6 @@ namespace GalroVex.Models.Server
             }
         }
 
-        public Task SaveLocallyAsync()
-        {
-            return SaveLocallyAsync(Settings.CurrentCompany, null, Type.Job);
-        }
-
         public Task SaveLocallyAsync(string jobId, int companyId, int? userId)
         {
             return SaveLocallyAsync(companyId, jobId, Type.Job);

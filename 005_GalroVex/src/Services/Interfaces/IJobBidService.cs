@@ -1,13 +1,14 @@
+using System.Threading.Tasks;
 using GalroVex.Models.Old;
 
 namespace GalroVex.Services.Interfaces
 {
     /// <summary>
-    /// Submits a job bid without waiting for a result.
+    /// Submits a job bid; the returned task ends once it is stored.
     /// </summary>
     public interface IJobBidService
     {
-        void SubmitBid(JobBid bid);
+        Task SubmitBid(JobBid bid);
     }
 
 }
