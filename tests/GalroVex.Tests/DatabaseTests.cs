@@ -107,6 +107,10 @@ namespace GalroVex.Tests
             var note = new Note { Id = TestDatabase.NewId(), ImageId = job.SignatureId };
             await DatabaseConnection.Instance.GetChildAsync(note, n => n.Image);
             Assert.Equal("sig.png", note.Image.LocalUrl);
+
+            var company = new Company { Id = 9100, LocationId = job.LocationId };
+            await DatabaseConnection.Instance.GetChildAsync(company, c => c.Location);
+            Assert.Equal("1 Main St", company.Location.Street1);
         }
 
         [Fact]

@@ -16,7 +16,8 @@ namespace GalroVex.Database {
 		/// <param name="size">Size.</param>
 		public static string Encode(long number, int size = 6) {
 			var buffer = new StringBuilder();
-			var system = new System.Random();
+			// One shared generator, so ids made at the same moment still get their own padding.
+			var system = System.Random.Shared;
 
 			do {
 				long remainder = number % 10;

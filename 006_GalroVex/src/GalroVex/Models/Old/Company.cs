@@ -20,7 +20,7 @@ namespace GalroVex.Models.Old
         /// Links the company to its single Location through LocationId.
         /// </summary>
         [ForeignKeyAttribute(typeof(Location))]
-        public int? LocationId { get; set; }
+        public string LocationId { get; set; }
 
         [OneToOne]
         public Location Location { get; set; }

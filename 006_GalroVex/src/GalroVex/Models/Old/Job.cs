@@ -54,7 +54,7 @@ namespace GalroVex.Models.Old
         public int?  CompanyId { get; set; }
 
         /// <summary>
-        /// Location keys are strings here, while Company.LocationId is an int.
+        /// Location keys are strings, here as in Company.LocationId.
         /// </summary>
         [ForeignKey(typeof(Location))]
         public String LocationId { get; set; }

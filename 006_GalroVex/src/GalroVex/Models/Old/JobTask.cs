@@ -32,8 +32,8 @@ namespace GalroVex.Models.Old
             foreach (var note in oldTask.Notes ?? new List<Note>()){
                 this.Notes.Add(new Note(note));
             }
-            // Always builds a JobService, so the source JobService must not be null.
-            this.JobService = new JobService(oldTask.JobService);
+            // A task with no JobService loaded is copied without one.
+            this.JobService = oldTask.JobService == null ? null : new JobService(oldTask.JobService);
         }
 
         public String Description { get; set; }

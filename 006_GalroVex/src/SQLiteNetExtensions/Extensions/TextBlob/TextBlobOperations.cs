@@ -42,15 +42,15 @@ namespace SQLiteNetExtensions.Extensions.TextBlob {
         }
 
         /// <summary>
-        /// Uses the runtime type, so the text property must be declared on that exact type, not
-        /// inherited.
+        /// Uses the runtime type; the text property may be declared on it or inherited, as on
+        /// reading.
         /// </summary>
         public static async Task UpdateTextBlobPropertyAsync<T>(T element, PropertyInfo relationshipProperty) {
             Type objType = element.GetType();
             Type propertyType = relationshipProperty.PropertyType;
 
             TextBlobAttribute textBlobAttribute = relationshipProperty.GetAttribute<TextBlobAttribute>();
-            PropertyInfo textProperty = objType.GetTypeInfo().GetDeclaredProperty(textBlobAttribute.TextProperty);
+            PropertyInfo textProperty = objType.GetRuntimeProperty(textBlobAttribute.TextProperty);
 
             object obj = relationshipProperty.GetValue(element);
 
