@@ -20,7 +20,7 @@ namespace GalroVex.Android
 	    {
 	        try
 	        {
-	            WebClient webClient = new WebClient();
+	            using WebClient webClient = new WebClient();
 	            string filePath = Path.Combine(Xamarin.Forms.Forms.Context.ExternalCacheDir.AbsolutePath, "tempPDF.pdf");
 	            // Removes the copy left by the previous call, since every download reuses one
 	            // fixed file name. Deleting a missing file does not throw.
