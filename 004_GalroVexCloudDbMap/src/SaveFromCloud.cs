@@ -256,6 +256,8 @@ namespace GalroVex.CloudDbMap
                             var dbService = new JobService()
                             { 
                                 AssignedUserId = serviceDTO.AssignedUserID,
+                                ActualPrice = serviceDTO.ActualPrice ?? 0,
+                                Quantity = serviceDTO.Quantity ?? 0,
                                 JobId = dbJob.Id,
                                 Id = serviceDTO.ID,
                                 ServiceId = (serviceDTO.CompanyService != null) ? serviceDTO.CompanyService.ID : null 

@@ -48,7 +48,7 @@ namespace GalroVex.Tests
             Assert.False(string.IsNullOrEmpty(job.Client.Name));
             Assert.False(string.IsNullOrEmpty(job.Contact.Phone));
             Assert.False(string.IsNullOrEmpty(job.Location.Street1));
-            Assert.NotEmpty(job.Services);
+            Assert.Equal(new[] { 50.0, 1 }, job.Services.Select(s => new[] { s.ActualPrice, s.Quantity }).Single());
             Assert.Equal(2, job.Tasks.Count);
             Assert.NotEmpty(job.Notes);
             Assert.NotNull(await db.FindWithPredicateAsync<Job>(j => j.Id == "J-113"));
