@@ -118,7 +118,7 @@ namespace GalroVex.Tests
                 var threads = new List<int>();
                 ((ClockItViewModel)phone.Phone.Host.CurrentPage.BindingContext).Users.CollectionChanged += (s, e) => { lock (threads) threads.Add(Environment.CurrentManagedThreadId); };
                 Assert.True(phone.Eventually(() => { lock (threads) return threads.Count > 1; }));
-                lock (threads) Assert.All(threads, t => Assert.Equal(Xamarin.Forms.Platform.Android.MainThread.ThreadId, t));
+                lock (threads) Assert.All(threads, t => Assert.Equal(MainThread.ThreadId, t));
                 Assert.Contains("row 2: Alex Morgan | OUT", phone.Do("row 2"));
                 phone.Do("row 1", "back");
                 phone.Go("tap Work It", "[START]");
