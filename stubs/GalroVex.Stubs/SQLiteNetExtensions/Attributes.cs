@@ -1,4 +1,4 @@
-// Stand-in for the parts of SQLiteNetExtensions that 006_GalroVex does not vendor: the
+// Stand-in for the parts of SQLiteNetExtensions that src/SQLiteNetExtensions does not vendor: the
 // relationship attributes. A relationship is not a column, so each one is an Ignore.
 using System;
 

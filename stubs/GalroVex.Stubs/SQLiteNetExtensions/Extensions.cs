@@ -1,4 +1,4 @@
-// Stand-in for the parts of SQLiteNetExtensions that 006_GalroVex does not vendor: reading and
+// Stand-in for the parts of SQLiteNetExtensions that src/SQLiteNetExtensions does not vendor: reading and
 // writing the OneToOne and OneToMany relations the models declare.
 using System;
 using System.Collections;
