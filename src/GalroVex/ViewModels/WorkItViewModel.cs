@@ -857,10 +857,10 @@ namespace GalroVex.ViewModels
 			{
 				if (JobService != null && Job != null)
 				{
-					int iWaveCount = await TimePunchService.NumberWorkersOnJob(Job.Id);
+					int workerCount = await TimePunchService.NumberWorkersOnJob(Job.Id);
 					// Running means at least one worker is on the job; a count of zero counts as
 					// paused.
-					IsRunning = iWaveCount > 0;
+					IsRunning = workerCount > 0;
 					// A job that is not active shows START. An active job shows PAUSE while any
 					// worker is clocked onto it, and RESUME otherwise.
 					StateText = Job.IsActive ? IsRunning ? "PAUSE" : "RESUME" : "START";
