@@ -874,8 +874,7 @@ namespace GalroVex.ViewModels
 		{
 			try
 			{
-				Company company = await CompanyService.GetCurrentCompanyAsync();
-				CurrentCompany = company;
+				CurrentCompany = await CompanyService.GetCurrentCompanyAsync();
 
 				if (Job != null && JobService != null)
 				{
@@ -1152,10 +1151,8 @@ namespace GalroVex.ViewModels
 						attachment.JobID = job.Id;
 						attachment.NoteID = newNote.Id;
 						attachment.Id = GUID.Attachment(Settings.CurrentCompany, Settings.UserID);
-						Attachment a = attachment;
-						Attachment newAttachment = a;
-						await DatabaseConnection.Instance.InsertAsync(newAttachment);
-						newNote.ImageId = newAttachment.Id;
+						await DatabaseConnection.Instance.InsertAsync(attachment);
+						newNote.ImageId = attachment.Id;
 
 						// The note is saved locally and added to the job only when it belongs to a
 						// job or a task.
@@ -1172,9 +1169,9 @@ namespace GalroVex.ViewModels
 							job.Notes.Add(newNote);
 						}
 
-						if (newAttachment != null)
+						if (attachment != null)
 						{
-							newNote.Image = newAttachment;
+							newNote.Image = attachment;
 							// The local file is preferred over the remote Url when both are set.
 							if (newNote.Image.LocalUrl != null)
 							{
@@ -1554,8 +1551,7 @@ namespace GalroVex.ViewModels
 		{
 			try
 			{
-				ImageSource src = source;
-				Note note = src.BindingContext as Note;
+				Note note = source.BindingContext as Note;
 
 				if (note != null)
 				{
