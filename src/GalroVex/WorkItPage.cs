@@ -61,7 +61,7 @@ namespace GalroVex
         {
             if (timerPaused == false)
             {
-                await Task.Run(sw);
+                await Task.Run(updateTimeDisplay);
             }
         }
 
@@ -80,7 +80,7 @@ namespace GalroVex
         /// Recomputes the shown time from the stored entry on every tick instead of counting ticks.
         /// The display therefore stays correct after pauses or leaving the page.
         /// </summary>
-        void sw()
+        void updateTimeDisplay()
         {
             // The label can only be changed on the main thread, and the tick arrives on a timer
             // thread.
