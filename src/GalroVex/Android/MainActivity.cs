@@ -29,30 +29,7 @@ using XLabs.Platform.Services.Geolocation;
 using GalroVex.Cloud;
 using GalroVex.Interface;
 using GalroVex.Controls;
-using System.IO;
-using System.Collections.Generic;
-using System.Security.Cryptography;
-
-using Android.App;
-using Android.Content;
-using Android.OS;
-using Android.Views;
-using Android.Widget;
-using SQLite.Net;
-using SQLite.Net.Platform.XamarinAndroid;
-using System;
-using System.Collections.Generic;
 using Java.IO;
-
-using Xamarin;
-using Xamarin.Forms;
-using Xamarin.Forms.Platform.Android;
-
-using Autofac;
-using XLabs.Platform.Device;
-using GalroVex.Interface;
-using GalroVex.Cloud;
-using Newtonsoft.Json;
 
 namespace GalroVex.Android
 {
