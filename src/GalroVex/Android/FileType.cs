@@ -25,7 +25,7 @@ namespace GalroVex.Android
 	            // Removes the copy left by the previous call, since every download reuses one
 	            // fixed file name. Deleting a missing file does not throw.
 	            File.Delete(filePath);
-	            await webClient.DownloadFileTaskAsync(pdfUrl, @filePath);
+	            await webClient.DownloadFileTaskAsync(pdfUrl, filePath);
 	            Uri path = Uri.FromFile(new Java.IO.File(filePath));
 	            Intent intent = new Intent(Intent.ActionView);
 	            intent.SetDataAndType(path, "application/pdf");

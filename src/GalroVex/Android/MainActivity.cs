@@ -113,8 +113,8 @@ namespace GalroVex.Android
         {
             var stringQueue = GalroVex.Core.Settings.Queue;
             var settings = new JsonSerializerSettings() { TypeNameHandling = TypeNameHandling.Auto };
-            var readCode = JsonConvert.DeserializeObject<List<QueueItem>>(stringQueue, settings);
-            var queue = new SharedConcurrentQueue<QueueItem>(readCode);
+            var items = JsonConvert.DeserializeObject<List<QueueItem>>(stringQueue, settings);
+            var queue = new SharedConcurrentQueue<QueueItem>(items);
 
             return queue;
         }
