@@ -53,7 +53,6 @@ namespace GalroVex.CloudDbMap
                         UserId = userID,
                         CompanyId = employer.Company.ID
                     };
-                    var name = employer.Company.Name;
                     userPermission.UserId = userID;
                     userPermission.CompanyId = employer.Company.ID;
                     userPermission.CompanyName = employer.Company.Name;
@@ -250,7 +249,7 @@ namespace GalroVex.CloudDbMap
                                     BasePrice = (double)serviceDTO.CompanyService.BasePrice,
                                     OriginalService = true
                                 };
-                                dbCompanyService = (await connection.UpdateOrInsertByIDAsync(dbCompanyService)).Data;
+                                await connection.UpdateOrInsertByIDAsync(dbCompanyService);
                             } 
                             
                             var dbService = new JobService()
@@ -262,7 +261,7 @@ namespace GalroVex.CloudDbMap
                                 Id = serviceDTO.ID,
                                 ServiceId = (serviceDTO.CompanyService != null) ? serviceDTO.CompanyService.ID : null 
                             };
-                            var dbJobService = (await connection.UpdateOrInsertByIDAsync(dbService)).Data;
+                            await connection.UpdateOrInsertByIDAsync(dbService);
                             // Save DTO objects to local Job Tasks
 
                             // Save incomplete tasks
@@ -341,7 +340,7 @@ namespace GalroVex.CloudDbMap
                 {
                     Url = noteDTO.Attachment.URL,
                     MimeType = noteDTO.Attachment.MimeType,
-                    Size = (long)noteDTO.Attachment.Size,
+                    Size = noteDTO.Attachment.Size,
                     JobID = jobID,
                     Id = noteDTO.Attachment.ID
                 };
