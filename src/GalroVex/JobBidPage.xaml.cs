@@ -28,7 +28,7 @@ namespace GalroVex
             ViewModel.DisplayInfoTab = true;
             servicesBtn.Clicked += servicesBtn_Clicked;
             notesBtn.Clicked += notesBtn_Clicked;
-            jobInfoBtn.Clicked += signatureBtn_Clicked;
+            jobInfoBtn.Clicked += jobInfoBtn_Clicked;
             picturesBtn.Clicked += picturesBtn_Clicked;
 
             // InitAsync has no await inside, so it runs to completion before the constructor
@@ -72,7 +72,7 @@ namespace GalroVex
             tabGrid.Children.Add(photosView);
         }
 
-        async void signatureBtn_Clicked(object sender, EventArgs e)
+        async void jobInfoBtn_Clicked(object sender, EventArgs e)
         {
             await ViewModel.SaveJobAsBid(ViewModel.Job);
             ViewModel.DisplayServicesTab = false;
