@@ -18,10 +18,10 @@ namespace GalroVex.Converters
 			// An unrecognised parameter string leaves FalseIfDefault, meaning true for any
 			// non-default value.
 			var convertType = ConvertType.FalseIfDefault;
-			var parmS = parameter as string;
+			var parameterText = parameter as string;
 
-			if (parmS != null)
-				Enum.TryParse(parmS, out convertType);
+			if (parameterText != null)
+				Enum.TryParse(parameterText, out convertType);
 
 			if (value == null)
 				return convertType == ConvertType.TrueIfDefault;

@@ -26,9 +26,9 @@ namespace GalroVex.Converters
 		{
             // A null value gives false, while any value that is not a string throws
             // InvalidCastException. A string of spaces counts as present and gives true.
-            string param = (string)value;
+            string text = (string)value;
 
-            return !String.IsNullOrEmpty(param);
+            return !String.IsNullOrEmpty(text);
 		}
 
         /// <summary>
