@@ -38,7 +38,7 @@ namespace GalroVex.Controls
 		}
 
 		public object LongTapCommandParameter {
-			get { return (object)GetValue(LongTapCommandParameterProperty); }
+			get { return GetValue(LongTapCommandParameterProperty); }
 			set { SetValue(LongTapCommandParameterProperty, value); }
 		}
 

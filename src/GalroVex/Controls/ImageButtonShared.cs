@@ -111,24 +111,23 @@ namespace GalroVex.Controls
 		public static SizeF GetActualSize(ContainerType type, SizeF desiredSize, SizeF maxSize, ImageButton imageButton)
 		{
 			var containerSize = ImageButtonShared.GetContainerSize(type, maxSize, imageButton);
-			var parentSize = new SizeF (desiredSize);
 
 			float scale = 1f;
 
-			var maxWidth = containerSize.Width < parentSize.Width ? containerSize.Width : parentSize.Width;
-			if (maxWidth < parentSize.Width)
-				scale = maxWidth / parentSize.Width;
+			var maxWidth = containerSize.Width < desiredSize.Width ? containerSize.Width : desiredSize.Width;
+			if (maxWidth < desiredSize.Width)
+				scale = maxWidth / desiredSize.Width;
 
-			var maxHeight = containerSize.Height < parentSize.Height ? containerSize.Height : parentSize.Height;
-			if (maxHeight < parentSize.Height)
+			var maxHeight = containerSize.Height < desiredSize.Height ? containerSize.Height : desiredSize.Height;
+			if (maxHeight < desiredSize.Height)
 			{
 				// The smaller of the width and height scales wins, so both dimensions fit.
-				var newScale = maxHeight / parentSize.Height;
+				var newScale = maxHeight / desiredSize.Height;
 				if (newScale < scale)
 					scale = newScale;
 
 			}
-			return new SizeF(parentSize.Width * scale, parentSize.Height * scale);
+			return new SizeF(desiredSize.Width * scale, desiredSize.Height * scale);
 		}
 
 		/// <summary>

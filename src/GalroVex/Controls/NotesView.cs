@@ -117,17 +117,16 @@ namespace GalroVex.Controls
 				});
 				stackLayout.Children.Add ( noteLabel );
 
-				var utilityrowStack = stackLayout;
 				if (note.IsPDF) {
 					//This is a PDF add to info and disable label
 
 					var gestureRecognizer = new TapGestureRecognizer(((s,e) => PDFClicked(note.PDFUrl)));
-					utilityrowStack.GestureRecognizers.Add(gestureRecognizer);
+					stackLayout.GestureRecognizers.Add(gestureRecognizer);
 					//Disable this to allow the gesture on the rowstack to work
 					noteLabel.IsEnabled = false;
 				}
 
-				listStack.Children.Add (utilityrowStack);
+				listStack.Children.Add (stackLayout);
 				// One-pixel separator after every note, including the last.
 				listStack.Children.Add(new BoxView{ Color = AppConstants.SelectionColor, HeightRequest = 1});
 			}

@@ -107,8 +107,6 @@ namespace GalroVex.Controls
 
 					StackLayout target = new StackLayout { VerticalOptions = LayoutOptions.FillAndExpand, IsClippedToBounds = true, Padding = new Thickness(0, 5) };
 
-					var thumbs = target;
-
 					StackLayout currentLine = null;
 
 
@@ -120,7 +118,7 @@ namespace GalroVex.Controls
 						if (i % TotalColumns == 0)
 						{
 							currentLine = new StackLayout { Spacing = Spacing, Orientation = StackOrientation.Horizontal };
-							thumbs.Children.Add(currentLine);
+							target.Children.Add(currentLine);
 						}
 
 						// Each thumbnail gets an equal share of the width, e.g. 300 / 3 = 100.
@@ -136,7 +134,7 @@ namespace GalroVex.Controls
 						});
 					}
 
-					ScrollView view = new ScrollView { Content = thumbs, Orientation = ScrollOrientation.Vertical };
+					ScrollView view = new ScrollView { Content = target, Orientation = ScrollOrientation.Vertical };
 					Children.Add(view);
 
 				// The button sits outside the ScrollView, so it stays visible however many photos

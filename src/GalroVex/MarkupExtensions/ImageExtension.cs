@@ -21,8 +21,7 @@ namespace GalroVex.MarkupExtensions
 				return null;
 				
 			// The file name is resolved relative to the "Images/" folder.
-			var returnImage = ImageSource.FromFile ("Images/" + Source);
-			return returnImage;
+			return ImageSource.FromFile ("Images/" + Source);
 		}
 	}
 }
