@@ -157,19 +157,19 @@ namespace GalroVex.Controls
                 ClientPicker.Items.Add("Select Client");
 
                 Client currentClient = ViewModel.Client;
-                // c holds the position in Clients of the current client, or -1 when there is none.
-                int c = -1;
+                // currentIndex holds the position in Clients of the current client, or -1 when there is none.
+                int currentIndex = -1;
                 if (ViewModel.Clients != null)
                 {
                     for (int i = 0; i < ViewModel.Clients.Count; i++)
                     {
                         var client = ViewModel.Clients[i];
 
-                        // The c == -1 test keeps the first match when several clients share an Id.
+                        // The currentIndex == -1 test keeps the first match when several clients share an Id.
                         if (currentClient != null &&
                              currentClient.Id == client.ID
-                             && c == -1) {
-                            c = i;
+                             && currentIndex == -1) {
+                            currentIndex = i;
                         }
                         ClientPicker.Items.Add(client.Name);
                     }
@@ -178,8 +178,8 @@ namespace GalroVex.Controls
 
                 // This offsets by the placeholder. For example, a client at Clients[2] is shown at
                 // picker index 3.
-                ClientPicker.SelectedIndex = c + 1;
-                ClientPicker.SelectedIndex = c == -1? 0 : c + 1;
+                ClientPicker.SelectedIndex = currentIndex + 1;
+                ClientPicker.SelectedIndex = currentIndex == -1? 0 : currentIndex + 1;
 
                 address1 = new Label
                 {

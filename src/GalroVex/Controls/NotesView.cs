@@ -150,7 +150,7 @@ namespace GalroVex.Controls
 			// ViewModel.NoteItCommand.
 			if (canAdd) {
 				//Container Action bar at the bottom
-				var CameraStack = new StackLayout {
+				var actionBarStack = new StackLayout {
 					VerticalOptions = LayoutOptions.EndAndExpand,
 					HorizontalOptions = LayoutOptions.FillAndExpand,
 					HeightRequest = 40,
@@ -177,7 +177,7 @@ namespace GalroVex.Controls
 							
 				};
 
-				Children.Add (CameraStack);
+				Children.Add (actionBarStack);
 			}
 			isUpdating = false;
 		}
