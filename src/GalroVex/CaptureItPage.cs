@@ -1,5 +1,4 @@
 using Xamarin.Forms;
-using Lib = GalroVex.Core;
 using GalroVex.ViewModels;
 using Autofac;
 using GalroVex.Cloud;

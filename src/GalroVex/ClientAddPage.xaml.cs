@@ -107,7 +107,7 @@ namespace GalroVex
 			editContactPhone.WidthRequest = (Width * 2 / 3) - 40;
 
 			contactEMail.WidthRequest = Width - 40;
-			contactEMailLabel.WidthRequest = Width / 3;;
+			contactEMailLabel.WidthRequest = Width / 3;
 			editContactEMail.WidthRequest = (Width * 2 / 3) - 40;
 
 			// Hook up the handlers and fill the state list only once

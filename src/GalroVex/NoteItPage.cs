@@ -1,7 +1,6 @@
 using System;
 using GalroVex.ViewModels;
 using GalroVex.Core;
-using Lib = GalroVex.Core;
 using GalroVex.Controls;
 using Xamarin.Forms;
 using Autofac;
@@ -75,7 +74,7 @@ namespace GalroVex
             {
                 // Taller screens get a larger gap: a height of 1136 gives 300, while 960 or less
                 // gives 260.
-                placeHolder.HeightRequest = Lib.Settings.ScreenSize.Height > 960 ? 300 : 260;
+                placeHolder.HeightRequest = Settings.ScreenSize.Height > 960 ? 300 : 260;
             };
 
             this.editor.Unfocused += (sender, e) => 
