@@ -18,7 +18,7 @@ namespace GalroVex
 	public class App : Application
 	{
 
-		public App(Func<SQLiteConnectionWithLock> platform, Action<ContainerBuilder> buildPlatformSpecificDependencies, double screenWidth, double screenHeight, double pixelDensity)
+		public App(Func<SQLiteConnectionWithLock> connectionFactory, Action<ContainerBuilder> buildPlatformSpecificDependencies, double screenWidth, double screenHeight, double pixelDensity)
 		{			
 			// The screen size is set before the container is built and the page resolved, so
 			// anything resolved during startup can read it.
@@ -33,7 +33,7 @@ namespace GalroVex
 				
 			var page = IoC.Container.Resolve<MainPage>();
 			// Not awaited; the page is shown while its initialisation continues.
-			page.InitAsync (platform);
+			page.InitAsync (connectionFactory);
 			MainPage = page;
 		}
 

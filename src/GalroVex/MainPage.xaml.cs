@@ -74,9 +74,9 @@ namespace GalroVex
         /// The database must be initialised before Navigate, because the menu and home view models
         /// read from it.
         /// </summary>
-        public async void InitAsync(Func<SQLite.Net.SQLiteConnectionWithLock> platform)
+        public async void InitAsync(Func<SQLite.Net.SQLiteConnectionWithLock> connectionFactory)
         {
-            await Database.DatabaseConnection.Init(platform);
+            await Database.DatabaseConnection.Init(connectionFactory);
 			await Navigate();
         }
 

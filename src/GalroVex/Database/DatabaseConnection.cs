@@ -23,9 +23,9 @@ namespace GalroVex.Database
         /// <summary>
         /// Opens the connection and creates a table for every stored model.
         /// </summary>
-        public static async Task Init(Func<SQLiteConnectionWithLock> platform)
+        public static async Task Init(Func<SQLiteConnectionWithLock> connectionFactory)
         {
-            var connection = new SQLiteAsyncConnection(platform);
+            var connection = new SQLiteAsyncConnection(connectionFactory);
             foreach (var model in StoredModels)
             {
                 await connection.CreateTableAsync(model);
