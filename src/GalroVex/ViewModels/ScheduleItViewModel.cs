@@ -109,7 +109,7 @@ namespace GalroVex.ViewModels
             var jobToken = _jobToken;
             if (jobToken.IsCancellationRequested) return;
 
-            var fact = IoC.Resolve<JobViewModel.Factory>();
+            var jobViewModelFactory = IoC.Resolve<JobViewModel.Factory>();
             var jobs = await JobService.GetScheduleOfJobsForDay(Date);
 
             if (jobToken.IsCancellationRequested) return;
@@ -119,10 +119,10 @@ namespace GalroVex.ViewModels
             // enumeration.
             var jobViewModels = jobs.Select(j =>
             {
-                var jobViewModel = fact(Navigation, j);
+                var jobViewModel = jobViewModelFactory(Navigation, j);
                 // Listens only to this JobViewModel's "ItemSelected" message and opens that job's
                 // work page.
-                MessagingCenter.Subscribe<JobViewModel, ScheduledJob>(this, "ItemSelected", (s, job) => ItemSelected2(job), jobViewModel);
+                MessagingCenter.Subscribe<JobViewModel, ScheduledJob>(this, "ItemSelected", (s, job) => ItemSelected(job), jobViewModel);
 
                 return jobViewModel;
             });
@@ -240,7 +240,7 @@ namespace GalroVex.ViewModels
         /// Permissions are stored before the work page's model is built and initialised, and the
         /// job is fetched again by Id rather than using the scheduled copy.
         /// </summary>
-        async void ItemSelected2(ScheduledJob job) 
+        async void ItemSelected(ScheduledJob job) 
         {
             Settings.UserPermissions = await CompanyService.GetUserPermissionsAsync();
             var j = await JobService.GetById(job.Id);
