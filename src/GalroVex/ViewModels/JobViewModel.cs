@@ -20,13 +20,13 @@ namespace GalroVex.ViewModels
 		private MapItViewModel.Factory MapItViewModelFactory;
 		private MapItPage.Factory MapItPageFactory;
 
-		public JobViewModel(INavigation nav, ScheduledJob job, IJobService jobService, MapItPage.Factory mapItPageFactory,MapItViewModel.Factory f)
+		public JobViewModel(INavigation nav, ScheduledJob job, IJobService jobService, MapItPage.Factory mapItPageFactory,MapItViewModel.Factory mapItViewModelFactory)
 			: base(nav)
 		{
 			Job = job;
 			JobService = jobService;
 			MapItPageFactory = mapItPageFactory;
-			MapItViewModelFactory = f;
+			MapItViewModelFactory = mapItViewModelFactory;
 		}
 
 		private IJobService JobService { get; set; }

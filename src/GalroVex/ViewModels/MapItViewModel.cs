@@ -18,12 +18,12 @@ namespace GalroVex.ViewModels
         private Job job;
         private readonly WorkItViewModel.Factory WorkItViewModelFactory;
 		public delegate MapItViewModel Factory(INavigation nav, Job job);
-        public MapItViewModel(INavigation nav, IJobService jobService, IMapsService locationService, WorkItViewModel.Factory factory, Job job) : base(nav)
+        public MapItViewModel(INavigation nav, IJobService jobService, IMapsService mapsService, WorkItViewModel.Factory workItViewModelFactory, Job job) : base(nav)
         {
             JobService = jobService;
-            MapsService = locationService;
+            MapsService = mapsService;
             Job = job;
-            WorkItViewModelFactory = factory;
+            WorkItViewModelFactory = workItViewModelFactory;
         }
 
         public Job Job
@@ -109,8 +109,8 @@ namespace GalroVex.ViewModels
             // is geocoded instead.
             if(!Job.Location.Latitude.HasValue || !Job.Location.Longitude.HasValue)
             {
-                var fwdGeoLocator = new Xamarin.Forms.Maps.Geocoder();
-                var positions = await fwdGeoLocator.GetPositionsForAddressAsync(Job.Location.Full);
+                var geocoder = new Xamarin.Forms.Maps.Geocoder();
+                var positions = await geocoder.GetPositionsForAddressAsync(Job.Location.Full);
 
                 // The last position returned wins. With no results lat and lon stay 0, so
                 // navigation is sent to (0, 0).
