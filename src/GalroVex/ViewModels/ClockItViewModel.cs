@@ -57,9 +57,7 @@ namespace GalroVex.ViewModels
             var response = await _timePunchService.GetListOfUsers();
             // Users.Clocks is swapped for a new list rather than edited, so views read it again
             // through the Replace events.
-            var presenterWrapper = Mapper.Map<List<TimeClockUser>, List<TimeClockUserPresenter>>(response);
-
-            Users.Clocks = presenterWrapper;
+            Users.Clocks = Mapper.Map<List<TimeClockUser>, List<TimeClockUserPresenter>>(response);
             Users.Reset();
         }
 
@@ -89,9 +87,7 @@ namespace GalroVex.ViewModels
 
             //get the list again
             var response = await _timePunchService.GetListOfUsers();
-            var presenterWrapper = Mapper.Map<List<TimeClockUser>, List<TimeClockUserPresenter>>(response);
-
-            Users.Clocks = presenterWrapper;
+            Users.Clocks = Mapper.Map<List<TimeClockUser>, List<TimeClockUserPresenter>>(response);
             // The cast gives null unless the caller passed a presenter, so the Replace event may
             // then carry a null item.
             Users.RefreshClock(user as TimeClockUserPresenter);
@@ -147,13 +143,13 @@ namespace GalroVex.ViewModels
 
                 // Only clocked-in rows have a TimeIn, so only their counters are redrawn; no event
                 // fires when none are clocked in.
-                var newlyClocked = Clocks.Where(x => x.TimeIn != null).ToList();
+                var clockedIn = Clocks.Where(x => x.TimeIn != null).ToList();
 
                 // The change is raised on the UI thread, where bound views may redraw.
-                if (CollectionChanged != null && newlyClocked.Count > 0)
+                if (CollectionChanged != null && clockedIn.Count > 0)
                 {
                     Device.BeginInvokeOnMainThread(() => CollectionChanged?.Invoke(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Replace,
-                        newlyClocked, newlyClocked)));
+                        clockedIn, clockedIn)));
                 }
             }
 
@@ -162,7 +158,7 @@ namespace GalroVex.ViewModels
                 if (CollectionChanged != null)
                 {
                     CollectionChanged(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Replace,
-                        (object)user, (object)user));
+                        user, user));
                 }
             }
 
