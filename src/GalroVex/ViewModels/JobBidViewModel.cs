@@ -39,7 +39,7 @@ namespace GalroVex.ViewModels
 
         async void SubmitBid()
 		{
-            ((BaseGUIDModel)JobBid).Id = GUID.Job(Settings.CurrentCompany, Settings.UserID);
+            JobBid.Id = GUID.Job(Settings.CurrentCompany, Settings.UserID);
 
             await JobBidService.SubmitBid(JobBid);
 
