@@ -92,7 +92,7 @@ namespace GalroVex.ViewModels
             // instead of changing the shared company service.
             var companyService = Company.CompanyServices[value - 1];
 
-            var jobServiceId = Database.GUID.CompanyService(Core.Settings.CurrentCompany);
+            var serviceId = Database.GUID.CompanyService(Core.Settings.CurrentCompany);
 
             // must recreate job service, because the model won't supply its ref
             // without a copy, saving would simply update the old service listing only
@@ -103,10 +103,10 @@ namespace GalroVex.ViewModels
                 IsDirty = true,
                 JobId = Task.JobId,
                 Quantity = int.TryParse(QuantityText, out int quantity) ? quantity : 1,
-                ServiceId = jobServiceId,
+                ServiceId = serviceId,
                 Service = new CompanyService
                 {
-                    Id = jobServiceId,
+                    Id = serviceId,
                     BasePrice = companyService.BasePrice,
                     CompanyId = companyService.CompanyId,
                     Description = companyService.Description,
