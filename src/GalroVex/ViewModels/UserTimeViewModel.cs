@@ -77,15 +77,13 @@ namespace GalroVex.ViewModels
 		{
 			get
 			{
-				var ret = new TimeSpan (0);
-
 				if (StartTime == default(DateTime))
-					return ret;
+					return TimeSpan.Zero;
 
 				if (EndTime == default(DateTime))
-					return ret + (DateTime.Now - StartTime);
+					return DateTime.Now - StartTime;
 
-				return ret + (EndTime - StartTime);
+				return EndTime - StartTime;
 			}
 		}
 
@@ -144,7 +142,7 @@ namespace GalroVex.ViewModels
 
 		public async Task SetupTimePunches()
 		{
-			var company = await CompanyService.GetCurrentCompanyAsync();
+			await CompanyService.GetCurrentCompanyAsync();
 
 			OnPropertyChanged ("TimeWorked");
 		}
@@ -168,7 +166,7 @@ namespace GalroVex.ViewModels
 		/// </summary>
 		async void ClockInOut ()
 		{
-			var company = CompanyService.GetCurrentCompanyAsync ();
+			_ = CompanyService.GetCurrentCompanyAsync ();
 
 			if (StartTime == default(DateTime))
 				Start ();
