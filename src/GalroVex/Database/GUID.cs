@@ -17,7 +17,7 @@ namespace GalroVex.Database {
 		public static string Encode(long number, int size = 6) {
 			var buffer = new StringBuilder();
 			// One shared generator, so ids made at the same moment still get their own padding.
-			var system = System.Random.Shared;
+			var random = System.Random.Shared;
 
 			do {
 				long remainder = number % 10;
@@ -27,7 +27,7 @@ namespace GalroVex.Database {
 
 			while (buffer.Length < size) {
 				// Next(10, 26) returns 10 to 25, which gives only the letters K to Z.
-				var chance = system.Next(10, 26);
+				var chance = random.Next(10, 26);
 				buffer.Insert(0, EncodeIndividualDigit(chance));
 			}
 
