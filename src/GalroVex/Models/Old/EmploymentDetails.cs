@@ -1,7 +1,6 @@
 using System;
 using SQLiteNetExtensions.Attributes;
 
-using Exception = System.Exception;
 using static GalroVex.Models.Old.PermissionTypes;
 
 namespace GalroVex.Models.Old

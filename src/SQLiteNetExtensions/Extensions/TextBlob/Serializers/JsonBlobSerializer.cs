@@ -2,7 +2,6 @@ using System;
 using System.Threading.Tasks;
 
 using Newtonsoft.Json;
-using Exception = System.Exception;
 
 namespace SQLiteNetExtensions.Extensions.TextBlob.Serializers {
     /// <summary>
