@@ -19,7 +19,7 @@ namespace GalroVex.Models.Old
         /// <summary>
         /// Links the company to its single Location through LocationId.
         /// </summary>
-        [ForeignKeyAttribute(typeof(Location))]
+        [ForeignKey(typeof(Location))]
         public string LocationId { get; set; }
 
         [OneToOne]
