@@ -43,17 +43,7 @@ namespace GalroVex.Models.Server
         {
             /* Find the company service (if it exists locally), and update it with this object's information.
              * Else, make a new one with this object's properties. */
-            CompanyService ret = null;
-
-            var p = Expression.Parameter(typeof(CompanyService), "s");
-            ret = await DatabaseConnection.Instance.Table<CompanyService>().Where(
-                Expression.Lambda<Func<CompanyService, bool>>(
-                    Expression.Equal(
-                        Expression.Property(p, typeof(BaseGUIDModel).GetMethod("get_Id")),
-                        Expression.Property(Expression.Constant(this), typeof(CompanyServiceDto).GetMethod("get_ID"))),
-                p
-                ))
-                .FirstOrDefaultAsync();
+            CompanyService ret = await DatabaseConnection.Instance.Table<CompanyService>().Where(s => s.Id == this.ID).FirstOrDefaultAsync();
 
             if (ret != null)
             {

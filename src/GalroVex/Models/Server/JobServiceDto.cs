@@ -82,19 +82,7 @@ namespace GalroVex.Models.Server
         {
             // Find the job service (if it exists locally), and update it with this object's information.
             // Else, make a new one with this object's properties.
-            JobService ret = null;
-
-            // The filter is built as an expression tree that reads Id from this object as a
-            // property, so SQLite.Net can turn it into a query on the Id column.
-            ParameterExpression p = Expression.Parameter(typeof(JobService), "l");
-            ret = await DatabaseConnection.Instance.Table<JobService>().Where(
-                Expression.Lambda<Func<JobService, bool>>(
-                    Expression.Equal(
-                        Expression.Property(p, typeof(BaseGUIDModel).GetMethod("get_Id")),
-                        Expression.Property(Expression.Constant(this), typeof(JobServiceDto).GetMethod("get_Id"))),
-                p
-                ))
-                .FirstOrDefaultAsync();
+            JobService ret = await DatabaseConnection.Instance.Table<JobService>().Where(l => l.Id == this.Id).FirstOrDefaultAsync();
 
             if (ret != null)
             {
