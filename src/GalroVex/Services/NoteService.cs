@@ -175,7 +175,7 @@ namespace GalroVex.Services
 		{
 			// Loads the Image child through the SQLiteNetExtensions relationship, which needs the
 			// async connection type.
-			await ((SQLite.Net.Async.SQLiteAsyncConnection)DatabaseConnection.Instance).GetChildAsync(note, n => n.Image);
+			await DatabaseConnection.Instance.GetChildAsync(note, n => n.Image);
 		}
 
 		public NoteService(IFileSystem fileSystem, IGeolocator geoLocator)

@@ -33,7 +33,7 @@ namespace GalroVex.Services
 			};
 			// Auto type handling matches the settings used when saving, so the stored JSON reads
 			// back as the same entry list.
-			_holdingPond = (List<TimeEntryDTO>)JsonConvert.DeserializeObject<List<TimeEntryDTO>>(serializedHolderObject, jsonSettings);
+			_holdingPond = JsonConvert.DeserializeObject<List<TimeEntryDTO>>(serializedHolderObject, jsonSettings);
 			ProcessHoldingPond();
 		}
 
