@@ -64,8 +64,6 @@ namespace GalroVex.Models.Server
         /// </summary>
         public async Task UpdateLocallyAsync()
         {
-            AttachmentDto dto = this;
-
             // Convert uploaded attachment data to attachment and save to db
             var attachment = await DatabaseConnection.Instance.GetAsync<Attachment>(this.ID);
             attachment.Id = this.ID;
@@ -76,10 +74,10 @@ namespace GalroVex.Models.Server
             // server data even if the upload fails.
             await DatabaseConnection.Instance.UpdateAsync(attachment);
 
-            if (dto.Destination != null)
+            if (Destination != null)
             {
                 // The upload is awaited, so this method returns once the image is sent.
-                await ImagesSyncService.UploadImage(dto.Destination, attachment);
+                await ImagesSyncService.UploadImage(Destination, attachment);
             }
         }
 
