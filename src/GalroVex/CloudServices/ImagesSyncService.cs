@@ -42,7 +42,7 @@ namespace GalroVex.CloudServices
                 var currentCompany = await cmpService.GetCurrentCompanyAsync();
                 // These headers are gathered into the dictionary but never attached to the
                 // request.
-                headers.Add("X-GALROVEX-COMPANY", new List<string> { currentCompany.Id.Value.ToString() });
+                headers.Add(Cloud.AuthorizationHttpClientHandler.CompanyHeader, new List<string> { currentCompany.Id.Value.ToString() });
 
                 var method = new HttpMethod(destination.Method);
                 var httpRequestMessage = new HttpRequestMessage(method, destination.Url);
