@@ -420,33 +420,33 @@ namespace GalroVex.Services
         public async Task StartJobTime(string jobId)
         {
             // TimeEntry rows share the job's Id, so each job has at most one entry.
-            var jobService = await DatabaseConnection.Instance.Table<TimeEntry>().Where(s => s.Id == jobId).FirstOrDefaultAsync();
-            if (jobService == null)
+            var timeEntry = await DatabaseConnection.Instance.Table<TimeEntry>().Where(s => s.Id == jobId).FirstOrDefaultAsync();
+            if (timeEntry == null)
             {
-                jobService = new TimeEntry();
-                jobService.Id = jobId;
+                timeEntry = new TimeEntry();
+                timeEntry.Id = jobId;
                 // FirstStart is set only when the entry is first created. Later resumes move only
                 // Start.
-                jobService.FirstStart = DateTime.UtcNow;
-                jobService.Start = DateTime.UtcNow;
-                jobService.ManHours = 0;
-                jobService.TotalHours = 0;
+                timeEntry.FirstStart = DateTime.UtcNow;
+                timeEntry.Start = DateTime.UtcNow;
+                timeEntry.ManHours = 0;
+                timeEntry.TotalHours = 0;
             }
             else
             {
-                jobService.Start = DateTime.UtcNow;
+                timeEntry.Start = DateTime.UtcNow;
             }
 
-            await DatabaseConnection.Instance.UpdateOrInsertByGUIDAsync(jobService);
+            await DatabaseConnection.Instance.UpdateOrInsertByGUIDAsync(timeEntry);
         }
 
         public async Task StopJobTime(string jobId)
         {
-            var jobService = await DatabaseConnection.Instance.Table<TimeEntry>().Where(s => s.Id == jobId).FirstOrDefaultAsync();
+            var timeEntry = await DatabaseConnection.Instance.Table<TimeEntry>().Where(s => s.Id == jobId).FirstOrDefaultAsync();
             // Start is set only while a work period is open, so a stopped entry adds nothing.
-            if (jobService != null && jobService.Start != null)
+            if (timeEntry != null && timeEntry.Start != null)
             {
-                var start = jobService.Start;
+                var start = timeEntry.Start;
                 var stop = DateTime.UtcNow;
 
                 var netTime = stop - start;
@@ -454,9 +454,9 @@ namespace GalroVex.Services
                 // Elapsed time is added as hours. For example, a Start of 10:00 and a stop at
                 // 10:45 add 0.75. Start is cleared, so calling this twice without StartJobTime in
                 // between counts the interval once.
-                jobService.TotalHours = jobService.TotalHours + netTime.Value.TotalSeconds / 60 / 60;
-                jobService.Start = null;
-                await DatabaseConnection.Instance.UpdateOrInsertByGUIDAsync(jobService);
+                timeEntry.TotalHours = timeEntry.TotalHours + netTime.Value.TotalSeconds / 60 / 60;
+                timeEntry.Start = null;
+                await DatabaseConnection.Instance.UpdateOrInsertByGUIDAsync(timeEntry);
             }
         }
 
