@@ -181,14 +181,14 @@ namespace GalroVex.Services
 
 			// The job record is looked up by the job ID; if none exists, no hours are added but
 			// the clock-out entry is still queued.
-			var timeEntryInnner = await db.Table<TimeEntry>().Where(s => s.Id == jobID).FirstOrDefaultAsync();
-			if (timeEntryInnner != null)
+			var jobTimeEntry = await db.Table<TimeEntry>().Where(s => s.Id == jobID).FirstOrDefaultAsync();
+			if (jobTimeEntry != null)
 			{
 				// Adds hours worked, e.g. 5400 seconds in gives 5400 / 60 / 60 = 1.5 hours added
 				// to ManHours.
 				var totalTime = (timeOut - timeIn).Value;
-				timeEntryInnner.ManHours += (totalTime.TotalSeconds / 60.0 / 60.0);
-				await db.UpdateOrInsertByGUIDAsync(timeEntryInnner);
+				jobTimeEntry.ManHours += (totalTime.TotalSeconds / 60.0 / 60.0);
+				await db.UpdateOrInsertByGUIDAsync(jobTimeEntry);
 			}
 
 			var timeEntry = new TimeEntryDTO
