@@ -172,7 +172,7 @@ namespace GalroVex.Models.Server
         /// </summary>
         public static JobDto FromJob(Job j)
         {
-            var jobTask = new JobDto
+            var jobDto = new JobDto
             {
                 Id = j.Id,
                 Appointment = j.Appointment,
@@ -180,7 +180,7 @@ namespace GalroVex.Models.Server
                 Name = j.Name,
                 Signature = AttachmentDto.FromAttachment(j.Signature)
             };
-            return jobTask;
+            return jobDto;
         }
     }
 }
